@@ -1,0 +1,30 @@
+using Galnovex.Application.ReadModels;
+
+namespace Galnovex.Application.ReadModels;
+
+/// <summary>
+/// One income entry shaped for display. Fecha and Hora hold preformatted text, not dates, and
+/// Estado reads "Recibido" unless set.
+/// </summary>
+public sealed class IncomeDetailRow
+{
+    public long Id { get; init; }
+    public string Fuente { get; init; } = "";
+    public string FuenteId { get; init; } = "";
+    public string FuenteColor { get; init; } = "#94A3B8";
+    public string FuenteIcon { get; init; } = "wallet";
+    public decimal Amount { get; init; }
+    public string Descripcion { get; init; } = "";
+    public string Moneda { get; init; } = "USD";
+    public bool IsRecurring { get; init; }
+    public string Fecha { get; init; } = "";
+    public string Hora { get; init; } = "";
+    public string Categoria { get; init; } = "";
+    public string Metodo { get; init; } = "—";
+    public string Estado { get; init; } = "Recibido";
+
+    /// <summary>
+    /// Derived from IsRecurring on every read, so the two can never disagree.
+    /// </summary>
+    public string Tipo => IsRecurring ? "Recurrente" : "Único";
+}

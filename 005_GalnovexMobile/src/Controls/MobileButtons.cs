@@ -1,0 +1,6 @@
+namespace Galnovex.Mobile.Controls;
+
+/// <summary>
+/// Static holder for button factory helpers, never instantiated.
+/// </summary>
+public static class MobileButtons;

@@ -1,0 +1,8 @@
+using Microsoft.Maui.Controls;
+
+namespace Galnovex.Mobile.Views;
+
+[QueryProperty(nameof(ModuleKeyText), "key")]
+public partial class MobileAssetsPortfolioPage : ContentPage
+{
+}

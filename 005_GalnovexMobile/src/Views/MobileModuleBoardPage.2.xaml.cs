@@ -1,0 +1,5 @@
+namespace Galnovex.Mobile.Views;
+
+public partial class MobileModuleBoardPage : ContentPage
+{
+}

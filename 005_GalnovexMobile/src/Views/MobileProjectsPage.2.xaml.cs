@@ -1,0 +1,21 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+
+namespace Galnovex.Mobile.Views;
+
+/// <summary>
+/// Projects view for the mobile app.
+/// </summary>
+[XamlFilePath("Views\\MobileProjectsPage.xaml")]
+public partial class MobileProjectsPage : ContentPage
+{
+    private sealed partial class my
+    {
+        /// <summary>
+        /// Explicit empty constructor; it sets no state.
+        /// </summary>
+        public my()
+        {
+        }
+    }
+}
