@@ -1,5 +1,3 @@
-using Galnovex.Domain.Expenditures;
-using Galnovex.Domain.Receivables;
 
 namespace Galnovex.Domain.Finance;
 

@@ -34,9 +34,9 @@ public static class SnapshotAssembler
         // is free; e.g. raw 120 with 80 available gives 80, and a negative available gives 0.
         var pendingUsed = SnapshotIdentity.Round2(Math.Max(0m, Math.Min(pendingRaw, free)));
         var bd = UtilityCapitalBreakdown.Compute(
-            rawPendingUtility: pendingRaw,
-            pendingUtility: pendingUsed,
-            assigned: assigned);
+            rawPending: pendingRaw,
+            availableToAssign: pendingUsed,
+            assignedToFunds: assigned);
         var vaultTarget = SnapshotIdentity.Round2(a.VaultTarget);
         // Coverage is a percent clamped to [0, 100] at one decimal, midpoint away from zero; e.g.
         // 150 in vaults against a 400 target gives 37.5. A zero or negative target yields 0 and
@@ -47,32 +47,32 @@ public static class SnapshotAssembler
 
         return new FinancialSnapshot(
             UserId: a.UserId,
-            DbIncome: dbIncome,
+            GrossLiquidity: dbIncome,
             TotalIncome: SnapshotIdentity.Round2(a.TotalIncome),
             PaidExpenses: SnapshotIdentity.Round2(a.PaidExpenses),
             AssignedCapital: assigned,
-            RealCapital: realCapital,
-            LiquidAccountsSum: liquid,
-            Unallocated: unallocated,
+            ConsolidatedBalance: realCapital,
+            LiquidAccounts: liquid,
+            OperationalCash: unallocated,
             ReservedInVaults: vaults,
             CommittedObligations: committed,
-            FreeBeforeCommitments: freeCapital,
-            FreeCapital: id.FreeCapitalSigned,
+            FreeMoney: freeCapital,
+            FreeCapitalSigned: id.FreeCapitalSigned,
             AvailableCapital: free,
             RawPendingUtility: pendingRaw,
-            UtilityCommitted: bd.Registered,
-            UtilityInSettlement: pendingUsed,
-            UtilityEarned: bd.ConsumedByExpenses,
-            UtilityAssigned: bd.AssignedToFunds,
-            UtilityFlowWarning: bd.Warning,
+            RegisteredUtility: bd.Registered,
+            PendingUtility: pendingUsed,
+            ConsumedUtility: bd.ConsumedByExpenses,
+            UtilityAssignedToFunds: bd.AssignedToFunds,
+            UtilityWarning: bd.Warning,
             NetWorth: a.NetWorth,
             TotalAssets: a.TotalAssets,
             TotalDebts: a.TotalDebts,
             ActiveFunds: a.ActiveFunds,
             ActiveVaults: a.ActiveVaults,
             VaultTarget: vaultTarget,
-            VaultCoveragePct: vaultCoverage,
+            VaultCompletion: vaultCoverage,
             Identity: id,
-            HasValidIncome: id.Balanced && !id.OverAllocated);
+            IsConsistent: id.Balanced && !id.OverAllocated);
     }
 }

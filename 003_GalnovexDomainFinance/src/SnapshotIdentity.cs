@@ -14,8 +14,8 @@ public static class SnapshotIdentity
 
     /// <summary>
     /// Computa la identidad con entradas redondeadas a 2 decimales y Libre firmado.
-    /// <see cref="SnapshotIdentityResult.IdentityDelta"/> (= IdentityRhs - GrossLiquidity) es 0 por
-    /// construcción; <see cref="SnapshotIdentityResult.PhantomOwnComponent"/> es >0 solo cuando
+    /// <see cref="SnapshotIdentityResult.Difference"/> (= PartsSum - Gross) es 0 por
+    /// construcción; <see cref="SnapshotIdentityResult.PhantomSurplusIfClamped"/> es >0 solo cuando
     /// el floor del Libre oculta una sobreasignación.
     /// </summary>
     public static SnapshotIdentityResult Compute(
@@ -53,20 +53,20 @@ public static class SnapshotIdentity
         var overAllocationSource = DetectOverAllocationSource(gross, assigned, reserved, committed, availableSigned, phantomOwnComponent);
 
         return new SnapshotIdentityResult(
-            GrossLiquidity: gross,
-            AvailableSigned: availableSigned,
-            Available: available,
-            AvailableNoFloor: availableNoFloor,
+            Gross: gross,
+            FreeCapitalSigned: availableSigned,
+            FreeBeforeCommitments: available,
+            AvailableCapital: availableNoFloor,
             AssignedCapital: assigned,
             ReservedInVaults: reserved,
             CommittedObligations: committed,
-            IdentityRhs: identityRhs,
-            ReconstructedLiquidity: reconstructed,
-            PhantomOwnComponent: phantomOwnComponent,
-            IdentityDelta: identityDelta,
-            IdentityHolds: identityHolds,
+            PartsSum: identityRhs,
+            PartsSumIfClamped: reconstructed,
+            PhantomSurplusIfClamped: phantomOwnComponent,
+            Difference: identityDelta,
+            Balanced: identityHolds,
             OverAllocated: overAllocated,
-            OverAllocationSource: overAllocationSource,
+            DuplicatingComponent: overAllocationSource,
             Formula: Formula
         );
     }

@@ -3,7 +3,7 @@ namespace Galnovex.Domain.Finance;
 /// <summary>
 /// Resultado do identity check que o <c>ComputeUseCase</c> popula em
 /// <c>balance_snapshots_v2</c>.
-/// Toda a fórmula vive em <see cref="SnapshotEquation"/>; esta classe é só
+/// Toda a fórmula vive em <see cref="SnapshotIdentity"/>; esta classe é só
 /// empacotamento de output.
 /// </summary>
 public sealed record SnapshotIdentityResult(
@@ -20,5 +20,5 @@ public sealed record SnapshotIdentityResult(
     decimal Difference,
     bool Balanced,
     bool OverAllocated,
-    string DuplicatingComponent,
+    string? DuplicatingComponent,
     string Formula);

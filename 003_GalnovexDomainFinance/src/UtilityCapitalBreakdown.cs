@@ -20,11 +20,11 @@ public static class UtilityCapitalBreakdown
         var unassigned = SnapshotIdentity.Round2(Math.Max(0m, capital - assigned - available));
 
         return new UtilityBreakdown(
-            PendingAmount: capital,
-            LedgerPendingAmount: pending,
-            AssignedToFundsAmount: assigned,
-            AvailableAmount: available,
-            UnassignedAmount: unassigned,
-            HasLedgerDrift: false);
+            Registered: capital,
+            RawPending: pending,
+            AssignedToFunds: assigned,
+            AvailableToAssign: available,
+            ConsumedByExpenses: unassigned,
+            Warning: false);
     }
 }

@@ -13,5 +13,7 @@ public enum VaultMovementKind
     Withdrawal = 1,
     /// <summary>Transferência entre cofres (ou entre cofres diferentes) em duas pontas emparelhadas.</summary>
     Transfer = 2,
-    Adjustment = 3
+    Adjustment = 3,
+    /// <summary>Devuelve al saldo libre lo reservado en el cofre.</summary>
+    Release = 4
 }

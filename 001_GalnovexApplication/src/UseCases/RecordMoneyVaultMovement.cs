@@ -6,7 +6,7 @@ namespace Galnovex.Application.UseCases;
 public sealed class RecordMoneyVaultMovement
 {
     /// <summary>
-    /// The release flag maps true to Release and false to Withdraw; there is no third kind
+    /// The release flag maps true to Release and false to Withdrawal; there is no third kind
     /// reachable from here.
     /// </summary>
     private readonly IFinancialEngine _engine;
@@ -23,7 +23,7 @@ public sealed class RecordMoneyVaultMovement
         CancellationToken ct = default)
         => _engine.RecordVaultMovementAsync(
             vaultId,
-            release ? VaultMovementKind.Release : VaultMovementKind.Withdraw,
+            release ? VaultMovementKind.Release : VaultMovementKind.Withdrawal,
             amount,
             description,
             ct);
