@@ -39,22 +39,22 @@ public sealed class CheckForAppUpdate
         catch (Exception ex)
         {
             return new AppUpdateCheckResult(
-                Succeeded: false,
-                IsUpdateAvailable: false,
+                CheckSucceeded: false,
+                UpdateAvailable: false,
                 CurrentVersion: currentVersion,
-                LatestRelease: null,
-                StatusMessage: "No se pudo comprobar actualizaciones: " + ex.Message);
+                Release: null,
+                Message: "No se pudo comprobar actualizaciones: " + ex.Message);
         }
 
         // A null release means nothing is published and is still reported as a success.
         if (release is null)
         {
             return new AppUpdateCheckResult(
-                Succeeded: true,
-                IsUpdateAvailable: false,
+                CheckSucceeded: true,
+                UpdateAvailable: false,
                 CurrentVersion: currentVersion,
-                LatestRelease: null,
-                StatusMessage: "Ya tienes la última versión publicada.");
+                Release: null,
+                Message: "Ya tienes la última versión publicada.");
         }
 
         // The baseline is the newer of the running version and the last applied feed version, so
@@ -63,30 +63,30 @@ public sealed class CheckForAppUpdate
         if (!SemanticVersionComparer.IsNewer(release.Version, baseline))
         {
             return new AppUpdateCheckResult(
-                Succeeded: true,
-                IsUpdateAvailable: false,
+                CheckSucceeded: true,
+                UpdateAvailable: false,
                 CurrentVersion: currentVersion,
-                LatestRelease: release,
-                StatusMessage: "Ya tienes la última versión (" + release.Version + ").");
+                Release: release,
+                Message: "Ya tienes la última versión (" + release.Version + ").");
         }
 
         // Servidor estancado en un semver anterior pero el paquete coincide con el build en ejecución.
         if (PackageMatchesInstalled(release.DownloadUrl, currentVersion))
         {
             return new AppUpdateCheckResult(
-                Succeeded: true,
-                IsUpdateAvailable: false,
+                CheckSucceeded: true,
+                UpdateAvailable: false,
                 CurrentVersion: currentVersion,
-                LatestRelease: release,
-                StatusMessage: "Ya tienes instalado el paquete publicado (" + currentVersion + ").");
+                Release: release,
+                Message: "Ya tienes instalado el paquete publicado (" + currentVersion + ").");
         }
 
         return new AppUpdateCheckResult(
-            Succeeded: true,
-            IsUpdateAvailable: true,
+            CheckSucceeded: true,
+            UpdateAvailable: true,
             CurrentVersion: currentVersion,
-            LatestRelease: release,
-            StatusMessage: "Nueva actualización disponible: " + release.Version);
+            Release: release,
+            Message: "Nueva actualización disponible: " + release.Version);
     }
 
     /// <summary>

@@ -73,7 +73,7 @@ public sealed class InitializeDeviceLinkCloudSync
 
         // Cheapest path first: if a connection stored on disk already pulls newer remote data, no
         // OAuth is needed.
-        if (await _cloud.PullIfRemoteNewerAsync(userId, prompt: true, ct: ct).ConfigureAwait(false))
+        if (await _cloud.PullIfRemoteNewerAsync(userId, promptConflictIfLocalDirty: true, ct: ct).ConfigureAwait(false))
         {
             result.PullConfirmed = true;
             await FinalizeReadinessAsync(userId, result, ct).ConfigureAwait(false);
@@ -84,7 +84,7 @@ public sealed class InitializeDeviceLinkCloudSync
         // is tried before falling back to interactive OAuth.
         if (await AnyProviderHasValidTokenAsync(userId, ct).ConfigureAwait(false))
         {
-            var pullAfterStatus = await _cloud.PullIfRemoteNewerAsync(userId, prompt: true, ct: ct).ConfigureAwait(false);
+            var pullAfterStatus = await _cloud.PullIfRemoteNewerAsync(userId, promptConflictIfLocalDirty: true, ct: ct).ConfigureAwait(false);
             if (pullAfterStatus)
             {
                 result.PullConfirmed = true;
@@ -141,7 +141,7 @@ public sealed class InitializeDeviceLinkCloudSync
             // This call is not wrapped, unlike the earlier status refresh, so an exception here
             // leaves ExecuteAsync.
             await _cloud.RefreshConnectionStatusAsync(userId, ct).ConfigureAwait(false);
-            if (await _cloud.PullIfRemoteNewerAsync(userId, prompt: true, ct: ct).ConfigureAwait(false))
+            if (await _cloud.PullIfRemoteNewerAsync(userId, promptConflictIfLocalDirty: true, ct: ct).ConfigureAwait(false))
             {
                 result.PullConfirmed = true;
                 await FinalizeReadinessAsync(userId, result, ct).ConfigureAwait(false);

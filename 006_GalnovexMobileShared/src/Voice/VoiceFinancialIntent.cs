@@ -205,10 +205,11 @@ public static class VoiceFinancialIntentParser
 
         // The slice starts right after the matched amount. "50 mil pesos de almuerzo" leaves
         // "pesos de almuerzo", which the regex reduces to "almuerzo".
+        // "en mercado" or "a Juan" lose their linking word the same way.
         var afterAmount = normalized[(start + length)..].Trim();
         afterAmount = System.Text.RegularExpressions.Regex.Replace(
             afterAmount,
-            @"^(pesos\s*)?(de\s+)?",
+            @"^(pesos\s*)?((?:de|en|a|con|para|por)\s+)?",
             "",
             System.Text.RegularExpressions.RegexOptions.CultureInvariant).Trim();
 

@@ -67,9 +67,10 @@ public sealed class VoiceQuickEntrySaver
         var data = new IncomeWriteData(
             Amount: state.Amount!.Value,
             Description: state.Detail!.Trim(),
-            IncomeDate: DateOnly.FromDateTime(DateTime.Today),
+            ReceivedAt: DateOnly.FromDateTime(DateTime.Today),
             IncomeSourceId: source.Id,
-            Currency: state.Currency);
+            Currency: state.Currency,
+            IsRecurring: false);
 
         // The user id is resolved after the catalogs load, so a missing source or category fails
         // before any ledger call is made.
@@ -123,14 +124,16 @@ public sealed class VoiceQuickEntrySaver
         var data = new ExpenseWriteData(
             Amount: state.Amount!.Value,
             Description: state.Detail!.Trim(),
-            ExpenseDate: DateOnly.FromDateTime(DateTime.Today),
-            Status: "paid",
-            Paid: true,
-            CoverageType: "one_time",
+            SpentAt: DateOnly.FromDateTime(DateTime.Today),
+            PaymentStatus: "paid",
+            CommitsLiquidity: true,
+            Nature: "one_time",
             Currency: state.Currency,
-            NecessityLevel: "necessary",
-            CategorySlug: category.Slug,
-            SubcategorySlug: subcategory.Slug,
+            // The expenses' category column holds the necessity level; the catalog category and
+            // subcategory slugs go to category_group and subcategory.
+            Category: "necessary",
+            CategoryGroup: category.Slug,
+            Subcategory: subcategory.Slug,
             IsRecurring: false,
             PaymentMethodId: methods[0].Id,
             Priority: "medium");
@@ -149,20 +152,18 @@ public sealed class VoiceQuickEntrySaver
     {
         var today = DateOnly.FromDateTime(DateTime.Today);
         var data = new DebtWriteData(
-            CreditorName: state.Detail!.Trim(),
-            OriginalAmount: state.Amount!.Value,
-            OutstandingBalance: state.Amount.Value,
-            TotalPaidAmount: 0m,
-            AccruedInterestAmount: 0m,
-            TermMonths: null,
+            Creditor: state.Detail!.Trim(),
+            Principal: state.Amount!.Value,
+            RemainingBalance: state.Amount.Value,
+            PaidAmount: 0m,
+            InterestRate: 0m,
+            TotalInstallments: null,
             Currency: state.Currency,
             Status: "active",
             Priority: "medium",
             StartDate: today,
-            TrackingDate: today,
-            DueDate: today,
-            CreditorType: null,
-            MonthlyPayment: null);
+            NextInstallmentDate: today,
+            DueDate: today);
 
         var userId = await _ledgerUserId.ResolveAsync(cancellationToken).ConfigureAwait(false);
         await _engine.RegisterDebtAsync(userId, data, cancellationToken).ConfigureAwait(false);

@@ -97,9 +97,10 @@ internal static class VoiceSpanishAmountParser
     /// <summary>
     /// The word list here is shorter than for "mil", so a head such as "quince millones" is not
     /// matched by this pattern.
+    /// The singular "millon" counts too ("un millón" is a recognition hint).
     /// </summary>
     private static readonly Regex WordMillonRegex = new(
-        @"\b(?<head>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|veinte|treinta|cuarenta|cincuenta|cien|ciento|doscientos|y|\s)+)\s+millones?(?:\s+de)?(?:\s+pesos)?\b",
+        @"\b(?<head>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|veinte|treinta|cuarenta|cincuenta|cien|ciento|doscientos|y|\s)+)\s+mill(?:on|ones)(?:\s+de)?(?:\s+pesos)?\b",
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     public static decimal? TryParse(string normalizedText)

@@ -192,12 +192,16 @@ public sealed class RecoveryKeyService
         var settings = await _syncStore.GetOrCreateSettingsAsync(userId, ct).ConfigureAwait(false);
         // Reported as usable only when a local secret of at least 12 characters exists and the
         // settings carry a confirmation time.
-        var hasStored = _store.Exists(userId) && HasUsableLocalSecret(userId);
+        var hasStored = _store.HasKey(userId) && HasUsableLocalSecret(userId);
+        var stored = hasStored ? _store.Retrieve(userId) : null;
+        var formatted = stored is not null && _validator.IsValid(stored) ? Format(stored) : null;
         return new RecoveryKeyStatus(
+            hasStored,
             hasStored && settings.RecoveryKeyConfirmedAt is not null,
-            settings.RecoveryKeyConfirmedAt,
+            formatted is null ? null : _formatter.Masked(formatted),
+            formatted,
             settings.RecoveryKeyCreatedAt,
-            settings.RecoveryKeyRotatedAt);
+            settings.RecoveryKeyConfirmedAt);
     }
 
     public string VerifyForRestore(string input, string? expectedFingerprint = null)

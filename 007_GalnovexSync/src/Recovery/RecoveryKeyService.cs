@@ -1,5 +1,4 @@
 using Galnovex.Application.Abstractions;
-using Galnovex.Domain.Common;
 
 namespace Galnovex.Sync.Recovery;
 

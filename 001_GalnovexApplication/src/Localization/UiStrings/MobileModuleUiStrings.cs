@@ -1,4 +1,3 @@
-using Galnovex.Application.Services;
 
 namespace Galnovex.Application.Localization.UiStrings;
 
