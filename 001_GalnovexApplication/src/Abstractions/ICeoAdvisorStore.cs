@@ -6,4 +6,5 @@ namespace Galnovex.Application.Abstractions;
 public interface ICeoAdvisorStore
 {
     Task<CeoAdvisorBoardReadModel> AnalyzeAsync(long userId = 1, CancellationToken ct = default);
+    Task RememberFeedbackAsync(long userId, string code, string fingerprint, string action, CancellationToken ct = default);
 }

@@ -11,4 +11,6 @@ public interface ILicensingApiClient
         string? displayName = null,
         int? replaceDeviceId = null,
         CancellationToken ct = default);
+    Task DeactivateDeviceByRowIdAsync(string licenseKey, int deviceRowId, CancellationToken ct = default);
+    Task<IReadOnlyList<LicenseDeviceInfo>> ListDevicesAsync(string licenseKey, bool activeOnly = true, CancellationToken ct = default);
 }

@@ -4,4 +4,5 @@ namespace Galnovex.Application.Abstractions;
 public interface IUiPreferencesStore
 {
     Task<string?> GetAsync(long userId, string key, CancellationToken ct = default);
+    Task SetAsync(long userId, string key, string value, CancellationToken ct = default);
 }

@@ -1,21 +1,39 @@
+using Galnovex.Application.Exports;
+using Galnovex.Application.ReadModels;
+
 namespace Galnovex.Application.Abstractions;
 
-// Ports registered in DI whose callers (use cases) are not written yet, so they declare no members.
+// Ports registered in DI; those whose callers are not written yet declare no members.
 
 /// <summary>Reads the executive report.</summary>
-public interface IExecutiveReportStore;
+public interface IExecutiveReportStore
+{
+    Task<ExecutiveReportReadModel> LoadAsync(string period, DateOnly? from, DateOnly? to, bool compare, CancellationToken ct = default);
+}
 
 /// <summary>Renders the executive report as a document.</summary>
-public interface IExecutiveReportDocumentRenderer;
+public interface IExecutiveReportDocumentRenderer
+{
+    byte[] RenderPdf(ExecutiveReportReadModel report);
+}
 
 /// <summary>Writes the executive report as a workbook.</summary>
-public interface IExecutiveReportWorkbookWriter;
+public interface IExecutiveReportWorkbookWriter
+{
+    void Write(string path, ExecutiveReportReadModel report);
+}
 
 /// <summary>Reads the diagnosis board.</summary>
-public interface IDiagnosisBoardStore;
+public interface IDiagnosisBoardStore
+{
+    Task<DiagnosisBoardReadModel> LoadAsync(long userId, IReadOnlyList<CeoOpportunityRow> ceoOpportunities, CancellationToken ct = default);
+}
 
 /// <summary>Reads how far the initial setup is.</summary>
-public interface IInitialSetupReadinessStore;
+public interface IInitialSetupReadinessStore
+{
+    Task<SettingsReadinessPanel> LoadAsync(long userId = 1, CancellationToken ct = default);
+}
 
 /// <summary>Links between expenses and suppliers.</summary>
 public interface IExpenseSupplierLinkStore;
@@ -24,10 +42,16 @@ public interface IExpenseSupplierLinkStore;
 public interface IProjectResponsibleCatalog;
 
 /// <summary>Renders a module table as PDF.</summary>
-public interface IModuleTablePdfRenderer;
+public interface IModuleTablePdfRenderer
+{
+    byte[] Render(ModulePdfDocument document);
+}
 
 /// <summary>Writes module sheets as a workbook.</summary>
-public interface IModuleWorkbookWriter;
+public interface IModuleWorkbookWriter
+{
+    void Write(string path, IReadOnlyList<ModuleWorkbookSheet> sheets);
+}
 
 /// <summary>Renders income and expense lists as PDF.</summary>
 public interface IMovementListPdfRenderer;

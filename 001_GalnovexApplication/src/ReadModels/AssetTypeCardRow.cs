@@ -43,7 +43,7 @@ public sealed class AssetTypeCardRow
     public IReadOnlyList<AssetTypeFormField> FormFields { get; init; } = Array.Empty<AssetTypeFormField>();
 }
 
-public sealed class ExpenseCategoryCardRow
+public sealed record ExpenseCategoryCardRow
 {
     public long Id { get; init; }
     public string Name { get; init; } = "";

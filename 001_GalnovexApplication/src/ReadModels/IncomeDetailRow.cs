@@ -22,6 +22,13 @@ public sealed class IncomeDetailRow
     public string Categoria { get; init; } = "";
     public string Metodo { get; init; } = "—";
     public string Estado { get; init; } = "Recibido";
+    public string EstadoKey { get; init; } = "";
+    public string Concepto { get; init; } = "";
+    public string KindKey { get; init; } = "other";
+    public string Kind { get; init; } = "";
+    public string Frecuencia { get; init; } = "Único";
+    public DateOnly? DueDate { get; init; }
+    public bool IsLate { get; init; }
 
     /// <summary>
     /// Derived from IsRecurring on every read, so the two can never disagree.

@@ -237,4 +237,14 @@ public sealed record ModuleListReadModel
     public IReadOnlyList<string> ProjectAlerts { get; init; } = [];
     public ProjectCardRow? ProjectFeatured { get; init; }
     public IReadOnlyList<ProjectCardRow> ProjectUpcoming { get; init; } = [];
+    /// <summary>Which financial list a write should refresh ("incomes"…), with the cache key of its scope.</summary>
+    public string FinancialHotReloadKind { get; init; } = "";
+    public string FinancialListScopeCacheKey { get; init; } = "";
+    public HabitBoardBlock? HabitBoard { get; init; }
+    public IReadOnlyList<ModuleListRow> JournalEntries { get; init; } = [];
+    public IReadOnlyList<JournalSectionFilterToken> JournalSectionFilter { get; init; } = [];
+    public IReadOnlyList<JournalMoodFilterToken> JournalMoodFilter { get; init; } = [];
+    public IReadOnlyList<JournalModuleTagRow> JournalTagCloud { get; init; } = [];
+    public (int Current, int Best) JournalStreaks { get; init; }
+    public IReadOnlyList<JournalCalendarDayRow> JournalCalendar { get; init; } = [];
 }

@@ -39,9 +39,10 @@ public sealed class ModuleAction
     public string Label { get; init; } = "";
     public string Icon { get; init; } = "";
     public bool IsPrimary { get; init; }
+    public bool IsDestructive { get; init; }
 }
 
-public sealed class ModuleListRow
+public class ModuleListRow
 {
     public long Id { get; init; }
     public string Primary { get; init; } = "";
@@ -52,4 +53,12 @@ public sealed class ModuleListRow
     public string Status { get; init; } = "";
     public string Color { get; init; } = "";
     public string Icon { get; init; } = "";
+    public string Label { get; init; } = "";
+    public string Meta { get; init; } = "";
+    public string JournalMoodLabel { get; init; } = "";
+    public string JournalMoodEmoji { get; init; } = "";
+    public string JournalMoodColor { get; init; } = "";
+    public int JournalWords { get; init; }
+    public string JournalTags { get; init; } = "";
+    public bool JournalIsFavorite { get; init; }
 }

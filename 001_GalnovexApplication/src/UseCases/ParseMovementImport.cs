@@ -175,7 +175,7 @@ public sealed class ParseMovementImport
         }
     }
 
-    private static List<string> SplitCsvLine(string line, char sep)
+    internal static List<string> SplitCsvLine(string line, char sep)
     {
         var cells = new List<string>();
         var sb = new StringBuilder();
@@ -252,7 +252,8 @@ public sealed class ParseMovementImport
     private static MovementImportDraftRow? ParseLooseLine(string line)
     {
         var date = TryParseDate(line);
-        var money = TryParseMoney(line);
+        // The date is removed first so its digits are not taken as the amount.
+        var money = TryParseMoney(DateRx.Replace(line, " "));
         if (date is null || money is null)
             return null;
 
@@ -316,7 +317,7 @@ public sealed class ParseMovementImport
             // If the mapped cell fails, the whole row is searched, so a date or amount from
             // another column can be picked up.
             var date = TryParseDate(rawDate) ?? TryParseDate(string.Join(" ", cells));
-            var money = TryParseMoney(rawAmt) ?? TryParseMoney(string.Join(" ", cells));
+            var money = TryParseMoney(rawAmt) ?? TryParseMoney(DateRx.Replace(string.Join(" ", cells), " "));
             var kind = InferKind(rawType + " " + rawDesc, money?.SignedAmount ?? 0);
             // A source column implies income and a category column implies expense, but only when
             // the text gave no answer.

@@ -30,9 +30,9 @@ public sealed class VoiceDialogTests
         VoiceFormPrefillSession.Set(new VoiceFormPrefill { Kind = state.Kind, Amount = state.Amount, Description = state.Detail });
         object form = kind switch
         {
-            VoiceFinancialIntentKind.Income => new MobileIncomeFormViewModel(),
+            VoiceFinancialIntentKind.Income => new MobileIncomeFormViewModel(null!, null!, null!, null!),
             VoiceFinancialIntentKind.Expense => new MobileExpenseFormViewModel(),
-            _ => new MobileDebtFormViewModel(),
+            _ => new MobileDebtFormViewModel(null!, null!, null!),
         };
         Assert.True(VoiceFormPrefillSession.TryApplyTo(form));
         var (amountText, text) = form switch

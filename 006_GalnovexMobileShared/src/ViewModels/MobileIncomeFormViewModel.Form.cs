@@ -1,0 +1,186 @@
+using System.Globalization;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Galnovex.Application.Abstractions;
+using Galnovex.Application.Localization;
+using Galnovex.Application.Localization.UiStrings;
+using Galnovex.Application.UseCases;
+using Galnovex.Domain.Finance;
+using Galnovex.Mobile.Shared.Formatting;
+using Galnovex.Mobile.Shared.Models;
+
+namespace Galnovex.Mobile.Shared.ViewModels;
+
+/// <summary>
+/// The rest of the income form: catalogs, load of an existing income (edit or duplicate) and save.
+/// No save use case exists for incomes, so saving goes to the engine as the voice saver does.
+/// </summary>
+public sealed partial class MobileIncomeFormViewModel
+{
+    private readonly LoadModuleList _loadModuleList;
+    private readonly LoadMoneyVaultsBoard _loadVaults;
+    private readonly IFinancialEngine _engine;
+    private readonly ILedgerUserId _ledgerUserId;
+    private long? _incomeId;
+
+    [ObservableProperty] private string pageTitle = FormUiStrings.NewIncome;
+    [ObservableProperty] private DateTime receivedAt = DateTime.Today;
+    [ObservableProperty] private IReadOnlyList<MobilePickerItem> sources = [];
+    [ObservableProperty] private MobilePickerItem? selectedSource;
+    [ObservableProperty] private MobilePickerItem? selectedCurrency;
+    [ObservableProperty] private IReadOnlyList<MobilePickerItem> methods = [];
+    [ObservableProperty] private MobilePickerItem? selectedMethod;
+    [ObservableProperty] private IReadOnlyList<MobilePickerItem> origins = [];
+    [ObservableProperty] private MobilePickerItem? selectedOrigin;
+    [ObservableProperty] private MobilePickerItem? selectedFrequency;
+    [ObservableProperty] private bool isRecurring;
+    [ObservableProperty] private bool reserveInVaults;
+    [ObservableProperty] private IReadOnlyList<MobileVaultAllocationItem> vaultAllocations = [];
+    [ObservableProperty] private string vaultTotalLabel = "0%";
+    [ObservableProperty] private bool isSaving;
+    [ObservableProperty] private string? successMessage;
+
+    public MobileIncomeFormViewModel(
+        LoadModuleList loadModuleList,
+        LoadMoneyVaultsBoard loadVaults,
+        IFinancialEngine engine,
+        ILedgerUserId ledgerUserId)
+    {
+        _loadModuleList = loadModuleList;
+        _loadVaults = loadVaults;
+        _engine = engine;
+        _ledgerUserId = ledgerUserId;
+        SelectedCurrency = Currencies[0];
+        SelectedFrequency = Frequencies[2];
+        MobileFormHelpers.Select(DestinationChoices, "none");
+    }
+
+    public IReadOnlyList<MobilePickerItem> Currencies => MobileFormCatalog.CurrenciesIncome;
+    public IReadOnlyList<MobilePickerItem> Frequencies => MobileFormCatalog.RecurrenceFrequencies;
+    public IReadOnlyList<MobileVisualChoice> DestinationChoices { get; } = MobileFormCatalog.CreateIncomeDestinations();
+    public int DescriptionLength => Description?.Length ?? 0;
+
+    public string PreviewLabel => MobileMoneyFormatter.TryParseAmount(AmountText, out var amount)
+        ? MobileMoneyFormatter.Format(amount, SelectedCurrency?.Subtitle ?? "COP")
+        : "—";
+
+    partial void OnAmountTextChanged(string value) => OnPropertyChanged(nameof(PreviewLabel));
+    partial void OnSelectedCurrencyChanged(MobilePickerItem? value) => OnPropertyChanged(nameof(PreviewLabel));
+    partial void OnDescriptionChanged(string value) => OnPropertyChanged(nameof(DescriptionLength));
+
+    [RelayCommand]
+    private void SetToday() => ReceivedAt = DateTime.Today;
+
+    [RelayCommand]
+    private void SelectDestination(MobileVisualChoice? choice) => MobileFormHelpers.Select(DestinationChoices, choice?.Key);
+
+    /// <summary>Loads the catalogs, then the income to edit (incomeId) or to copy (duplicateFrom).</summary>
+    public async Task LoadAsync(long? incomeId, long? duplicateFrom, CancellationToken ct = default)
+    {
+        _incomeId = incomeId is > 0 ? incomeId : null;
+        IsLoading = true;
+        ErrorMessage = null;
+        try
+        {
+            static MobilePickerItem Row(Galnovex.Application.ReadModels.ModuleListRow r) => new() { Id = r.Id, Name = r.Primary };
+            Sources = (await _loadModuleList.ExecuteAsync("income-sources-open", ct)).Rows.Select(Row).ToList();
+            Methods = [MobileFormCatalog.NoneMethod, .. (await _loadModuleList.ExecuteAsync("payment-methods-open", ct)).Rows.Select(Row)];
+            Origins = [MobileFormCatalog.NoneOrigin, .. (await _loadModuleList.ExecuteAsync("financial-origins", ct)).Rows.Select(Row)];
+            SelectedSource ??= Sources.FirstOrDefault();
+            SelectedMethod ??= Methods[0];
+            SelectedOrigin ??= Origins[0];
+            var vaults = await _loadVaults.ExecuteAsync(cancellationToken: ct);
+            VaultAllocations = vaults.Vaults.Where(v => !v.IsArchived).Select(v => new MobileVaultAllocationItem
+            {
+                VaultId = v.Id,
+                Name = v.Name,
+                DefaultPercentage = v.AutomaticPercentage ?? 0m,
+                Percentage = v.AutomaticPercentage ?? 0m,
+                PercentageText = MobileFormHelpers.Amount(v.AutomaticPercentage ?? 0m),
+            }).ToList();
+            VaultTotalLabel = MobileFormHelpers.Amount(VaultAllocations.Sum(v => v.Percentage)) + "%";
+
+            var sourceId = _incomeId ?? duplicateFrom;
+            if (sourceId is not { } id)
+                return;
+            var income = (await _loadModuleList.ExecuteAsync("incomes", ct)).IncomeRows.FirstOrDefault(r => r.Id == id);
+            if (income is null)
+            {
+                ErrorMessage = GalnovexLocale.T("incomeForm.notFound", "No se encontró el ingreso.");
+                return;
+            }
+
+            PageTitle = _incomeId is null ? FormUiStrings.DuplicateIncome : FormUiStrings.EditIncome;
+            AmountText = MobileFormHelpers.Amount(income.Amount);
+            Description = income.Descripcion;
+            SelectedCurrency = MobileFormHelpers.Find(Currencies, income.Moneda);
+            SelectedSource = Sources.FirstOrDefault(s => s.Id.ToString(CultureInfo.InvariantCulture) == income.FuenteId)
+                ?? Sources.FirstOrDefault(s => s.Name == income.Fuente) ?? SelectedSource;
+            SelectedMethod = Methods.FirstOrDefault(m => m.Name == income.Metodo) ?? Methods[0];
+            IsRecurring = income.IsRecurring;
+            if (DateTime.TryParse(income.Fecha, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
+                ReceivedAt = date;
+        }
+        catch (Exception ex)
+        {
+            ErrorMessage = ex.Message;
+        }
+        finally
+        {
+            IsLoading = false;
+        }
+    }
+
+    [RelayCommand]
+    private async Task SaveAsync()
+    {
+        ErrorMessage = null;
+        SuccessMessage = null;
+        if (!MobileMoneyFormatter.TryParseAmount(AmountText, out var amount) || amount <= 0)
+        {
+            ErrorMessage = GalnovexLocale.T("incomeForm.amountRequired", "Indica un monto mayor a cero.");
+            return;
+        }
+
+        if (SelectedSource is null)
+        {
+            ErrorMessage = GalnovexLocale.T("incomeForm.sourceRequired", "Selecciona una fuente de ingreso.");
+            return;
+        }
+
+        IsSaving = true;
+        try
+        {
+            var vaults = ReserveInVaults
+                ? VaultAllocations.ToDictionary(v => v.VaultId, v => MobileFormHelpers.ParseAmount(v.PercentageText))
+                    .Where(p => p.Value > 0).ToDictionary(p => p.Key, p => p.Value)
+                : null;
+            var data = new IncomeWriteData(
+                amount,
+                (Description ?? "").Trim(),
+                DateOnly.FromDateTime(ReceivedAt),
+                SelectedSource.Id,
+                SelectedCurrency?.Subtitle ?? "COP",
+                IsRecurring,
+                SelectedMethod is { Id: > 0 } method ? method.Id : null,
+                SelectedOrigin is { Id: > 0 } origin ? origin.Id : null,
+                vaults);
+            var userId = await _ledgerUserId.ResolveAsync();
+            if (_incomeId is { } id)
+                await _engine.UpdateIncomeAsync(id, data);
+            else
+                _incomeId = await _engine.RegisterIncomeAsync(userId, data);
+            await _engine.RecalculateAsync(userId);
+            PageTitle = FormUiStrings.EditIncome;
+            SuccessMessage = GalnovexLocale.T("incomeForm.saved", "Ingreso guardado.");
+        }
+        catch (Exception ex)
+        {
+            ErrorMessage = ex.Message;
+        }
+        finally
+        {
+            IsSaving = false;
+        }
+    }
+}
