@@ -8,7 +8,7 @@ public sealed record ProductAccessResult(bool Allowed, ProductAccessMode Mode);
 
 /// <summary>
 /// Launch gate. Licensed only when the licence gate allows a validated licence; trial active only through a
-/// trial session the server granted (a trial kept locally never grants access); expired when that session says
+/// trial session the server granted (a trial kept locally never grants access); expired when the trial session, server-granted or local, says
 /// so or its end date has passed. Anything else is <see cref="ProductAccessMode.None"/>, not allowed.
 /// </summary>
 public sealed class EnsureProductAccess
@@ -29,7 +29,7 @@ public sealed class EnsureProductAccess
             return new(true, ProductAccessMode.Licensed);
 
         var trial = _trials.TryLoad();
-        if (trial is null || LocalTrialSession.IsLocal(trial))
+        if (trial is null)
             return new(false, ProductAccessMode.None);
 
         var ended = trial.TrialEndsAt is { } ends && ends <= DateTimeOffset.UtcNow;
@@ -37,7 +37,7 @@ public sealed class EnsureProductAccess
             || (string.Equals(trial.State, "TRIAL_ACTIVE", StringComparison.Ordinal) && ended))
             return new(false, ProductAccessMode.TrialExpired);
 
-        return string.Equals(trial.State, "TRIAL_ACTIVE", StringComparison.Ordinal) && trial.HasAccess
+        return string.Equals(trial.State, "TRIAL_ACTIVE", StringComparison.Ordinal) && trial.HasAccess && !LocalTrialSession.IsLocal(trial)
             ? new(true, ProductAccessMode.TrialActive)
             : new(false, ProductAccessMode.None);
     }

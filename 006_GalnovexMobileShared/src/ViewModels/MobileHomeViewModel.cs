@@ -32,6 +32,7 @@ public sealed partial class MobileHomeViewModel : MobileViewModelBase
     [ObservableProperty] private IReadOnlyList<MobileProjectDashboardRow> projects = [];
     [ObservableProperty] private IReadOnlyList<MobileHabitDashboardItem> habits = [];
     [ObservableProperty] private bool isEmpty;
+    [ObservableProperty] private bool hasFunds;
 
     public MobileHomeViewModel(LoadLiveDashboard loadLiveDashboard) => _loadLiveDashboard = loadLiveDashboard;
 
@@ -118,6 +119,7 @@ public sealed partial class MobileHomeViewModel : MobileViewModelBase
             AmountLabel = Money(f.BalanceAfter ?? 0m),
             AccentColor = f.Color,
         }).ToList();
+        HasFunds = Funds.Count > 0;
         Projects = m.Projects.Take(3).Select(p => new MobileProjectDashboardRow
         {
             Name = p.Name,

@@ -56,6 +56,7 @@ public sealed class UseCaseRulesTests
     [InlineData("none", null, false, ProductAccessMode.None)]
     [InlineData("rejected", null, false, ProductAccessMode.None)] // activated but the server refuses the key
     [InlineData("none", "local", false, ProductAccessMode.None)] // trial kept on the device, never granted by the server
+    [InlineData("none", "local-ended", false, ProductAccessMode.TrialExpired)]
     [InlineData("none", "active", true, ProductAccessMode.TrialActive)]
     [InlineData("none", "noaccess", false, ProductAccessMode.None)]
     [InlineData("rejected", "expired", false, ProductAccessMode.TrialExpired)]
@@ -71,6 +72,7 @@ public sealed class UseCaseRulesTests
         {
             null => null,
             "local" => LocalTrialSession.Create("Ana", "ana@mail.co"),
+            "local-ended" => new TrialSessionState { Email = "ana@mail.co", State = "TRIAL_EXPIRED", LastSyncedUtc = DateTimeOffset.MinValue },
             _ => new TrialSessionState
             {
                 Email = "ana@mail.co", State = trial == "expired" ? "TRIAL_EXPIRED" : "TRIAL_ACTIVE", HasAccess = trial is "active" or "ended",
