@@ -18,7 +18,7 @@ public interface IUpdateService
     /// Result of the most recent feed check. LastCheckedAt stays null until the first check, and
     /// ShouldPrompt takes a result to decide whether to invite an update.
     /// </summary>
-    AppUpdateCheckResult LastResult { get; }
+    AppUpdateCheckResult? LastResult { get; }
 
     /// <summary>Momento de la última verificación; null si aún no se ha consultado el feed.</summary>
     DateTimeOffset? LastCheckedAt { get; }

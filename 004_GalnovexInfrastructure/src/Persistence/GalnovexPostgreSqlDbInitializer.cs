@@ -1,11 +1,5 @@
 using System.Text.Json;
 using BCrypt.Net;
-using Galnovex.Application.DTOs;
-using Galnovex.Application.Services;
-using Galnovex.Domain.Entities;
-using Galnovex.Domain.Enums;
-using Galnovex.Domain.ValueObjects;
-using Galnovex.Infrastructure.Services;
 
 namespace Galnovex.Infrastructure.Persistence;
 

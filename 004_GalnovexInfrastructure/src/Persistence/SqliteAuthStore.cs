@@ -105,7 +105,10 @@ FROM users WHERE id = $id LIMIT 1;
                 Convert.ToInt64(r2.GetValue(0)),
                 r2.GetValue(1)?.ToString() ?? "",
                 r2.GetValue(2)?.ToString() ?? "",
-                r2.IsDBNull(3) ? null : r2.GetValue(3)?.ToString());
+                r2.IsDBNull(3) ? null : r2.GetValue(3)?.ToString(),
+            null,
+            null,
+            null);
         }
     }
 
@@ -492,7 +495,10 @@ VALUES ($id, $n, $e, $p, 'CEO de mi vida', $now, $now, $now);
             Convert.ToInt64(r.GetValue(0)),
             r.GetValue(1)?.ToString() ?? "",
             r.GetValue(2)?.ToString() ?? "",
-            r.IsDBNull(3) ? null : r.GetValue(3)?.ToString());
+            r.IsDBNull(3) ? null : r.GetValue(3)?.ToString(),
+            null,
+            null,
+            null);
     }
 
     private static AuthUserRecord ReadUser(SqliteDataReader r)

@@ -1,4 +1,3 @@
-using Galnovex.Application.Abstractions.Persistence;
 using Galnovex.Domain.Finance;
 using Microsoft.Data.Sqlite;
 
@@ -7,7 +6,7 @@ namespace Galnovex.Infrastructure.Persistence;
 /// <summary>Mutaciones financieras transaccionales contra la base local.</summary>
 public sealed partial class SqliteFinancialMutationStore : IFinancialMutationStore
 {
-    public async Task RollbackCapitalDistributionForLiquidityAdjustmentAsync(
+    public static async Task RollbackCapitalDistributionForLiquidityAdjustmentAsync(
         SqliteConnection c,
         SqliteTransaction tx,
         long userId,

@@ -1,4 +1,3 @@
-using Galnovex.Application.Common.Interfaces;
 using Galnovex.Domain.Finance;
 using Microsoft.Data.Sqlite;
 

@@ -1,25 +1,18 @@
 using Galnovex.Domain.Finance;
-using Galnovex.Infrastructure.Data;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 
 namespace Galnovex.Infrastructure.Persistence;
 
-public sealed partial class SqliteFinancialMutationStore(
-    ISqliteConnectionFactory factory,
-    ILogger<SqliteFinancialMutationStore> logger) : IFinancialMutationStore
+public sealed partial class SqliteFinancialMutationStore : IFinancialMutationStore
 {
-    private readonly ISqliteConnectionFactory _factory = factory;
-    private readonly ILogger<SqliteFinancialMutationStore> _logger = logger;
-
-    public async Task<long> DistributeUtilityAsync(
+    public async Task<long> DistributeToFundsAsync(
         long userId,
         long utilityId,
-        decimal availableCapital,
         IReadOnlyList<FundAllocation> allocations,
-        string? notes,
-        SnapshotIdentity identity,
-        CancellationToken cancellationToken)
+        string notes,
+        decimal availableCapital,
+        CancellationToken cancellationToken = default)
     {
         EngineWriteGate.EnsureInside();
         // Allocations with no fund or a share below one cent are dropped, and percentages are

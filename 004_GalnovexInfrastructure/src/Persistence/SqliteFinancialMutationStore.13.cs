@@ -9,7 +9,7 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
     /// it inside tx if absent; both queries must share tx so a row inserted earlier in the same
     /// transaction is found.
     /// </summary>
-    public async Task<long> EnsureIncomeSourceForProjectPaymentAsync(SqliteConnection c, SqliteTransaction tx, long userId, string projectName, CancellationToken ct)
+    public async Task<long> EnsureProjectIncomeSourceAsync(SqliteConnection c, SqliteTransaction tx, long userId, string projectName, CancellationToken ct)
     {
         var label = $"Proyecto: {projectName}";
         // Label is capped at 120 characters, so two long project names sharing the first 120
@@ -50,7 +50,7 @@ SELECT last_insert_rowid();";
     /// Returns the newest adjustment row with no sourceable link for the user, creating an all-zero
     /// one if none exists.
     /// </summary>
-    public async Task<long> EnsureCapitalUtilityForAdjustmentAsync(SqliteConnection c, SqliteTransaction tx, long userId, CancellationToken ct)
+    public static async Task<long> EnsureLiquidityAdjustmentUtilityAsync(SqliteConnection c, SqliteTransaction tx, long userId, CancellationToken ct)
     {
         const string findAdjustSql = @"SELECT id FROM capital_utilities
 WHERE user_id = $u

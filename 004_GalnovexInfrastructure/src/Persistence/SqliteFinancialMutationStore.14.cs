@@ -1,5 +1,3 @@
-using Galnovex.Application.Ports;
-using Galnovex.Domain.Entities;
 using Galnovex.Domain.Finance;
 using Microsoft.Data.Sqlite;
 
@@ -15,7 +13,7 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
     /// (todas, o solo las pendientes o parcialmente distribuidas) dentro de la
     /// conexión y transacción dadas. Devuelve cuántas utilidades cambiaron.
     /// </summary>
-    internal static async Task<int> RecalculateUtilitySummariesAsync(SqliteConnection c, SqliteTransaction tx, long userId, bool onlyPendingStatuses = false, CancellationToken ct = default)
+    internal static async Task<int> ReconcileUtilitiesCoreAsync(SqliteConnection c, SqliteTransaction tx, long userId, bool onlyPendingStatuses = false, CancellationToken ct = default)
     {
         // Ids are collected first and the reader is closed before the per-row commands run on the
         // same connection and transaction.

@@ -1,4 +1,3 @@
-using Galnovex.Application.Interfaces;
 using Galnovex.Domain.Finance;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;

@@ -1,7 +1,4 @@
 using Galnovex.Domain.Finance;
-using Galnovex.Domain.Interfaces;
-using Galnovex.Infrastructure.Security;
-using Galnovex.Infrastructure.Services;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 
@@ -145,7 +142,7 @@ SELECT last_insert_rowid();
             // Only a paid expense moves money, so the vault withdrawal and the resync run in one
             // transaction that commits both or neither. A pending expense skips this block, and so
             // does the project delta above.
-            var tx = await c.BeginTransactionAsync(cancellationToken);
+            var tx = (SqliteTransaction)await c.BeginTransactionAsync(cancellationToken);
             try
             {
                 if (data.MoneyVaultId is > 0)
@@ -259,7 +256,7 @@ WHERE id = $id;
         // sync que crear/eliminar.
         if (status == "paid")
         {
-            var tx = await c.BeginTransactionAsync(cancellationToken);
+            var tx = (SqliteTransaction)await c.BeginTransactionAsync(cancellationToken);
             try
             {
                 await SyncFinancialStateCoreAsync(
@@ -278,7 +275,7 @@ WHERE id = $id;
         await using var c = _factory.OpenReadWrite();
         // Reading the status, unlinking children and deleting all happen in one transaction. The
         // sync then sees the row already gone, and a failure rolls everything back.
-        var tx = await c.BeginTransactionAsync(cancellationToken);
+        var tx = (SqliteTransaction)await c.BeginTransactionAsync(cancellationToken);
         try
         {
             long userId;

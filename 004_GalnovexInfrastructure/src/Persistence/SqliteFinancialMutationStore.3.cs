@@ -1,5 +1,4 @@
 using Galnovex.Domain.Finance;
-using Galnovex.Infrastructure.Local;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 
@@ -249,7 +248,7 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
                 movementId, debtId, applied.AmountApplied, applied.RemainingAfter, applied.ProgressPercent);
 
             return new DebtPaymentResult(
-                CapitalMovementId: movementId,
+                MovementId: movementId,
                 DebtId: debtId,
                 AmountApplied: applied.AmountApplied,
                 RemainingBalance: applied.RemainingAfter,

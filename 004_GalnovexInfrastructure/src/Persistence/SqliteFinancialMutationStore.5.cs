@@ -1,7 +1,4 @@
-using Galnovex.Application.Finance.Contracts;
 using Galnovex.Domain.Finance;
-using Galnovex.Domain.Finance.Analysis;
-using Galnovex.Domain.Finance.Season6;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 using System.Text.Json;
@@ -336,7 +333,7 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
         await using var conn = _factory.OpenReadWrite();
         await using var tx = (SqliteTransaction)await conn.BeginTransactionAsync(cancellationToken);
 
-        await EnsureAssetCatalogValidAsync(conn, data, excludeAssetId: null, cancellationToken);
+        await EnsureAssetCatalogValidAsync(conn, data, editingFundId: null, cancellationToken);
         var legacyType = await ResolveAssetLegacyTypeAsync(conn, data.AssetTypeId, data.Type, cancellationToken);
         // The stored type column is replaced by the type resolved from the catalog entry, whatever
         // the caller put in Type.

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Galnovex.Application.Contracts.Handoff;
 using Galnovex.Domain.Finance;
 using Microsoft.Data.Sqlite;
 

@@ -1,5 +1,4 @@
 using Galnovex.Application.Abstractions;
-using Galnovex.Application.Persistence;
 using Galnovex.Domain.Finance;
 using Microsoft.Data.Sqlite;
 using System.Globalization;

@@ -1,5 +1,6 @@
 using Galnovex.Application.Localization;
-using Galnovex.Application.Persistence;
+using UiStrings = Galnovex.Application.Localization.UiStrings;
+using Galnovex.Application.Projects;
 using Galnovex.Application.ReadModels;
 using Galnovex.Domain;
 using Microsoft.Data.Sqlite;

@@ -1,15 +1,9 @@
 using System.Runtime.ExceptionServices;
 using System.Text.Json;
 using Galnovex.Application.Abstractions;
-using Galnovex.Application.Auth;
-using Galnovex.Application.Catalogs;
-using Galnovex.Application.Diagnostics;
-using Galnovex.Application.Dtos;
 using Galnovex.Application.Finance;
 using Galnovex.Application.ReadModels;
 using Galnovex.Application.Localization;
-using Galnovex.Application.Query;
-using Galnovex.Domain.Catalogs;
 using Galnovex.Domain.Finance;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
@@ -112,7 +106,7 @@ WHERE d.id = $id;
             {
                 Number = slot.Number,
                 DueDate = slot.DueDate,
-                SuggestedAmount = slot.Amount,
+                SuggestedAmount = slot.ExpectedAmount,
                 StatusKey = slot.Status == "paid" ? "inst_paid" : "inst_pending",
             }).ToList();
 

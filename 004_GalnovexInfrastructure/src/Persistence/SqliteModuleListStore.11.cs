@@ -7,7 +7,7 @@ namespace Galnovex.Infrastructure.Persistence;
 
 public sealed partial class SqliteModuleListStore : IModuleListStore
 {
-    public async Task<ModuleListReadModel> ForGoalsAsync(SqliteConnection c, CancellationToken ct)
+    public async Task<ModuleListReadModel> LoadGoalsAsync(SqliteConnection c, CancellationToken ct)
     {
         var uid = await SqliteCurrentUser.ResolveAsync(c, ct).ConfigureAwait(false);
         var goalRows = new List<GoalCardRow>();

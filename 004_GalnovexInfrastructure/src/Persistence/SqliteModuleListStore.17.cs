@@ -1,22 +1,8 @@
 using System.Data;
 using System.Data.Common;
 using Galnovex.Application.Abstractions;
-using Galnovex.Application.Drafts;
-using Galnovex.Application.Ports;
+using Galnovex.Application.Projects;
 using Galnovex.Application.ReadModels;
-using Galnovex.Domain.CollectionModels;
-using Galnovex.Domain.CollectionReceipts;
-using Galnovex.Domain.CreditNotes;
-using Galnovex.Domain.Customers;
-using Galnovex.Domain.ExpenseConcepts;
-using Galnovex.Domain.Expenses;
-using Galnovex.Domain.Incomes;
-using Galnovex.Domain.InventoryItems;
-using Galnovex.Domain.Payments;
-using Galnovex.Domain.Projects;
-using Galnovex.Domain.Quotes;
-using Galnovex.Domain.Suppliers;
-using Galnovex.Domain.Users;
 using Microsoft.Data.Sqlite;
 
 namespace Galnovex.Infrastructure.Persistence;
@@ -28,7 +14,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
     /// Every secondary section is read in its own try block, so a missing table yields an empty
     /// list instead of an error.
     /// </summary>
-    private static async Task<ProjectWorkspaceReadModel?> ReadProjectWorkspaceAsync(SqliteConnection c, long projectId, CancellationToken ct)
+    private static async Task<ProjectWorkspaceReadModel?> LoadProjectWorkspaceCoreAsync(SqliteConnection c, long projectId, CancellationToken ct)
     {
         string name = "", client = "", responsible = "", statusKey = "in_progress", priorityKey = "medium",
             currency = "COP", notes = "";

@@ -104,7 +104,7 @@ ORDER BY COALESCE(current_value,0) DESC LIMIT 200;
         }
     }
 
-    public async Task<IReadOnlyList<CapitalFundTemplateRow>> ListCapitalFundTemplatesAsync(
+    public async Task<IReadOnlyList<CapitalFundTemplateRow>> QueryCapitalFundTemplatesAsync(
         SqliteConnection c,
         long userId,
         CancellationToken ct)

@@ -108,95 +108,6 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
         }
     }
 
-    /// <summary>Lee monto y fecha de una deuda (SQLite); evita cargar la lista completa de deudas.</summary>
-    public async Task<DebtPaymentFormReadModel?> LoadDebtPaymentFormAsync(long debtId, CancellationToken cancellationToken = default)
-    {
-        if (!_paths.DatabaseExists)
-            return null;
-        try
-        {
-            await using var connection = _factory.OpenReadOnly();
-            var userId = await SqliteCurrentUser.ResolveReadOnlyAsync(connection, cancellationToken);
-            await using var cmdCols = connection.CreateCommand();
-            cmdCols.CommandText = "PRAGMA table_info(debts);";
-            var columns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            await using (var readerCols = await cmdCols.ExecuteReaderAsync(cancellationToken))
-            {
-                while (await readerCols.ReadAsync(cancellationToken))
-                    columns.Add(readerCols.GetString(1));
-            }
-            // The user filter is built from the columns actually present in debts, so databases
-            // without a user column still load. Its SQL and parameters must be bound together.
-            var userFilter = DebtRecordScope.BuildUserFilterClause(columns, [DebtRecordScope.ParamUserId], "d");
-            var baseCurrency = await ReadBaseCurrencyAsync(connection, userId, cancellationToken);
-
-            await using var cmd = connection.CreateCommand();
-            cmd.CommandText = $"""
-SELECT d.id, d.name, COALESCE(d.total_amount, d.monthly_payment_amount, d.minimum_payment_amount, d.remaining_balance),
-       d.due_date, d.start_date, d.interest_rate, d.removed_at,
-       COALESCE(d.remaining_balance, d.total_amount, 0)
-FROM debts d
-WHERE d.id = $id AND {userFilter.Sql}
-LIMIT 1;
-""";
-            cmd.Parameters.AddWithValue("$id", debtId);
-            foreach (var (key, value) in userFilter.Parameters)
-                cmd.Parameters.AddWithValue(key, value);
-            await using var reader = await cmd.ExecuteReaderAsync(cancellationToken);
-            if (!await reader.ReadAsync(cancellationToken))
-                return null;
-
-            // Column 6 is removed_at; a debt marked removed is treated the same as one not found.
-            if (SqliteRecordVisibility.IsRemovedReader(reader, 6))
-                return null;
-
-            var total = Convert.ToDecimal(reader.GetValue(2));
-            var balance = Convert.ToDecimal(reader.GetValue(7));
-            // A negative stored balance is clamped to zero, so the form never shows a debt as
-            // over-repaid.
-            if (balance < 0)
-                balance = 0;
-            var resume = QueryDebtPaymentResume(connection, debtId, total, balance, baseCurrency);
-            var effectiveBalance = resume.CurrentBalance;
-            // While a balance remains, the suggested amount is that balance. Once it reaches zero,
-            // the amount falls back to the debt's total, so the form never suggests a zero
-            // payment.
-            var effectiveAmount = effectiveBalance > 0 ? effectiveBalance : total;
-            DebtDisplayPlanner.TryParseDueDateToken(
-                reader.IsDBNull(3) ? null : reader.GetValue(3)?.ToString(),
-                out var parsedDueDate);
-
-            var history = await QueryDebtPaymentHistoryAsync(connection, debtId, baseCurrency, cancellationToken);
-            // A zero or negative effective balance always reports "paid", whatever status the
-            // payment resume computed.
-            var status = effectiveBalance <= 0 ? "paid" : resume.Status;
-
-            return new DebtPaymentFormReadModel(
-                Id: debtId,
-                Name: reader.GetValue(1)?.ToString() ?? "Deuda",
-                Amount: decimal.Round(effectiveAmount, 2),
-                DueDate: parsedDueDate ?? DateOnly.FromDateTime(DateTime.Today),
-                StartDate: TryParseDate(reader.IsDBNull(4) ? null : reader.GetValue(4)?.ToString()) ?? default,
-                InterestRatePercent: reader.IsDBNull(5) ? 0 : Convert.ToDecimal(reader.GetValue(5)),
-                PaidAmount: resume.TotalPaid,
-                PendingAmount: resume.PendingAmount,
-                RemainingBalance: effectiveBalance,
-                TotalPaymentsCount: resume.TotalPaymentsCount,
-                LastPaymentAmount: resume.LastPaymentAmount,
-                LastPaymentDate: resume.LastPaymentDate,
-                Status: status,
-                LastPayment: resume.LastPayment ?? "—",
-                PaymentProgressPercent: resume.ProgressPercent,
-                PaymentHistory: history,
-                IsOverdue: parsedDueDate.HasValue && parsedDueDate.Value < DateOnly.FromDateTime(DateTime.Today) && effectiveBalance > 0);
-        }
-        catch
-        {
-            // Any failure returns null, the same result as a missing database or an unknown debt.
-            return null;
-        }
-    }
-
     private static async Task<IReadOnlyList<DebtPaymentHistoryItemVm>> QueryDebtPaymentHistoryAsync(
         SqliteConnection c,
         long debtId,
@@ -274,7 +185,7 @@ LIMIT 50;
     }
 
     private static string FormatMoney(decimal amount, string currency) =>
-        GalnovexMoneyFormatter.Format(amount, currency, plainWhenZero: false);
+        GalnovexMoneyFormatter.Format(amount, currency, compact: false);
 
     private static ModuleListReadModel EmptyShell(string id) => new()
     {
@@ -322,7 +233,7 @@ LIMIT 80;
                 Id = Convert.ToInt64(r.GetValue(0)),
                 Title = r.GetValue(1)?.ToString() ?? "Ingreso",
                 MetaLine = string.Join(" · ", new[] { category, date.ToString("d MMM yyyy", Money) }.Where(s => !string.IsNullOrWhiteSpace(s))),
-                AmountLabel = GalnovexMoneyFormatter.Format(amount, DisplayCurrency.Value, plainWhenZero: false),
+                AmountLabel = GalnovexMoneyFormatter.Format(amount, DisplayCurrency.Value, compact: false),
                 DetailBody = r.GetValue(5)?.ToString(),
                 IsPositive = true
             });
@@ -330,7 +241,7 @@ LIMIT 80;
         return new ModuleListReadModel
         {
             Title = "Ingresos",
-            Subtitle = $"Total {GalnovexMoneyFormatter.Format(total, DisplayCurrency.Value, plainWhenZero: false)}",
+            Subtitle = $"Total {GalnovexMoneyFormatter.Format(total, DisplayCurrency.Value, compact: false)}",
             Rows = rows,
             Actions = [new ModuleAction { Id = "new", Label = "Nuevo", IsPrimary = true }],
             FinancialHotReloadKind = "incomes",

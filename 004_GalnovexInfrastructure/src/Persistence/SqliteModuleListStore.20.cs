@@ -8,7 +8,7 @@ namespace Galnovex.Infrastructure.Persistence;
 
 public sealed partial class SqliteModuleListStore : IModuleListStore
 {
-    private static async Task<IReadOnlyList<CapitalUtilityRow>> LoadCapitalUtilityRowsAsync(SqliteConnection c, decimal availableCapital, CancellationToken ct)
+    private static async Task<IReadOnlyList<CapitalUtilityRow>> QueryCapitalUtilitiesAsync(SqliteConnection c, decimal availableCapital, CancellationToken ct)
     {
         try
         {

@@ -11,7 +11,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
     /// Reads rows in the fixed column order id, concept, category, frequency, due date, amount,
     /// currency, status, project, recurring flag; the query must select them in that order.
     /// </summary>
-    private static async Task<IReadOnlyList<ExpenseDetailRow>> ReadExpenseDetailRowsAsync(SqliteCommand cmd, CancellationToken ct)
+    private static async Task<IReadOnlyList<ExpenseDetailRow>> ReadExpenseDetailRowsFromCommandAsync(SqliteCommand cmd, CancellationToken ct)
     {
         List<ExpenseDetailRow> list = [];
         var es = System.Globalization.CultureInfo.GetCultureInfo("es-CO");
@@ -59,7 +59,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
         return list;
     }
 
-    private async Task<decimal> ScalarSumAsync(SqliteConnection c, string sql, long? userId, CancellationToken ct)
+    private static async Task<decimal> ScalarAsync(SqliteConnection c, string sql, CancellationToken ct, long? userId = null)
     {
         try
         {

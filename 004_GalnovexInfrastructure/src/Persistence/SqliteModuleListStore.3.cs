@@ -1,7 +1,5 @@
 using Galnovex.Application.Abstractions;
 using Microsoft.Data.Sqlite;
-using Galnovex.Application.Assets;
-using Galnovex.Application.Capital;
 using Galnovex.Application.ReadModels;
 using Galnovex.Domain.Finance;
 using System.Text.Json;

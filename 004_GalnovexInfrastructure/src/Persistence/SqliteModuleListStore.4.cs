@@ -5,9 +5,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Galnovex.Application.Abstractions;
+using Galnovex.Application.Projects;
 using Galnovex.Application.ReadModels;
-using Galnovex.Domain.Enums;
-using Galnovex.Infrastructure.Data;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 

@@ -25,7 +25,14 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
         string? Learned,
         string? Mistake,
         string? FinancialDecision,
-        string? ImproveTomorrow);
+        string? ImproveTomorrow)
+    {
+        /// <summary>Empty row for the object-initializer reader in the main part.</summary>
+        public RawJournalEntry() : this(0, null, null, null, null, null, null, null, null, null, null) { }
+        public long? CategoryId { get; init; }
+        public string? TagsJson { get; init; }
+        public string? CreatedAtRaw { get; init; }
+    }
 
     /// <summary>Agregados de tarjeta de fondo computados en SQL.</summary>
     private sealed class FundCardMetricsAgg

@@ -1,10 +1,7 @@
 using System.Linq;
 using Galnovex.Application.Abstractions;
 using Galnovex.Application.ReadModels;
-using Galnovex.Application.Services;
 using Galnovex.Domain.Finance;
-using Galnovex.Domain.Modules;
-using Galnovex.Domain.Persistence.Entities;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 
@@ -12,7 +9,7 @@ namespace Galnovex.Infrastructure.Persistence;
 
 public sealed partial class SqliteModuleListStore : IModuleListStore
 {
-    private async Task<ModuleListReadModel> LoadCapitalUtilitiesAsync(
+    private async Task<ModuleListReadModel> LoadCapitalAsync(
         SqliteConnection c,
         long userId,
         CancellationToken ct)
@@ -144,9 +141,9 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
         // The template check is inserted at index 0 so it always leads the list. Only one of the
         // three branches can run, so at most one such message exists. "Complete" with no active
         // templates adds nothing, because an empty template has no advice to give.
-        if (templateEval.Status == DistributionTotalStatus.Error)
+        if (templateEval.Status == DistributionTotalStatus.Over)
             insights.Insert(0, $"La plantilla de fondos suma {DistributionPercentageRules.FormatPercentPlain(templateEval.Total)}% — corrige antes de registrar ingresos.");
-        else if (templateEval.Status == DistributionTotalStatus.Incomplete)
+        else if (templateEval.Status == DistributionTotalStatus.Partial)
             insights.Insert(0, $"Distribución {DistributionPercentageRules.FormatPercentPlain(templateEval.Total)}% — faltan {DistributionPercentageRules.FormatPercentPlain(templateEval.Remaining)}% por asignar.");
         else if (templateEval.Status == DistributionTotalStatus.Complete && fundTemplates.Any(f => f.IsActive))
             insights.Insert(0, "Distribución 100% — plantilla correcta.");
@@ -215,8 +212,8 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             SuggestedTotalLabel = templateEval.Status switch
             {
                 DistributionTotalStatus.Complete => "100% · Distribución correcta",
-                DistributionTotalStatus.Error => $"{DistributionPercentageRules.FormatPercentPlain(templateEval.Total)}% · Error",
-                DistributionTotalStatus.Incomplete => $"{DistributionPercentageRules.FormatPercentPlain(templateEval.Total)}% · Faltan {DistributionPercentageRules.FormatPercentPlain(templateEval.Remaining)}%",
+                DistributionTotalStatus.Over => $"{DistributionPercentageRules.FormatPercentPlain(templateEval.Total)}% · Error",
+                DistributionTotalStatus.Partial => $"{DistributionPercentageRules.FormatPercentPlain(templateEval.Total)}% · Faltan {DistributionPercentageRules.FormatPercentPlain(templateEval.Remaining)}%",
                 _ => "0% · Sin plantilla",
             },
             TemplateDistributionTotal = templateTotal,

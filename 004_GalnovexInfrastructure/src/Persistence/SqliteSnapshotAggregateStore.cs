@@ -134,23 +134,23 @@ public sealed class SqliteSnapshotAggregateStore : ISnapshotAggregateStore
                 WHERE user_id = $u AND lower(COALESCE(status, 'active')) = 'active';
                 """, userId, cancellationToken);
 
-            // The snapshot id is left empty here; Position is assets minus debts, so 1000 in
+            // The user id is left empty here; NetWorth is assets minus debts, so 1000 in
             // assets and 400 in debts give 600.
             return new SnapshotAggregates(
-                SnapshotId: Guid.Empty,
+                UserId: Guid.Empty,
                 TotalIncome: totalIncome,
-                TotalPaidExpenses: paidExpenses,
-                TotalAssigned: assigned,
-                TotalReservedInVaults: reserved,
-                TotalCommitted: committed,
-                TotalLiquid: liquid,
-                RawPendingInCapacity: rawPending,
-                Position: totalAssets - totalDebts,
+                PaidExpenses: paidExpenses,
+                AssignedCapital: assigned,
+                ReservedInVaults: reserved,
+                CommittedObligations: committed,
+                LiquidAccountsSum: liquid,
+                RawPendingUtility: rawPending,
+                NetWorth: totalAssets - totalDebts,
                 TotalAssets: totalAssets,
                 TotalDebts: totalDebts,
                 ActiveFunds: activeFunds,
                 ActiveVaults: activeVaults,
-                VaultTargetTotal: vaultTarget);
+                VaultTarget: vaultTarget);
         }
         catch (Exception ex)
         {

@@ -264,16 +264,16 @@ WHERE v.user_id = $u;
                 var fundReserved = await ComputeVaultReservedAsync(c, vaultId, ct).ConfigureAwait(false);
                 perVault.Add(
                     VaultReservedBalanceRules.ResolveVaultReserved(
-                        ledgerReserved: ledger,
-                        fundReserved: fundReserved,
+                        ledger: ledger,
+                        projected: fundReserved,
                         hasFundAllocations: true));
             }
             else
             {
                 perVault.Add(
                     VaultReservedBalanceRules.ResolveVaultReserved(
-                        ledgerReserved: ledger,
-                        fundReserved: 0m,
+                        ledger: ledger,
+                        projected: 0m,
                         hasFundAllocations: false));
             }
         }

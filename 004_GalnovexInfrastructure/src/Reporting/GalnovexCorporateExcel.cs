@@ -163,7 +163,7 @@ internal static class GalnovexCorporateExcel
     /// <summary>
     /// Builds a user-friendly formatted cell based on the provided style index and data value.
     /// </summary>
-    public static Cell Cell(string value, uint style, CellKind kind = CellKind.Text)
+    public static Cell Cell(string value, uint style = StyleNormal, CellKind kind = CellKind.Text)
     {
         // Only whole numbers in the invariant culture become numeric cells. Decimals, thousands
         // separators or any other text fall through to an inline string.
@@ -219,7 +219,7 @@ internal static class GalnovexCorporateExcel
         };
     }
 
-    public static void AppendRow(SheetData sheetData, uint rowIndex, Cell[] cells)
+    public static void AppendRow(SheetData sheetData, uint rowIndex, params Cell[] cells)
     {
         var row = new Row { RowIndex = rowIndex };
         for (var i = 0; i < cells.Length; i++)

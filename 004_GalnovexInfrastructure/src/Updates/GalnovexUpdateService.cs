@@ -33,7 +33,7 @@ public sealed class GalnovexUpdateService : IUpdateService
 
     public bool IsEnabled => true;
 
-    public string FeedBaseUrl => UpdateConfig.ResolveBaseUrl().TrimEnd('/');
+    public string FeedBaseUrl => UpdateConfig.TryResolveBaseUrl(out var url) ? url.TrimEnd('/') : "";
 
     public AppUpdateCheckResult? LastResult { get; private set; }
 

@@ -19,9 +19,10 @@ public sealed class UpdateApiClient : IUpdateApiClient
         _http = http;
         _logger = logger;
         // An injected client that already has a base address keeps it; otherwise configuration
-        // must supply one or construction throws.
-        if (_http.BaseAddress is null)
-            _http.BaseAddress = new Uri(UpdateConfig.ResolveBaseUrl());
+        // supplies one. With none configured, GetLatestAsync throws and the check reports that it
+        // could not run.
+        if (_http.BaseAddress is null && UpdateConfig.TryResolveBaseUrl(out var baseUrl))
+            _http.BaseAddress = new Uri(baseUrl);
         _http.Timeout = TimeSpan.FromSeconds(20);
     }
 
