@@ -3,16 +3,14 @@ using Galnovex.Infrastructure.DependencyInjection;
 using Galnovex.Sync;
 using Galnovex.Mobile.Infrastructure;
 using Galnovex.Mobile.Navigation;
+#if ANDROID
 using Galnovex.Mobile.Platforms.Android.Play;
 using Galnovex.Mobile.Platforms.Android.Voice;
+#endif
 using Galnovex.Mobile.Services;
 using Galnovex.Mobile.Shared.Abstractions;
 using Galnovex.Mobile.Shared.ViewModels;
 using Galnovex.Mobile.Shared.Voice;
-using Galnovex.Mobile.Infrastructure.Initialization;
-using Galnovex.Mobile.Infrastructure.Media;
-using Galnovex.Mobile.Shared.Sync;
-using Galnovex.Mobile.Infrastructure.Workbench;
 using Galnovex.Mobile.Views;
 using CommunityToolkit.Maui;
 using Microsoft.Extensions.DependencyInjection;
@@ -50,8 +48,8 @@ public static class MauiProgram
     /// </summary>
     public static MauiApp CreateMauiApp()
     {
-        var b = MauiApp.CreateBuilder(useSplashScreen: true);
-        Microsoft.Maui.Controls.Hosting.AppHostBuilderExtensions.UseMauiApp<App>(b);
+        var b = MauiApp.CreateBuilder();
+        b.UseMauiApp<App>();
         AppBuilderExtensions.UseMauiCommunityToolkit(b);
 
         CameraViewExtensions.UseBarcodeReader(b);
@@ -97,7 +95,12 @@ public static class MauiProgram
             });
         });
 
+#if ANDROID
         b.Services.AddSingleton<IPlayStoreBillingService, AndroidPlayStoreBillingService>();
+#else
+        // Off Android there is no Play billing: the null service answers unpaid.
+        b.Services.AddSingleton<IPlayStoreBillingService, NullPlayStoreBillingService>();
+#endif
         b.Services.AddSingleton<ICloudOAuthBrowserBridge, MobileAndroidLoopbackOAuthBrowserBridge>();
         b.Services.AddSingleton<Galnovex.Application.Abstractions.ICloudSyncRecoveryKeyPrompt, MobileCloudSyncRecoveryKeyPrompt>();
         b.Services.AddSingleton<Galnovex.Application.Abstractions.ILinkedDeviceCloudBootstrap, MobileLinkedDeviceCloudBootstrap>();
@@ -271,7 +274,11 @@ public static class MobileServiceCollectionExtensions
         services.AddSingleton<IHabitReminderScheduler, Galnovex.Mobile.Infrastructure.HabitReminders.HabitReminderScheduler>();
         services.AddSingleton<Shared.Abstractions.IDueReminderScheduler, Galnovex.Mobile.Infrastructure.Reminders.DueReminderScheduler>();
         services.AddSingleton<IMobileReminderCoordinator, Galnovex.Mobile.Infrastructure.Reminders.MobileReminderCoordinator>();
+#if ANDROID
         services.AddSingleton<IVoiceSpeechCapture, AndroidVoiceSpeechCapture>();
+#else
+        services.AddSingleton<IVoiceSpeechCapture, Galnovex.Mobile.Infrastructure.Voice.MobileVoiceSpeechCapture>();
+#endif
         services.AddTransient<VoiceQuickEntrySaver>();
 
         services.AddTransient<MobileHomeViewModel>();
@@ -305,6 +312,7 @@ public static class MobileServiceCollectionExtensions
         services.AddTransient<MobileBackupsViewModel>();
         services.AddTransient<MobileMirrorMapViewModel>();
         services.AddTransient<MobileSetupCatalogFormViewModel>();
+        services.AddTransient<MobileDiagnosisViewModel>();
         // Registered as singletons, so these two view models keep their state across navigations,
         // unlike the transient ones.
         services.AddSingleton<MobileMoreViewModel>();

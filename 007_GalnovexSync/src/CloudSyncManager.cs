@@ -189,26 +189,22 @@ public sealed class CloudSyncManager : ICloudSyncService
         var secret = await _keys.RequireForSyncAsync(userId, ct).ConfigureAwait(false);
         await _store.UpdateSettingsAsync(userId, new CloudSyncSettingsUpdate { Status = "syncing" }, ct).ConfigureAwait(false);
         var archive = await _backups.CreateLocalBackupAsync(userId, "automatic",
-            GalnovexLocale.T("sync.upload.notes", "Copia para la nube"), ct).ConfigureAwait(false);
+            GalnovexLocale.T("sync.upload.notes", "Copia para la nube"), ct).ConfigureAwait(false)
+            ?? throw new InvalidOperationException(GalnovexLocale.T("sync.upload.no_backup", "No se pudo crear la copia local para la nube."));
         var work = WorkDirectory();
         try
         {
             var encrypted = Path.Combine(work, RemoteName);
-            var result = await Task.Run(() => _crypto.EncryptFile(archive!.Path, encrypted, secret), ct).ConfigureAwait(false);
+            var result = await Task.Run(() => _crypto.EncryptFile(archive.Path, encrypted, secret), ct).ConfigureAwait(false);
             foreach (var t in targets)
             {
                 var up = await t.Provider.UploadAsync(t.State, encrypted, RemoteName, ct).ConfigureAwait(false);
                 await _store.UpsertVersionAsync(new CloudVersionUpsert
                 {
-                    ConnectionId = t.Record.Id, BackupArchiveId = archive!.Id, VersionUuid = Guid.NewGuid().ToString(),
+                    ConnectionId = t.Record.Id, BackupArchiveId = archive.Id, VersionUuid = Guid.NewGuid().ToString(),
                     Filename = RemoteName, RemoteId = up.RemoteId, SizeBytes = up.Size,
                     SourceChecksumSha256 = result.Header.SourceSha256, EncryptedChecksumSha256 = up.ChecksumSha256
                 }, ct).ConfigureAwait(false);
-                foreach (var old in await _store.ListObsoleteVersionsAsync(t.Record.Id, settings.RetentionCount, ct).ConfigureAwait(false))
-                {
-                    if (old.RemoteId != up.RemoteId) await t.Provider.DeleteAsync(t.State, old.RemoteId, ct).ConfigureAwait(false);
-                    await _store.DeleteVersionAsync(old.Id, ct).ConfigureAwait(false);
-                }
                 var quota = await t.Provider.QuotaAsync(t.State, ct).ConfigureAwait(false);
                 await _store.SetConnectionSyncedAsync(t.Record.Id, quota.UsedBytes, quota.TotalBytes, ct).ConfigureAwait(false);
             }

@@ -9,6 +9,5 @@ public interface ICloudStorageProvider
     Task<CloudUploadResult> UploadAsync(CloudConnectionState connection, string localPath, string remoteName, CancellationToken ct = default);
     Task DownloadAsync(CloudConnectionState connection, string remoteId, string localPath, CancellationToken ct = default);
     Task<IReadOnlyList<CloudRemoteVersion>> ListVersionsAsync(CloudConnectionState connection, CancellationToken ct = default);
-    Task DeleteAsync(CloudConnectionState connection, string remoteId, CancellationToken ct = default);
     Task<CloudQuota> QuotaAsync(CloudConnectionState connection, CancellationToken ct = default);
 }

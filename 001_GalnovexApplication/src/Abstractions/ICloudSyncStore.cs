@@ -14,8 +14,6 @@ public interface ICloudSyncStore
     Task<CloudCredentials?> LoadCredentialsAsync(int connectionId, string provider, long userId, CancellationToken ct = default);
     Task DeleteCredentialsAsync(int connectionId, string provider, long userId, CancellationToken ct = default);
     Task UpsertVersionAsync(CloudVersionUpsert data, CancellationToken ct = default);
-    Task<IReadOnlyList<CloudVersionRecord>> ListObsoleteVersionsAsync(int connectionId, int keep, CancellationToken ct = default);
-    Task DeleteVersionAsync(int versionId, CancellationToken ct = default);
     Task MarkPendingEventsSyncedAsync(long userId, CancellationToken ct = default);
     Task SaveCredentialsAsync(int connectionId, string provider, long userId, CloudCredentials credentials, CancellationToken ct = default);
     Task<bool> HasCredentialSidecarAsync(int connectionId, string provider, long userId, CancellationToken ct = default);

@@ -39,6 +39,9 @@ public sealed class OpenXmlXlsxTableReader : IXlsxTableReader
 
     private static string GetCellText(Cell cell, SharedStringTable? shared)
     {
+        // Inline-string cells (what the app's own writers produce) keep their text in <is>, not <v>.
+        if (cell.DataType?.Value == CellValues.InlineString)
+            return cell.InlineString?.InnerText ?? "";
         var raw = cell.CellValue?.InnerText ?? "";
         // Shared-string cells store an index into the table; a value that does not parse or is out
         // of range falls back to the raw text.

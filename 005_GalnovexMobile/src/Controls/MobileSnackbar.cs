@@ -16,16 +16,9 @@ public sealed class MobileSnackbar
         string actionText = "OK",
         TimeSpan? duration = null)
     {
-        if (page.BindingContext is not NotificationToastViewModel viewModel)
-        {
-            // The task is not awaited, so Show returns before the fallback snackbar appears.
-            _ = ShowFallbackAsync(page, message, actionText);
-            return;
-        }
-
-        // Durations of three seconds or less, including zero, show as Success; a null or longer
-        // duration shows as Info. The action text is not passed on this path.
-        _ = viewModel.ShowAsync(message, null, duration is { } value && value.TotalSeconds <= 3 ? NotificationToastKind.Success : NotificationToastKind.Info);
+        // The toast view-model path (NotificationToastViewModel) had no definition anywhere; the toolkit
+        // snackbar is the only path. The task is not awaited, so Show returns before it appears.
+        _ = ShowFallbackAsync(page, message, actionText);
     }
 
     private static async Task ShowFallbackAsync(Page page, string message, string actionText)

@@ -174,6 +174,6 @@ public static class MobileHeaderMenus
         }
 
         var mobileSession = MauiProgram.Services.GetRequiredService<MobileSessionHost>();
-        await mobileSession.ShowAuthAsync(AuthLaunchDecision.SignedOut).ConfigureAwait(true);
+        await mobileSession.ShowAuthAsync().ConfigureAwait(true);
     }
 }

@@ -111,10 +111,10 @@ public static class MobileNavigator
 
         // Anything not handled by the tab checks above and not marked Available with a mobile
         // route ends here. An unknown route gets the title "Sección" and Phase 1.
-        if (module is null || module.Availability != MobileNavigationAvailability.Available || mobileRoute is null)
+        if (module is null || module.Availability != MobileModuleRegistry.Availability.Available || mobileRoute is null)
         {
             var title = module?.Title ?? "Sección";
-            var phase = module?.Phase ?? MobileModuleRegistry.Phase.Fase1;
+            var phase = module?.Phase ?? MobileModuleRegistry.Phase.Infrastructure;
             await Shell.Current.DisplayAlert(
                 "Próximamente",
                 $"{title} estará disponible en la Fase {(int)phase} de la versión móvil.",

@@ -360,11 +360,11 @@ SELECT
             // app writes nothing.
             if (settings.DirtyAt is not null)
                 await _services.GetRequiredService<IBackupsStore>()
-                    .CreateLocalBackupAsync(userId, kind: "automatic", label: "Copia al pausar la aplicación", ct)
+                    .CreateLocalBackupAsync(userId, type: "automatic", notes: "Copia al pausar la aplicación", ct: ct)
                     .ConfigureAwait(false);
             // Any mode other than "local" also pushes to the cloud, and only if dirty data is due.
             if (settings.Mode != "local")
-                await _services.GetRequiredService<ICloudSyncService>().SyncIfDueAsync(requireDirty: true, ct)
+                await _services.GetRequiredService<ICloudSyncService>().SyncIfDueAsync(forceUpload: false, ct)
                     .ConfigureAwait(false);
         }
         catch

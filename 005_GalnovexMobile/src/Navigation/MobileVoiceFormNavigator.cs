@@ -13,7 +13,7 @@ public static class MobileVoiceFormNavigator
         {
             VoiceFinancialIntentKind.Expense => "mobile-expense-form",
             VoiceFinancialIntentKind.Income => "mobile-income-form",
-            VoiceFinancialIntentKind.Debt or VoiceFinancialIntentKind.DebtPayment => "mobile-debt-form",
+            VoiceFinancialIntentKind.DebtNew or VoiceFinancialIntentKind.DebtPayment => "mobile-debt-form",
             _ => null,
         };
 

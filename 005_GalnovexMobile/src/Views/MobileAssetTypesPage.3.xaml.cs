@@ -1,4 +1,3 @@
-using Galnovex.Application.Queries.Assets;
 using Galnovex.Mobile.Controls;
 using Microsoft.Maui.Controls.Shapes;
 

@@ -56,13 +56,13 @@ namespace Galnovex.Mobile.Views
                 // dictionary, so a page-level key overrides an app-level key of the same name. The
                 // fallback uses an indexer rather than TryGetValue. A key missing from both
                 // dictionaries therefore throws while the template is being built, not later at
-                // render time. The null-forgiving operator on Application.Current assumes the
+                // render time. The null-forgiving operator on Microsoft.Maui.Controls.Application.Current assumes the
                 // template is only loaded once the application object exists. Every Resource call
                 // in this method runs while the template is being constructed, not per item. A
                 // change to the dictionaries after that does not reach cards that were already
                 // built this way.
                 object Resource(string key) =>
-                    root.Resources.TryGetValue(key, out object value) ? value : Application.Current!.Resources[key];
+                    root.Resources.TryGetValue(key, out object value) ? value : Microsoft.Maui.Controls.Application.Current!.Resources[key];
                 // The direct cast means a resource registered under "HexToColor" or
                 // "HexToSoftColor" that is not an IValueConverter fails with an
                 // InvalidCastException when the template loads. The cast does not yield null.

@@ -19,6 +19,7 @@ public partial class MobileAssetTypesPage : ContentPage
         MobilePresentationCoordinator presentation)
     {
         InitializeComponent();
+        UseCodeTemplates();
         MauiUiLocalizer.Bind(this, ApplyLocalizedStrings);
 
         _viewModel = viewModel;

@@ -1,5 +1,5 @@
-using Galnovex.Mobile.ViewModels;
-using Galnovex.Mobile.Services;
+using Galnovex.Mobile.Navigation;
+using Galnovex.Mobile.Shared.ViewModels;
 using System;
 
 namespace Galnovex.Mobile.Views;
@@ -26,15 +26,25 @@ public partial class MobileAssignCapitalPage : ContentPage
             if (_handled)
                 return;
 
-            // The id arrives URL-escaped; a missing or non-Guid value leaves the view model
+            // The id arrives URL-escaped; a missing or non-numeric value leaves the view model
             // without context.
             var decoded = Uri.UnescapeDataString(value ?? string.Empty);
-            if (!Guid.TryParse(decoded, out var id))
+            if (!long.TryParse(decoded, out var id))
                 return;
 
             _handled = true;
             _viewModel.SetContextCommand.Execute(id);
         }
+    }
+
+    /// <summary>Without a utility id in the route, the first pending utility is loaded.</summary>
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        if (_handled)
+            return;
+        _handled = true;
+        _ = _viewModel.LoadCommand.ExecuteAsync(null);
     }
 
     private async void OnConfirmClicked(object? sender, EventArgs e)
@@ -43,7 +53,7 @@ public partial class MobileAssignCapitalPage : ContentPage
         // Any result other than Saved keeps the user on the preview step.
         if (result == CapitalAssignmentConfirmResult.Saved)
         {
-            await Shell.Current.GoToAsync("//dashboard");
+            await MobileNavigator.SwitchToTabAsync(3);
         }
     }
 }

@@ -1,13 +1,9 @@
-using Galnovex.Application.Services;
 using Galnovex.Mobile.Controls;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
-using Galnovex.Mobile.Models;
-using Galnovex.Mobile.ViewModels;
-using Galnovex.Sync.Models;
 using Plugin.LocalNotification;
 
 namespace Galnovex.Mobile.Views;

@@ -143,6 +143,6 @@ public partial class MobileBackupsPage : ContentPage
             return value;
         }
 
-        return Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
+        return Microsoft.Maui.Controls.Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
     }
 }

@@ -1,5 +1,3 @@
-using Galnovex.Sync.Firebase;
-using Galnovex.Sync.Backup;
 using Galnovex.Mobile.Controls;
 using CommunityToolkit.Maui.Alerts;
 using Microsoft.Maui.Controls.Shapes;
@@ -164,6 +162,6 @@ public partial class MobileBackupsPage : ContentPage
         if (Resources.TryGetValue(key, out var value))
             return value;
 
-        return Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
+        return Microsoft.Maui.Controls.Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
     }
 }

@@ -12,7 +12,7 @@ partial class MobileBackupsPage
 {
 	/// <summary>
 	/// Builds the whole visual tree in code and registers each named element so FindByName and
-	/// StyleId work. Resource looks in page resources first and falls back to Application.Current,
+	/// StyleId work. Resource looks in page resources first and falls back to Microsoft.Maui.Controls.Application.Current,
 	/// so a missing key throws. The four item templates (eb, ec, ed, ee) get the chain of parent
 	/// elements so their bindings can resolve page-level resources.
 	/// </summary>
@@ -36,7 +36,7 @@ partial class MobileBackupsPage
 		NameScope.SetNameScope(this, nameScope);
 
 		object Resource(string key) =>
-			Resources.TryGetValue(key, out var value) ? value : Application.Current!.Resources[key];
+			Resources.TryGetValue(key, out var value) ? value : Microsoft.Maui.Controls.Application.Current!.Resources[key];
 
 		void Register(string name, Element element)
 		{

@@ -61,7 +61,7 @@ namespace Galnovex.Mobile.Views {
                         return value;
                     }
                 }
-                if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out object appValue)) {
+                if (Microsoft.Maui.Controls.Application.Current != null && Microsoft.Maui.Controls.Application.Current.Resources.TryGetValue(key, out object appValue)) {
                     return appValue;
                 }
                 throw new KeyNotFoundException($"StaticResource not found for key {key}");

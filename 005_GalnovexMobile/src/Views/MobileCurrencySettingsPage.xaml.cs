@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Galnovex.Mobile.Controls;
-using Galnovex.Mobile.ViewModels.Money;
+using Galnovex.Mobile.Shared.ViewModels;
 
 namespace Galnovex.Mobile.Views;
 
@@ -218,7 +218,7 @@ public partial class MobileCurrencySettingsPage : ContentPage
     /// </summary>
     private static object? GetResource(string key)
     {
-        if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var value))
+        if (Microsoft.Maui.Controls.Application.Current != null && Microsoft.Maui.Controls.Application.Current.Resources.TryGetValue(key, out var value))
         {
             return value;
         }

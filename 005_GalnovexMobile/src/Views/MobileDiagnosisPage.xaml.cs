@@ -1,4 +1,4 @@
-using Galnovex.Mobile.ViewModels;
+using Galnovex.Mobile.Shared.ViewModels;
 
 namespace Galnovex.Mobile.Views;
 

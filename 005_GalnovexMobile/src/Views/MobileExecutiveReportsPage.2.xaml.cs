@@ -115,7 +115,7 @@ public partial class MobileExecutiveReportsPage : global::Microsoft.Maui.Control
 					}
 				}
 			}
-			if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var appValue))
+			if (Microsoft.Maui.Controls.Application.Current != null && Microsoft.Maui.Controls.Application.Current.Resources.TryGetValue(key, out var appValue))
 			{
 				return appValue;
 			}

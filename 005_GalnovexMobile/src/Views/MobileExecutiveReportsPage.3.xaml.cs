@@ -155,6 +155,6 @@ public partial class MobileExecutiveReportsPage : ContentPage
             return value;
         // Page resources take precedence over application resources. A key found in neither, or no
         // current application, yields null rather than throwing.
-        return Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
+        return Microsoft.Maui.Controls.Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
     }
 }

@@ -97,7 +97,7 @@ public partial class MobileExecutiveReportsPage
             {
                 // Only providers whose dictionaries already exist are read, so the lookup never
                 // creates an empty one; the first match in parentValues order wins.
-                if (parent is IResourcesProvider { IsResourcesCreated: true } provider
+                if (parent is VisualElement provider
                     && provider.Resources.TryGetValue(key, out var resource))
                 {
                     return resource;
@@ -105,7 +105,7 @@ public partial class MobileExecutiveReportsPage
             }
 
             // Application resources are the last fallback; a key found nowhere yields null.
-            if (Application.Current is { } application
+            if (Microsoft.Maui.Controls.Application.Current is { } application
                 && application.Resources.TryGetValue(key, out var applicationResource))
             {
                 return applicationResource;

@@ -18,7 +18,7 @@ public partial class MobileExecutiveReportsPage : ContentPage
     [MemberNotNull("RefreshHost")]
     private void InitializeComponent()
     {
-        static object Resource(string key) => Application.Current!.Resources[key];
+        static object Resource(string key) => Microsoft.Maui.Controls.Application.Current!.Resources[key];
 
         RefreshHost = new RefreshView();
         INameScope nameScope = NameScope.GetNameScope(this) ?? new NameScope();

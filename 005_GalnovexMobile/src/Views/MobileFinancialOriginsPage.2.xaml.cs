@@ -1,7 +1,6 @@
 #nullable disable
 using System;
 using Galnovex.Mobile.Controls;
-using Galnovex.Mobile.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
@@ -179,9 +178,9 @@ public partial class MobileFinancialOriginsPage : ContentPage
     {
         if (Resources != null && Resources.TryGetValue(key, out var value))
             return value;
-        // The "== true" also covers a missing Application.Current, since the null-conditional then
+        // The "== true" also covers a missing Microsoft.Maui.Controls.Application.Current, since the null-conditional then
         // gives null.
-        if (Application.Current?.Resources.TryGetValue(key, out value) == true)
+        if (Microsoft.Maui.Controls.Application.Current?.Resources.TryGetValue(key, out value) == true)
             return value;
         return null;
     }

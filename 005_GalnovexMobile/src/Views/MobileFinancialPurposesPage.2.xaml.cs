@@ -166,8 +166,8 @@ public partial class MobileFinancialPurposesPage : ContentPage
             return value;
         }
 
-        // Application.Current can be null outside a running app, so it is checked before use.
-        if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
+        // Microsoft.Maui.Controls.Application.Current can be null outside a running app, so it is checked before use.
+        if (Microsoft.Maui.Controls.Application.Current != null && Microsoft.Maui.Controls.Application.Current.Resources.TryGetValue(key, out value))
         {
             return value;
         }

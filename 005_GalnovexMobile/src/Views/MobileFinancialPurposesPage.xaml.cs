@@ -1,38 +1,31 @@
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Maui.Controls.Shapes;
-using Galnovex.Mobile.Models;
 using Galnovex.Mobile.Controls;
-using Galnovex.Mobile.ViewModels;
+using Galnovex.Mobile.Navigation;
+using Galnovex.Mobile.Shared.ViewModels;
 
 namespace Galnovex.Mobile.Views;
 
 public partial class MobileFinancialPurposesPage : ContentPage
 {
+    const string ModuleKey = "financial-purposes";
     RefreshView RefreshHost;
     MobileEmptyStateView EmptyStateView;
+    readonly MobileModuleBoardViewModel _viewModel;
 
-    public MobileFinancialPurposesPage()
+    public MobileFinancialPurposesPage(MobileModuleBoardViewModel viewModel)
     {
         InitializeComponent();
-        BindingContext = new MobileFinancialPurposesViewModel();
+        BindingContext = _viewModel = viewModel;
     }
 
     protected override async void OnAppearing()
     {
         base.OnAppearing();
-
-        if (BindingContext is not MobileFinancialPurposesViewModel viewModel)
-        {
-            return;
-        }
-
-        // The refresh gesture stays off during the initial load so a user pull cannot start a
-        // second concurrent RefreshAsync.
         RefreshHost.IsEnabled = false;
-
         try
         {
-            await viewModel.RefreshAsync();
+            await MobileCatalogPageActions.LoadAsync(_viewModel, ModuleKey);
         }
         finally
         {
@@ -40,95 +33,12 @@ public partial class MobileFinancialPurposesPage : ContentPage
         }
     }
 
-    async void OnCreateClicked(object? sender, EventArgs e)
-    {
-        if (BindingContext is not MobileFinancialPurposesViewModel viewModel)
-        {
-            return;
-        }
+    async void OnCreateClicked(object? sender, EventArgs e) => await MobileNavigator.GoToSetupCatalogFormAsync(ModuleKey);
 
-        // Disabling pull-to-refresh while the create flow runs keeps a refresh from overlapping
-        // the action sheet, navigation or creation; the finally block re-enables it on every exit
-        // path, including cancel and failure.
-        RefreshHost.IsEnabled = false;
+    async void OnItemTapped(object? sender, TappedEventArgs e) => await MobileCatalogPageActions.OnItemTappedAsync(this, _viewModel, e.Parameter);
 
-        try
-        {
-            // The catalog sheet only appears when no fund slug is fixed and options exist;
-            // otherwise the normalized slug is used as is, so an empty slug with no options ends
-            // the flow below.
-            var purpose = string.IsNullOrWhiteSpace(viewModel.NormalizedFundSlug) && viewModel.CatalogCreateOptions.Count > 0
-                ? await DisplayActionSheet(
-                    viewModel.CatalogCreateLabel,
-                    "Cancelar",
-                    null,
-                    viewModel.CatalogCreateOptions.ToArray())
-                : viewModel.NormalizedFundSlug;
+    object CreatePurposeItemView() => CreatePurposeCardTemplate().CreateContent();
 
-            // Pressing "Cancelar" in the sheet returns that button text rather than null, so it is
-            // not caught by this check.
-            if (string.IsNullOrWhiteSpace(purpose))
-            {
-                return;
-            }
-
-            // When WrapInsideApp is true, creation is handed to the editor page instead of being
-            // done in place.
-            if (MobilePageNavigation.WrapInsideApp(this))
-            {
-                await Navigation.PushAsync(new MobileFinancialPurposeEditorPage(purpose, tableName: viewModel.TableName));
-                return;
-            }
-
-            var createdPurpose = await viewModel.CreatePurposeAsync(purpose);
-            // A null result means nothing was created, so no message, refresh or navigation
-            // follows.
-            if (createdPurpose is null)
-            {
-                return;
-            }
-
-            await MobileFlashMessageService.ShowSuccessAsync($"{createdPurpose.Title} fue creada.");
-            await viewModel.RefreshAsync();
-            // When InvalidateCurrent is true, the detail page is not pushed.
-            if (MobilePageNavigation.InvalidateCurrent())
-            {
-                return;
-            }
-
-            await Navigation.PushAsync(new MobileFinancialPurposeDetailPage(
-                viewModel.TableName,
-                createdPurpose.Slug,
-                createdPurpose));
-        }
-        finally
-        {
-            RefreshHost.IsEnabled = true;
-        }
-    }
-
-    async void OnPurposeTapped(object? sender, EventArgs e)
-    {
-        // SelectedItem is read from the view model, not the sender, so a tap with no selection
-        // does nothing.
-        if (BindingContext is not MobileFinancialPurposesViewModel viewModel ||
-            viewModel.SelectedItem is not { } item)
-        {
-            return;
-        }
-
-        if (MobilePageNavigation.WrapInsideApp(this))
-        {
-            return;
-        }
-
-        await Navigation.PushAsync(new MobileFinancialPurposeDetailPage(viewModel.TableName, item.Slug, item));
-    }
-
-    /// <summary>
-    /// The attribute tells the compiler both fields are assigned here, which lets the constructor
-    /// leave them non-nullable.
-    /// </summary>
     [MemberNotNull(nameof(RefreshHost), nameof(EmptyStateView))]
     void InitializeComponent()
     {
@@ -385,5 +295,5 @@ public partial class MobileFinancialPurposesPage : ContentPage
     /// This throws if the app has no current instance or the key is not in the application
     /// resources.
     /// </summary>
-    static object Resource(string key) => Application.Current!.Resources[key];
+    static object Resource(string key) => Microsoft.Maui.Controls.Application.Current!.Resources[key];
 }

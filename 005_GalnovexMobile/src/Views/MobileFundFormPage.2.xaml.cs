@@ -69,7 +69,7 @@ public partial class MobileFundFormPage : ContentPage
                 return value;
             }
 
-            if (Application.Current?.Resources.TryGetValue(key, out value) == true)
+            if (Microsoft.Maui.Controls.Application.Current?.Resources.TryGetValue(key, out value) == true)
             {
                 return value;
             }

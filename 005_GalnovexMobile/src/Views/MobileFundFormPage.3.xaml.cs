@@ -54,7 +54,7 @@ public partial class MobileFundFormPage : ContentPage
             if (_page.Resources.TryGetValue("HexToColor", out var value))
                 return value as IValueConverter;
 
-            if (Application.Current?.Resources.TryGetValue("HexToColor", out value) == true)
+            if (Microsoft.Maui.Controls.Application.Current?.Resources.TryGetValue("HexToColor", out value) == true)
                 return value as IValueConverter;
 
             return null;

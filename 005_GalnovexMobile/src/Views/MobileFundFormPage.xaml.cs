@@ -1,5 +1,4 @@
 using Galnovex.Mobile.Controls;
-using Galnovex.Mobile.ViewModels;
 using Microsoft.Maui.Controls.Internals;
 
 namespace Galnovex.Mobile.Views;
@@ -275,7 +274,7 @@ public partial class MobileFundFormPage : ContentPage
             return value;
         }
 
-        if (Application.Current is not null && Application.Current.Resources.TryGetValue(key, out value))
+        if (Microsoft.Maui.Controls.Application.Current is not null && Microsoft.Maui.Controls.Application.Current.Resources.TryGetValue(key, out value))
         {
             return value;
         }

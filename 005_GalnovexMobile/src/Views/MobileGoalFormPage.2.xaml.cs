@@ -1,6 +1,3 @@
-using Galnovex.Mobile.ViewModels;
-using Galnovex.Domain.Models;
-using Galnovex.Sync.Services;
 using Galnovex.Mobile.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
@@ -66,7 +63,7 @@ namespace Galnovex.Mobile.Views
                     }
                 }
 
-                if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var appValue))
+                if (Microsoft.Maui.Controls.Application.Current != null && Microsoft.Maui.Controls.Application.Current.Resources.TryGetValue(key, out var appValue))
                 {
                     return appValue;
                 }

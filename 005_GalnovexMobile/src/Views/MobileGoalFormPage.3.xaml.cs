@@ -54,7 +54,7 @@ public partial class MobileGoalFormPage : ContentPage
             return value;
         }
 
-        if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
+        if (Microsoft.Maui.Controls.Application.Current != null && Microsoft.Maui.Controls.Application.Current.Resources.TryGetValue(key, out value))
         {
             return value;
         }

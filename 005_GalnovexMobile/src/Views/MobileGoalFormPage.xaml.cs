@@ -13,7 +13,7 @@ public partial class MobileGoalFormPage : ContentPage
     /// </summary>
     private void InitializeComponent()
     {
-        static object Resource(string key) => Application.Current!.Resources[key];
+        static object Resource(string key) => Microsoft.Maui.Controls.Application.Current!.Resources[key];
 
         static MobileFormFieldLabel FieldLabel(string icon, string text)
         {

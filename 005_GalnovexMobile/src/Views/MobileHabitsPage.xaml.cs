@@ -1,3 +1,5 @@
+using Galnovex.Mobile.Shared.ViewModels;
+
 namespace Galnovex.Mobile.Views;
 
 /// <summary>

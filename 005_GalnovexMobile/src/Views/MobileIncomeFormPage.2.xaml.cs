@@ -75,6 +75,6 @@ public partial class MobileIncomeFormPage
             return border;
         }
 
-        static object Resource(string key) => Application.Current!.Resources[key];
+        static object Resource(string key) => Microsoft.Maui.Controls.Application.Current!.Resources[key];
     }
 }

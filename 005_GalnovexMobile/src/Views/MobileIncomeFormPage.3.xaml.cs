@@ -68,9 +68,9 @@ public partial class MobileIncomeFormPage : ContentPage
         private static bool TryFindResource(string key, out object? value)
         {
             value = null;
-            // Application.Current can be null, giving a null bool?; comparing with true treats
+            // Microsoft.Maui.Controls.Application.Current can be null, giving a null bool?; comparing with true treats
             // that as not found.
-            return Application.Current?.Resources.TryGetValue(key, out value) == true;
+            return Microsoft.Maui.Controls.Application.Current?.Resources.TryGetValue(key, out value) == true;
         }
     }
 }

@@ -1,7 +1,6 @@
 using Galnovex.Mobile.Controls;
-using Galnovex.Mobile.Shared.Application.UseCases.Portfolio.Creation;
-using Galnovex.Mobile.Shared.Application.UseCases.Portfolio.Registration;
-using Galnovex.Mobile.ViewModels;
+using Galnovex.Mobile.Shared.ViewModels;
+using Galnovex.Mobile.Shared.Voice;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 
@@ -13,10 +12,10 @@ namespace Galnovex.Mobile.Views;
 // reservar en boveda, origen) y resumen.
 [QueryProperty(nameof(IncomeIdText), "incomeId")]
 [QueryProperty(nameof(DuplicateFromText), "duplicateFrom")]
-public partial class MobileIncomeFormPage : ContentPage, MobileValidateIncomeFormOut, MobileCreateIncomeOut
+public partial class MobileIncomeFormPage : ContentPage
 {
-    private readonly IMobileIncomeFacade _incomeFacade;
-    private readonly MobileRegistrationViewModel _viewModel;
+    private readonly MobileIncomeFormViewModel _viewModel;
+    private bool _loaded;
 
     private MobileIncomeFormPage Root;
     private Label SectionEyebrowLabel;
@@ -48,99 +47,11 @@ public partial class MobileIncomeFormPage : ContentPage, MobileValidateIncomeFor
     private Label IncomeCorrectLabel;
     private Button SaveIncomeButton;
 
-    public MobileIncomeFormPage(IMobileIncomeFacade incomeFacade, MobileRegistrationViewModel? viewModel = null)
+    public MobileIncomeFormPage(MobileIncomeFormViewModel viewModel)
     {
-        // Builds every named control before the view model is created or bound. The MemberNotNull
-        // list on InitializeComponent is what lets the compiler treat those fields as set from
-        // here on.
         InitializeComponent();
-        _incomeFacade = incomeFacade;
-        _viewModel = viewModel ?? new MobileRegistrationViewModel();
+        _viewModel = viewModel;
         BindingContext = _viewModel;
-        _viewModel.Sections =
-        [
-            new MobileRegistrationSectionViewModel("Datos generales", "info",
-                "Información básica del ingreso.", 4, 4, true),
-            new MobileRegistrationSectionViewModel("Clasificación", "tag",
-                "Completa la clasificación del ingreso.", 0, 6, false),
-        ];
-        // Editar: precarga y al guardar hace update.
-        if (_incomeId is not null) { _viewModel.PageTitle = "Editar ingreso"; _viewModel.Heading = "Editar ingreso"; }
-        else _viewModel.PageTitle = "Nuevo ingreso";
-        // Picklists informativos fijos en codigo: el .db movil no replica
-        // informativos.
-        _viewModel.Sources = ["Empleo", "Freelance", "Negocio", "Inversiones", "Rental", "Regalo", "Otro"];
-        // Currencies, frequencies and methods come from fixed in-code lists, just like the literal
-        // lists around them.
-        _viewModel.Currencies = InformativosHardcodedLoader.BuildCurrencyItems();
-        _viewModel.DestinationChoices = ["Destino A", "Destino B", "Ingreso sin destino"];
-        _viewModel.IncomeTypes =
-        [
-            new MobileRegistrationFormModel.IncomeTypeItem(1, "Único"),
-            new MobileRegistrationFormModel.IncomeTypeItem(2, "Recurrente"),
-        ];
-        _viewModel.Frequencies = InformativosHardcodedLoader.BuildFrequencyItems();
-        _viewModel.Methods = InformativosHardcodedLoader.BuildMethodItems();
-        _viewModel.Origins = ["Trabajo Principal", "Proyecto Freelance", "Sin origen"];
-    }
-
-    /// <summary>
-    /// Each access wraps this page in a new port, so the page itself receives the validate
-    /// callbacks.
-    /// </summary>
-    public OutputPort<MobileValidateIncomeFormOut> ValidateOut => new OutputPort<MobileValidateIncomeFormOut>(this);
-
-    /// <summary>
-    /// Same as ValidateOut: each access wraps this page in a new port for the create callbacks.
-    /// </summary>
-    public OutputPort<MobileCreateIncomeOut> CreateOut => new OutputPort<MobileCreateIncomeOut>(this);
-
-    public void ValidateSuccessResponse(MobileValidateIncomeFormResponse response)
-    {
-        _viewModel.ClearFieldErrors();
-        _viewModel.Summary = BuildSummary(response.Form);
-    }
-
-    public void ValidateUnprocessableEntityResponse(MobileValidateIncomeFormResponse response)
-    {
-        _viewModel.IsShowingError = true;
-        _viewModel.ErrorMessage = response.Reason.Message;
-        // Errors can be null. In that case only the general message is shown and no field is
-        // marked.
-        if (response.Errors is not null)
-        {
-            _viewModel.ApplyFieldErrors(response.Errors);
-        }
-    }
-
-    public void ValidateErrorResponse(MobileValidateIncomeFormResponse response)
-        => _viewModel.ShowGenericError();
-
-    public void CreateSuccessResponse(MobileCreateIncomeResponse response)
-    {
-        // Success and conflict both end the saving state. They also set different titles and
-        // banners so the user can tell the two outcomes apart.
-        _viewModel.IsSaving = false;
-        _viewModel.PageTitle = "Ingreso registrado";
-        if (response.Summary is not null)
-        {
-            _viewModel.Summary = BuildSummary(response.Summary);
-        }
-    }
-
-    public void CreateUnprocessableEntityResponse(MobileCreateIncomeResponse response)
-        =>
-            OnReasonReceived(response.Reason);
-
-
-    public void CreateConflictResponse(MobileCreateIncomeResponse response)
-    {
-        _viewModel.IsSaving = false;
-        _viewModel.IsShowingError = false;
-        // A conflict hides the generic error and shows the duplicate warning in its place, reusing
-        // ErrorMessage for the text.
-        _viewModel.IsShowingConflict = true;
-        _viewModel.ErrorMessage = "Ya existe un ingreso similar, revisa antes de continuar";
     }
 
     // Editar (habilitado desde el listado): precarga desde GET + update.
@@ -158,122 +69,21 @@ public partial class MobileIncomeFormPage : ContentPage, MobileValidateIncomeFor
     protected override async void OnAppearing()
     {
         base.OnAppearing();
-        // With neither query value set, the page stays a blank new-income form and nothing is
-        // fetched.
-        if (_incomeId is not null || _duplicateFrom is not null)
-        {
-            try
-            {
-                // When both query values arrive, the edit ID wins over the duplicate source, so
-                // one GET serves either mode.
-                var b = await _incomeFacade.GetIncome(_incomeId ?? _duplicateFrom!);
-                if (b is not null)
-                {
-                    // Empty strings become null so the source picker shows no selection rather
-                    // than looking for an empty item.
-                    _viewModel.SelectedSource = string.IsNullOrEmpty(b.SourceName) ? null : b.SourceName;
-                    _viewModel.Amount = string.IsNullOrEmpty(b.Amount) ? null : b.Amount;
-                    _viewModel.SelectedCurrency = b.CurrencyName;
-                    _viewModel.Description = b.Description;
-                    // Parses with the invariant culture so the stored value reads the same on any
-                    // device locale. If parsing fails, ReceivedAt keeps whatever it held before.
-                    if (DateTime.TryParse(b.DateTimeReceived, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dt)) _viewModel.ReceivedAt = dt;
-                    _viewModel.IsRecurring = b.IsRecurring;
-                    _viewModel.SelectedFrequency = b.FrequencyName;
-                    _viewModel.SelectedMethod = b.MethodName;
-                    // A duplicate must not keep the loaded record's identity. Clearing _incomeId
-                    // here is what sends the next save down the create path in OnSaveClicked
-                    // instead of updating the source record.
-                    if (_duplicateFrom is not null)
-                    {
-                        // Duplicar = nuevo registro: sin ID --> el submit hace create(), no update().
-                        _incomeId = null;
-                        _viewModel.PageTitle = "Nuevo ingreso";
-                        _viewModel.Heading = "Nuevo ingreso";
-                    }
-                    else
-                    {
-                        _viewModel.PageTitle = "Editar ingreso";
-                        _viewModel.Heading = "Editar ingreso";
-                    }
-                }
-            }
-            catch { /* GET fallo --> formulario vacio */ }
-        }
-    }
-
-    private void OnSaveClicked(object? sender, EventArgs e)
-    {
-        // Espejo del submit del mockup: cuando el monto se ve preparado
-        // pero su validacion sigue sin ponerse verde, fuerza la de ese
-        // campo ANTES de ir al API. Si la entrada no califica, marca el
-        // error y corta el envio.
-        if (!_viewModel.ForceAmountValid())
-        {
-            // Vuelve a "Datos generales" para que la casilla Monto con su
-            // error quede visible.
-            MobileAdaptivePage.SetSection(FindByName("Root") as VisualElement, 0);
-            _viewModel.ShowGenericError();
+        if (_loaded)
             return;
-        }
-        // All status flags are reset before the facade call. That way, a flag set by a response
-        // callback is not cleared by this method afterwards.
-        _viewModel.IsSaving = true;
-        _viewModel.IsShowingSuccess = false;
-        _viewModel.IsShowingConflict = false;
-        _viewModel.IsShowingError = false;
-        // A non-null _incomeId means edit mode. Duplicate mode has already nulled it, so
-        // duplicates fall through to CreateIncome.
-        if (_incomeId is not null) { _ = _incomeFacade.UpdateIncome(_incomeId, BuildUpdateRequest()); return; }
-        _incomeFacade.CreateIncome(BuildRequest());
+        _loaded = true;
+        await _viewModel.LoadAsync(ParseId(_incomeId), ParseId(_duplicateFrom));
+        // Prefilled voice values go on top of what was loaded.
+        VoiceFormPrefillSession.TryApplyTo(_viewModel);
     }
 
-    private CreateIncomeRequest BuildUpdateRequest() => new CreateIncomeRequest(
-        _viewModel.SelectedSource ?? string.Empty,
-        _viewModel.Amount ?? string.Empty,
-        _viewModel.SelectedCurrency ?? string.Empty,
-        _viewModel.Description ?? string.Empty,
-        _viewModel.ReceivedAt.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
-        _viewModel.SelectedMethod ?? string.Empty,
-        _viewModel.IsRecurring ? 2 : 1,
-        _viewModel.SelectedFrequency);
+    private async void OnSaveClicked(object? sender, EventArgs e) => await _viewModel.SaveCommand.ExecuteAsync(null);
 
+    private static long? ParseId(string? text) => long.TryParse(text, out var id) ? id : null;
 
-    /// <summary>
-    /// IsRecurring maps to the IncomeTypeItem ids: 2 is "Recurrente" and 1 is "Único". The date is
-    /// always sent as zero-padded year-month-day, whatever the device culture.
-    /// </summary>
-    private CreateIncomeRequest BuildRequest() => new CreateIncomeRequest(
-        _viewModel.SelectedSource ?? string.Empty,
-        _viewModel.Amount ?? string.Empty,
-        _viewModel.SelectedCurrency ?? string.Empty,
-        _viewModel.Description ?? string.Empty,
-        _viewModel.ReceivedAt.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
-        _viewModel.SelectedMethod ?? string.Empty,
-        _viewModel.IsRecurring ? 2 : 1,
-        _viewModel.SelectedFrequency);
+    private object CreateDestinationTile() => new RowTemplateBuilder().LoadDataTemplate();
 
-    // Resumen local a partir de los valores seleccionados.
-    private static IncomeSummaryViewModel BuildSummary(ValidateIncomeFormResult result)
-    {
-        // Builds the summary text. For example, currency "USD" and amount "150" give "USD 150". A
-        // missing currency gives "150", because Trim drops the leading space. An empty amount
-        // gives "--" even when a currency is chosen.
-        var cur = result.SelectedCurrency ?? string.Empty;
-        var amt = result.Amount ?? string.Empty;
-        var preview = string.IsNullOrEmpty(amt) ? string.Empty : $"{cur} {amt}".Trim();
-        return new IncomeSummaryViewModel
-        {
-            Source = result.SelectedSource ?? "--",
-            Preview = string.IsNullOrEmpty(preview) ? "--" : preview,
-            Destination = result.SelectedDestination ?? "Ingreso sin destino",
-            Type = result.SelectedType ?? "--",
-            Method = result.SelectedMethod ?? "--",
-            ReserveInVaults = result.ReserveInVaults ?? false,
-            Origin = result.SelectedOrigin ?? "Sin origen",
-            ReceivedAt = "--",
-        };
-    }
+    private object CreateVaultAllocationRow() => new IncomeRowTemplate().LoadDataTemplate();
 
     /// <summary>
     /// Every field listed here is assigned, then registered under its own name in the page name
@@ -541,7 +351,7 @@ public partial class MobileIncomeFormPage : ContentPage, MobileValidateIncomeFor
     {
         if (Resources.TryGetValue(key, out var value))
             return value;
-        if (Application.Current is not null && Application.Current.Resources.TryGetValue(key, out value))
+        if (Microsoft.Maui.Controls.Application.Current is not null && Microsoft.Maui.Controls.Application.Current.Resources.TryGetValue(key, out value))
             return value;
         throw new KeyNotFoundException($"StaticResource not found for key {key}");
     }

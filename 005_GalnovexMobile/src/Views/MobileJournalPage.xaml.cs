@@ -324,10 +324,10 @@ public partial class MobileJournalPage : ContentPage
     }
 
     /// <summary>
-    /// Application.Current and every key must exist when the page is built; a missing key throws,
+    /// Microsoft.Maui.Controls.Application.Current and every key must exist when the page is built; a missing key throws,
     /// and a wrong type fails the cast.
     /// </summary>
-    private static T Resource<T>(string key) => (T)Application.Current!.Resources[key];
+    private static T Resource<T>(string key) => (T)Microsoft.Maui.Controls.Application.Current!.Resources[key];
 
     private static MobileLucideIcon CreateIcon(string icon, double size, string colorKey)
     {

@@ -1,11 +1,4 @@
-using Galnovex.Application.Commands;
-using Galnovex.Application.Persistence;
-using Galnovex.Application.Queries;
-using Galnovex.Domain.Modules;
-using Galnovex.Mobile.Services;
 using Galnovex.Mobile.Shared;
-using Galnovex.Sync;
-using AppKey = Galnovex.Mobile.Shared.TaskBoardApp;
 
 namespace Galnovex.Mobile.Views;
 

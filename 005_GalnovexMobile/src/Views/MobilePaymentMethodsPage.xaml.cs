@@ -1,5 +1,5 @@
-using Galnovex.Mobile.ViewModels;
-using Galnovex.Mobile.Services;
+using Galnovex.Mobile.Navigation;
+using Galnovex.Mobile.Shared.ViewModels;
 
 namespace Galnovex.Mobile.Views;
 
@@ -9,10 +9,11 @@ public partial class MobilePaymentMethodsPage : ContentPage
     /// The view model comes in through the constructor, so the page must be created by dependency
     /// injection.
     /// </summary>
-    public MobilePaymentMethodsPage(PaymentMethodsViewModel viewModel)
+    public MobilePaymentMethodsPage(MobileModuleBoardViewModel viewModel)
     {
         InitializeComponent();
-        BindingContext = viewModel;
+        BindingContext = _viewModel = viewModel;
+        BindableLayout.SetItemTemplate(MethodsHost, new DataTemplate(new PaymentMethodItemTemplate(this).LoadDataTemplate));
     }
 
     /// <summary>
@@ -20,6 +21,6 @@ public partial class MobilePaymentMethodsPage : ContentPage
     /// </summary>
     private async void OnCreateClicked(object? sender, EventArgs e)
     {
-        await Shell.Current.GoToAsync("//tabs/payment-methods/create");
+        await MobileNavigator.GoToSetupCatalogFormAsync(ModuleKey);
     }
 }

@@ -6,7 +6,6 @@ namespace Galnovex.Mobile.Views;
 /// <summary>
 /// Projects view for the mobile app.
 /// </summary>
-[XamlFilePath("Views\\MobileProjectsPage.xaml")]
 public partial class MobileProjectsPage : ContentPage
 {
     private sealed partial class my

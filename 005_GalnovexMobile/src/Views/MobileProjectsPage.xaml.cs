@@ -14,6 +14,7 @@ public partial class MobileProjectsPage : ContentPage
     public MobileProjectsPage(MobileProjectsViewModel viewModel)
     {
         InitializeComponent();
+        BindableLayout.SetItemTemplate(ProjectsHost, new DataTemplate(new my { root = this }.LoadDataTemplate));
         MauiUiLocalizer.Bind(this, ApplyLocalizedStrings);
         _viewModel = viewModel;
         BindingContext = _viewModel;

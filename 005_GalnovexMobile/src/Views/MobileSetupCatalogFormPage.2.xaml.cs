@@ -59,7 +59,7 @@ public partial class MobileSetupCatalogFormPage : ContentPage
         /// </summary>
         private static object FindResource(string key)
         {
-            if (Application.Current?.Resources is { } resources && resources.TryGetValue(key, out var value))
+            if (Microsoft.Maui.Controls.Application.Current?.Resources is { } resources && resources.TryGetValue(key, out var value))
                 return value;
             return null;
         }

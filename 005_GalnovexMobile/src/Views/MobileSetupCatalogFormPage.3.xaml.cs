@@ -1,4 +1,3 @@
-using Galnovex.Mobile.ViewModels;
 using Microsoft.Maui.Controls.Shapes;
 
 namespace Galnovex.Mobile.Views;
@@ -9,7 +8,7 @@ public partial class MobileSetupCatalogFormPage : ContentPage
     {
         internal object LoadDataTemplate()
         {
-            var hexToColor = (IValueConverter)Application.Current!.Resources["HexToColor"];
+            var hexToColor = (IValueConverter)Microsoft.Maui.Controls.Application.Current!.Resources["HexToColor"];
 
             var swatch = new Border();
             swatch.SetBinding(Border.StrokeProperty, new Binding("StrokeHex", converter: hexToColor));

@@ -43,7 +43,7 @@ public partial class MobileSetupCatalogFormPage : ContentPage
 	{
 		Root = this;
 
-		SetBinding(TitleProperty, "PageTitle");
+		this.SetBinding(TitleProperty, "PageTitle");
 		SetValue(BackgroundColorProperty, Resource("Gray100"));
 
 		var content = new VerticalStackLayout
@@ -197,7 +197,7 @@ public partial class MobileSetupCatalogFormPage : ContentPage
 	/// Throws if the key is missing from the application resources, so every style, colour and
 	/// converter key used here must be defined there before this page is built.
 	/// </summary>
-	private static object Resource(string key) => Application.Current!.Resources[key];
+	private static object Resource(string key) => Microsoft.Maui.Controls.Application.Current!.Resources[key];
 
 	private static VerticalStackLayout CreateSection(string visibilityPath)
 	{

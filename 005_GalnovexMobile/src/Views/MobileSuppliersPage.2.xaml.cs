@@ -1,4 +1,3 @@
-using Galnovex.Mobile.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
@@ -15,7 +14,7 @@ public partial class MobileSuppliersPage : ContentPage
     {
         if (Resources.TryGetValue(key, out var value))
             return value;
-        return Application.Current!.Resources[key];
+        return Microsoft.Maui.Controls.Application.Current!.Resources[key];
     }
 
     private DataTemplate LoadDataTemplate()

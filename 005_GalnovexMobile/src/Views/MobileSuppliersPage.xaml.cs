@@ -1,25 +1,20 @@
-using Galnovex.Mobile.Services;
+using Galnovex.Mobile.Navigation;
+using Galnovex.Mobile.Shared.ViewModels;
 
 namespace Galnovex.Mobile.Views;
 
 public partial class MobileSuppliersPage : ContentPage
 {
-    public MobileSuppliersPage(MobileSuppliersViewModel viewModel)
+    public MobileSuppliersPage(MobileModuleBoardViewModel viewModel)
     {
         InitializeComponent();
-        BindingContext = viewModel;
+        BindingContext = _viewModel = viewModel;
+        BindableLayout.SetItemTemplate(SuppliersHost, LoadDataTemplate());
     }
 
     private async void OnCreateClicked(object? sender, EventArgs e)
     {
-        // Do nothing unless the page is bound to its suppliers view model.
-        if (BindingContext is not MobileSuppliersViewModel viewModel)
-        {
-            return;
-        }
-
-        // The action travels as a query parameter, so it is escaped; an unescaped & or = would
-        // split it.
-        await Shell.Current.GoToAsync($"{nameof(MobileSupplierFormPage)}?catalogAction={Uri.EscapeDataString(viewModel.CatalogCreateAction)}");
+        // Suppliers are created in the shared setup-catalog form, like the other catalogs.
+        await MobileNavigator.GoToSetupCatalogFormAsync(ModuleKey);
     }
 }

@@ -1,5 +1,3 @@
-using Galnovex.Mobile.ViewModels;
-using Galnovex.Mobile.Shared.DTOs.ViewModels;
 
 namespace Galnovex.Mobile.Views;
 

@@ -1,5 +1,5 @@
 using Galnovex.Mobile.Controls;
-using Galnovex.Mobile.ViewModels;
+using Galnovex.Mobile.Shared.ViewModels;
 
 namespace Galnovex.Mobile.Views;
 
@@ -21,7 +21,7 @@ public partial class MobileVaultFormPage : ContentPage
     /// </summary>
     private void InitializeComponent()
     {
-        static object Resource(string key) => Application.Current!.Resources[key];
+        static object Resource(string key) => Microsoft.Maui.Controls.Application.Current!.Resources[key];
 
         static MobileFormFieldLabel FieldLabel(string icon, string text)
         {

@@ -19,7 +19,7 @@ __that.SetValue(Microsoft.Maui.Controls.VisualElement.HeightRequestProperty, 52d
 __that.SetValue(Microsoft.Maui.Controls.Border.StrokeShapeProperty, new Microsoft.Maui.Controls.Shapes.RoundRectangle(){CornerRadius=new Microsoft.Maui.CornerRadius(12d, 12d, 12d, 12d)});
 // The command lives on the page's view model, not the row item, so the binding climbs to the
 // enclosing MobileVaultFormPage and reads its BindingContext.
-var __rootSource = new Microsoft.Maui.Controls.RelativeSource(Microsoft.Maui.Controls.RelativeSourceMode.FindAncestor){AncestorType=typeof(MobileVaultFormPage)};
+var __rootSource = new Microsoft.Maui.Controls.RelativeBindingSource(Microsoft.Maui.Controls.RelativeBindingSourceMode.FindAncestor, typeof(MobileVaultFormPage));
 __gr0.SetBinding(Microsoft.Maui.Controls.TapGestureRecognizer.CommandProperty, new Microsoft.Maui.Controls.Binding("BindingContext.SelectIconCommand", source: __rootSource));
 // "." passes the row's own item to SelectIconCommand as the chosen icon.
 __gr0.SetBinding(Microsoft.Maui.Controls.TapGestureRecognizer.CommandParameterProperty, new Microsoft.Maui.Controls.Binding("."));

@@ -57,10 +57,13 @@ public sealed partial class MobileAssetFormViewModel : MobileViewModelBase
     {
         SuccessMessage = null;
         var types = await _loadModuleList.ExecuteAsync("asset-types", ct);
-        AssetTypes = types.AssetTypeCards.Where(t => t.IsActive).Select(t => new MobilePickerItem { Id = t.Id, Name = t.Name, Subtitle = t.LegacyKey }).ToList();
+        AssetTypes = types.AssetTypeCards.Count > 0
+            ? types.AssetTypeCards.Where(t => t.IsActive).Select(t => new MobilePickerItem { Id = t.Id, Name = t.Name, Subtitle = t.LegacyKey }).ToList()
+            : types.Rows.Select(r => new MobilePickerItem { Id = r.Id, Name = r.Primary, Subtitle = "other" }).ToList();
         var funds = await _loadModuleList.ExecuteAsync("funds", ct);
         Funds = [MobileFormCatalog.NoneFunding, .. funds.CapitalFundCards.Where(f => !f.IsArchived).Select(f => new MobilePickerItem { Id = f.Id, Name = f.Name })];
-        SelectedFund ??= Funds[0];
+        SelectedFund = Funds.FirstOrDefault(f => f.Id == SelectedFund?.Id) ?? Funds[0];
+        SelectedType = AssetTypes.FirstOrDefault(t => t.Id == SelectedType?.Id);
         SelectedCurrency ??= Currencies[0];
         if (EditingId <= 0)
             return;

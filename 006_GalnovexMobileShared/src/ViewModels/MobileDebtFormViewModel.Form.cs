@@ -65,7 +65,7 @@ public sealed partial class MobileDebtFormViewModel
         SuccessMessage = null;
         var funds = await _loadModuleList.ExecuteAsync("funds", ct);
         Origins = [MobileFormCatalog.NoneFunding, .. funds.CapitalFundCards.Where(f => !f.IsArchived).Select(f => new MobilePickerItem { Id = f.Id, Name = f.Name })];
-        SelectedOrigin ??= Origins[0];
+        SelectedOrigin = Origins.FirstOrDefault(o => o.Id == SelectedOrigin?.Id) ?? Origins[0];
         SelectedCurrency ??= Currencies[0];
         SelectedStatus ??= Statuses[0];
         SelectedPriority ??= Priorities[1];

@@ -57,17 +57,19 @@ public sealed partial class MobileJournalFormViewModel : MobileViewModelBase
         var selected = Tags.Where(t => t.IsSelected).Select(t => t.Id).ToHashSet();
         if (EntryId is > 0)
         {
-            var entry = model.JournalModuleEntries.FirstOrDefault(e => e.Id == EntryId)
-                ?? throw new InvalidOperationException(MobileViewModelUiStrings.JournalEntryNotFound);
-            Title = entry.RawTitle ?? entry.Title;
-            Content = entry.Content ?? entry.Preview;
-            SelectedMood = Moods.FirstOrDefault(m => m.Value == entry.Mood) ?? SelectedMood;
-            if (DateTime.TryParse(entry.EntryDateIso, out var entryDate))
+            var entry = model.JournalModuleEntries.FirstOrDefault(e => e.Id == EntryId);
+            var row = model.JournalEntries.FirstOrDefault(r => r.Id == EntryId);
+            if (entry is null && row is null)
+                throw new InvalidOperationException(MobileViewModelUiStrings.JournalEntryNotFound);
+            Title = entry?.RawTitle ?? entry?.Title ?? row!.Primary;
+            Content = entry?.Content ?? entry?.Preview ?? row!.Tertiary;
+            SelectedMood = Moods.FirstOrDefault(m => m.Value == (entry?.Mood ?? row?.Status)) ?? SelectedMood;
+            if (DateTime.TryParse(entry?.EntryDateIso ?? row?.Meta, out var entryDate))
                 EntryDate = entryDate;
-            selected = entry.AllTagIds.ToHashSet();
+            selected = entry?.AllTagIds.ToHashSet() ?? selected;
         }
 
-        Tags = model.JournalModuleTags.Select(t => new MobileJournalTagItem { Id = t.Id, Name = t.Name, Color = t.Color, IsSelected = selected.Contains(t.Id) }).ToList();
+        Tags = (model.JournalModuleTags.Count > 0 ? model.JournalModuleTags : model.JournalTagCloud).Select(t => new MobileJournalTagItem { Id = t.Id, Name = t.Name, Color = t.Color, IsSelected = selected.Contains(t.Id) }).ToList();
     });
 
     [RelayCommand]

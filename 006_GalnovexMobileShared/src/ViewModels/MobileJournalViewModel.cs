@@ -69,7 +69,8 @@ public sealed partial class MobileJournalViewModel : MobileViewModelBase
         var model = await _loadModuleList.ExecuteJournalAsync(
             null, SectionKey, null, SelectedMoodFilter?.Subtitle, SelectedTagFilter?.Subtitle, ct);
         var tagKey = SelectedTagFilter?.Subtitle ?? "";
-        TagFilters = [Item(0, MobileViewModelUiStrings.TagAll, ""), .. model.JournalModuleTags.Select(t => Item(t.Id, t.Name, t.Id.ToString()))];
+        var tags = model.JournalModuleTags.Count > 0 ? model.JournalModuleTags : model.JournalTagCloud;
+        TagFilters = [Item(0, MobileViewModelUiStrings.TagAll, ""), .. tags.Select(t => Item(t.Id, t.Name, t.Id.ToString()))];
         SelectedTagFilter = TagFilters.FirstOrDefault(t => t.Subtitle == tagKey) ?? TagFilters[0];
         Entries = model.JournalModuleEntries.Select(e => new MobileJournalListItem
         {
@@ -79,7 +80,10 @@ public sealed partial class MobileJournalViewModel : MobileViewModelBase
             DateLabel = e.DateLabel,
             EntryDateIso = e.EntryDateIso,
             Mood = e.Mood,
-        }).ToList();
+        }).Concat(model.JournalEntries.Select(r => new MobileJournalListItem
+        {
+            Id = r.Id, Title = r.Primary, Preview = r.Tertiary, DateLabel = r.Secondary, EntryDateIso = r.Meta, Mood = r.Status,
+        })).ToList();
         IsEmpty = Entries.Count == 0;
         SummaryTotal = (model.JournalSectionCounts?.All ?? Entries.Count).ToString();
         SummaryMonth = (model.JournalMonthlyStats?.Entries ?? 0).ToString();

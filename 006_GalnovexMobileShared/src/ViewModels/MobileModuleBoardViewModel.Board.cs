@@ -76,6 +76,10 @@ public sealed partial class MobileModuleBoardViewModel
     [ObservableProperty] private MobileBoardKpiItem? reportKpiRentability;
     [ObservableProperty] private string reportRentabilitySparkColor = "#ED7E03";
     [ObservableProperty] private string reportUpdatedHint = "";
+    [ObservableProperty] private string supplierTotalCount = "0";
+    [ObservableProperty] private string supplierActiveCount = "0";
+    [ObservableProperty] private string supplierInactiveCount = "0";
+    [ObservableProperty] private string supplierArchivedCount = "0";
 
     public MobileModuleBoardViewModel(
         LoadModuleList loadModuleList, LoadMoneyVaultsBoard loadVaults, ToggleMoneyVaultArchive toggleVault, DeleteMoneyVault deleteVault,
@@ -164,14 +168,15 @@ public sealed partial class MobileModuleBoardViewModel
                     MetaCategoryKey = a.CategoryKey, MetaCategoryLabel = a.TypeLabel, CanManage = true, ManageKind = "asset",
                     CanNavigate = true, NavigateRoute = MobileRoutes.AssetForm, NavigateItemId = a.Id,
                 }).ToList();
-                AssetFilters =
-                [
-                    Filter("", MobileModuleUiStrings.FilterAll), Filter("liquidity", MobileModuleUiStrings.FilterLiquidity),
-                    Filter("stocks", MobileModuleUiStrings.FilterStocks), Filter("business", MobileModuleUiStrings.FilterBusiness),
-                    Filter("real_estate", MobileModuleUiStrings.FilterRealEstate), Filter("vehicles", MobileModuleUiStrings.FilterVehicles),
-                    Filter("crypto", MobileModuleUiStrings.FilterCrypto), Filter("others", MobileModuleUiStrings.FilterOthers),
-                    Filter("archived", MobileModuleUiStrings.FilterArchived),
-                ];
+                if (AssetFilters.Count == 0)
+                    AssetFilters =
+                    [
+                        Filter("", MobileModuleUiStrings.FilterAll), Filter("liquidity", MobileModuleUiStrings.FilterLiquidity),
+                        Filter("stocks", MobileModuleUiStrings.FilterStocks), Filter("business", MobileModuleUiStrings.FilterBusiness),
+                        Filter("real_estate", MobileModuleUiStrings.FilterRealEstate), Filter("vehicles", MobileModuleUiStrings.FilterVehicles),
+                        Filter("crypto", MobileModuleUiStrings.FilterCrypto), Filter("others", MobileModuleUiStrings.FilterOthers),
+                        Filter("archived", MobileModuleUiStrings.FilterArchived),
+                    ];
                 SelectedAssetFilter ??= AssetFilters[0];
                 ShowAssetFilter = _allItems.Count > 0;
                 break;
@@ -194,6 +199,12 @@ public sealed partial class MobileModuleBoardViewModel
             case "asset-types":
                 CatalogCreateLabel = MobileModuleUiStrings.NewAssetType;
                 ShowCatalogCreateAction = true;
+                if (m.AssetTypeCards.Count == 0)
+                {
+                    _allItems = m.Rows.Select(r => Row(r, "asset-type")).ToList();
+                    break;
+                }
+
                 _allItems = m.AssetTypeCards.Select(t => new MobileBoardListItem
                 {
                     Id = t.Id, Title = t.Name, Subtitle = t.CategoryLabel, Detail = t.Description, Badge = t.StatusLabel, Color = t.Color,
@@ -224,6 +235,22 @@ public sealed partial class MobileModuleBoardViewModel
                 _allItems = m.Rows.Select(r => Row(r, "payment-method")).ToList();
                 PaymentActiveCount = _allItems.Count(i => i.StatusKey == "active").ToString();
                 PaymentInactiveCount = _allItems.Count(i => i.StatusKey != "active").ToString();
+                break;
+            case "financial-purposes":
+                CatalogCreateLabel = MobileModuleUiStrings.NewPurpose;
+                ShowCatalogCreateAction = ShowPurposesLayout = true;
+                _allItems = m.Rows.Select(r => Row(r, "purpose")).ToList();
+                PurposeActiveCount = _allItems.Count(i => i.StatusKey == "active").ToString();
+                PurposeArchivedCount = _allItems.Count(i => i.StatusKey != "active").ToString();
+                break;
+            case "suppliers":
+                CatalogCreateLabel = MobileModuleUiStrings.NewSupplier;
+                ShowCatalogCreateAction = ShowSuppliersLayout = true;
+                _allItems = m.Rows.Select(r => Row(r, "supplier")).ToList();
+                SupplierTotalCount = _allItems.Count.ToString();
+                SupplierActiveCount = _allItems.Count(i => i.StatusKey == "active").ToString();
+                SupplierInactiveCount = _allItems.Count(i => i.StatusKey == "inactive").ToString();
+                SupplierArchivedCount = _allItems.Count(i => i.StatusKey == "archived").ToString();
                 break;
             case "financial-origins":
                 CatalogCreateLabel = MobileModuleUiStrings.NewOrigin;
@@ -420,6 +447,7 @@ public sealed partial class MobileModuleBoardViewModel
             case "category": await _saveExpenseCatalog.SetCategoryStatusAsync(item.Id, active ? "archived" : "active"); break;
             case "vault": await _toggleVault.ExecuteAsync(1, item.Id); break;
             case "payment-method": await _saveCatalog.SetPaymentMethodStatusAsync(item.Id, active ? "inactive" : "active"); break;
+            case "purpose": await _saveCatalog.SetFinancialPurposeStatusAsync(item.Id, active ? "archived" : "active"); break;
             case "origin":
                 if (active) await _saveCatalog.ArchiveFinancialOriginAsync(item.Id);
                 else await _saveCatalog.RestoreFinancialOriginAsync(item.Id);
@@ -440,6 +468,8 @@ public sealed partial class MobileModuleBoardViewModel
             case "vault": await _deleteVault.ExecuteAsync(1, item.Id); break;
             case "payment-method": await _saveCatalog.DeletePaymentMethodAsync(item.Id); break;
             case "origin": await _saveCatalog.DeleteFinancialOriginAsync(item.Id); break;
+            case "purpose": await _saveCatalog.DeleteFinancialPurposeAsync(item.Id); break;
+            case "supplier": await _saveCatalog.DeleteSupplierAsync(item.Id); break;
             default: throw new InvalidOperationException(string.Format(MobileViewModelUiStrings.CatalogUnsupported, item.ManageKind));
         }
 

@@ -20,7 +20,7 @@ public sealed class MobileVoiceFormNavigator : IVoiceFormNavigator
                 await MobileNavigator.GoToIncomeFormAsync().ConfigureAwait(false);
                 break;
             // Both debt intents open the same debt form.
-            case VoiceFinancialIntentKind.Debt:
+            case VoiceFinancialIntentKind.DebtNew:
             case VoiceFinancialIntentKind.DebtPayment:
                 await MobileNavigator.GoToDebtFormAsync().ConfigureAwait(false);
                 // Any other kind navigates nowhere, but the prefill has already been stored.

@@ -52,7 +52,7 @@ internal static class MobileAuthNav
     /// helpers need no constructor wiring on each page.
     /// </summary>
     public static Task GoHomeAsync() =>
-        MauiProgram.Services.GetRequiredService<MobileSessionHost>().ShowAuthAsync(cancellationToken: default);
+        MauiProgram.Services.GetRequiredService<MobileSessionHost>().ShowAuthAsync(ct: default);
 }
 
 internal static class MobileAuthVisual

@@ -266,7 +266,7 @@ public sealed class MobileLicenseActivationPage : ContentPage
             var host = MauiProgram.Services.GetRequiredService<MobileSessionHost>();
             // A session without a user id passes the default value, 0, to EnterAfterAuthAsync.
             var userId = host.Session.UserId.GetValueOrDefault();
-            await host.EnterAfterAuthAsync(userId, force: true).ConfigureAwait(true);
+            await host.EnterAfterAuthAsync(userId).ConfigureAwait(true);
         }
         catch (Exception ex)
         {

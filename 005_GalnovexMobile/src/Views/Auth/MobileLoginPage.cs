@@ -66,7 +66,7 @@ public class MobileLoginPage : ContentPage
             Margin = new Thickness(0, 8)
         };
 
-        _back = MobileAuthNav.CreateBackRow(this, onBackTap: null);
+        _back = MobileAuthNav.CreateBackRow(this);
         var brand = MobileAuthVisual.BrandBlock();
         _brandSubtitle = brand.SubtitleLabel;
         _titleLabel = new Label { FontSize = 22, FontAttributes = FontAttributes.Bold, TextColor = MobileAuthVisual.Ink, Margin = new Thickness(0, 8, 0, 0) };

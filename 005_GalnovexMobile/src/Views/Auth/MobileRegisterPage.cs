@@ -1,4 +1,3 @@
-using Galnovex.Domain.Auth;
 using Galnovex.Mobile.Navigation;
 using Galnovex.Mobile.Shared.Localization;
 using Galnovex.Application.Localization.UiStrings;

@@ -1,0 +1,10 @@
+namespace Galnovex.Mobile.Views;
+
+public partial class MobileProjectsPage
+{
+    /// <summary>The project card template needs the page for its resources and button handlers.</summary>
+    private sealed partial class my
+    {
+        internal MobileProjectsPage root = null!;
+    }
+}

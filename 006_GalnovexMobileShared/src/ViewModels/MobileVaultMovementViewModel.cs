@@ -1,0 +1,87 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Galnovex.Application.Localization;
+using Galnovex.Application.UseCases;
+using Galnovex.Mobile.Shared.Formatting;
+using Galnovex.Mobile.Shared.Models;
+
+namespace Galnovex.Mobile.Shared.ViewModels;
+
+/// <summary>Records a withdrawal from, or a release of, a money vault's reserve (RecordMoneyVaultMovement).</summary>
+public sealed partial class MobileVaultMovementViewModel : MobileViewModelBase
+{
+    private readonly LoadMoneyVaultsBoard _loadBoard;
+    private readonly RecordMoneyVaultMovement _recordMovement;
+
+    [ObservableProperty] private IReadOnlyList<MobilePickerItem> vaults = [];
+    [ObservableProperty] private MobilePickerItem? selectedVault;
+    [ObservableProperty] private MobilePickerItem? selectedKind;
+    [ObservableProperty] private string amountText = "";
+    [ObservableProperty] private string description = "";
+    [ObservableProperty] private bool isSaving;
+    [ObservableProperty] private string? successMessage;
+
+    public MobileVaultMovementViewModel(LoadMoneyVaultsBoard loadBoard, RecordMoneyVaultMovement recordMovement)
+    {
+        _loadBoard = loadBoard;
+        _recordMovement = recordMovement;
+        SelectedKind = Kinds[0];
+    }
+
+    public IReadOnlyList<MobilePickerItem> Kinds { get; } =
+    [
+        MobileFormHelpers.Pick("withdrawal", "vaultMovement.withdrawal", "Retiro"),
+        MobileFormHelpers.Pick("release", "vaultMovement.release", "Liberar reserva"),
+    ];
+
+    [RelayCommand]
+    private async Task LoadAsync(CancellationToken ct)
+    {
+        IsLoading = true;
+        ErrorMessage = null;
+        try
+        {
+            var board = await _loadBoard.ExecuteAsync(cancellationToken: ct);
+            Vaults = board.Vaults.Where(v => !v.IsArchived)
+                .Select(v => new MobilePickerItem { Id = v.Id, Name = v.Name, Subtitle = v.ReservedLabel }).ToList();
+            SelectedVault ??= Vaults.FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            ErrorMessage = ex.Message;
+        }
+        finally
+        {
+            IsLoading = false;
+        }
+    }
+
+    [RelayCommand]
+    private async Task SaveAsync()
+    {
+        ErrorMessage = null;
+        SuccessMessage = null;
+        if (SelectedVault is null || !MobileMoneyFormatter.TryParseAmount(AmountText, out var amount) || amount <= 0)
+        {
+            ErrorMessage = GalnovexLocale.T("vaultMovement.invalid", "Elige una bóveda e indica un monto mayor a cero.");
+            return;
+        }
+
+        IsSaving = true;
+        try
+        {
+            await _recordMovement.ExecuteAsync(SelectedVault.Id, SelectedKind?.Subtitle == "release", amount, Description ?? "");
+            AmountText = "";
+            Description = "";
+            SuccessMessage = GalnovexLocale.T("vaultMovement.saved", "Movimiento registrado.");
+        }
+        catch (Exception ex)
+        {
+            ErrorMessage = ex.Message;
+        }
+        finally
+        {
+            IsSaving = false;
+        }
+    }
+}

@@ -1,0 +1,162 @@
+using Galnovex.Application.ReadModels;
+using Galnovex.Application.UseCases;
+using Galnovex.Domain.Finance;
+
+namespace Galnovex.Tests.Infrastructure;
+
+/// <summary>
+/// The module lists and the engine's writes on a database made by the fresh-install path
+/// (<see cref="FreshInstall"/>), through the services the app resolves.
+/// </summary>
+[Collection(StoreTestsCollection.Name)]
+public sealed class StoreTests
+{
+    private static DateOnly Today => FreshInstall.Today;
+
+    public static TheoryData<string> ModuleIds => new(FreshInstall.ModuleIds);
+
+    [Theory]
+    [MemberData(nameof(ModuleIds))]
+    public async Task Every_module_list_loads_on_a_fresh_install(string moduleId)
+    {
+        await using var app = await FreshInstall.StartAsync();
+
+        var model = await app.ModuleAsync(moduleId);
+
+        Assert.False(string.IsNullOrWhiteSpace(model.Title));
+    }
+
+    [Fact]
+    public async Task Income_utility_and_distribution_reach_the_funds_in_the_snapshot()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        var engine = app.Engine;
+        await app.IncomeAsync(1000m);
+        var savings = await app.FundAsync("Ahorro", 60m);
+        var investing = await app.FundAsync("Inversión", 40m);
+
+        // The income left one utility pending, offered for assignment on the capital screen.
+        var capital = await app.ModuleAsync("capital");
+        var utility = Assert.Single(capital.CapitalUtilities);
+        Assert.Equal(1000m, utility.Pending);
+        Assert.Equal(utility.Id, capital.FirstPendingUtilityId);
+        Assert.Equal(1000m, (await engine.DistributableForAsync(app.UserId, utility.Id)).Effective);
+
+        await app.Get<AssignCapital>().ExecuteAsync(
+            utility.Id, [new FundAllocation(savings, 60m, null), new FundAllocation(investing, 40m, null)], null, app.UserId);
+
+        var snapshot = await engine.SnapshotAsync(app.UserId);
+        Assert.Equal(1000m, snapshot.TotalIncome);
+        Assert.Equal(1000m, snapshot.AssignedCapital);
+        Assert.Equal(0m, snapshot.PendingUtility);
+        Assert.Equal(2, snapshot.ActiveFunds);
+        var after = await app.ModuleAsync("capital");
+        Assert.Equal(0m, after.PendingUtilityAmount);
+        Assert.Null(after.FirstPendingUtilityId);
+        Assert.Equal(2, after.CapitalHistory.Count);
+        Assert.Contains(after.CapitalHistory, h => h.FundName == "Ahorro" && h.AmountLabel.Contains("600"));
+        Assert.Contains(after.CapitalHistory, h => h.FundName == "Inversión" && h.AmountLabel.Contains("400"));
+
+        // Nothing is left to distribute: a second assignment of the same utility is refused.
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            engine.DistributeToFundsAsync(app.UserId, utility.Id, [new FundAllocation(savings, 100m, null)]));
+        app.AssertNoFaults();
+    }
+
+    [Fact]
+    public async Task Debt_payment_lowers_the_remaining_balance_until_paid()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        var engine = app.Engine;
+        var debt = await engine.RegisterDebtAsync(app.UserId,
+            new DebtWriteData("Banco Uno", 1200m, 1200m, Installment: 100m, TotalInstallments: 12, StartDate: Today));
+
+        var partial = await engine.RegisterDebtPaymentAsync(app.UserId, debt, new DebtPaymentWriteData(300m, Today));
+
+        Assert.Equal(900m, partial.RemainingBalance);
+        Assert.Equal(300m, partial.PaidAmount);
+        Assert.Equal(900m, Assert.Single((await app.ModuleAsync("debts")).DebtRows, r => r.Id == debt).Remaining);
+        Assert.Equal(900m, (await engine.SnapshotAsync(app.UserId)).TotalDebts);
+        var form = await app.Get<LoadDebtPaymentForm>().ExecuteAsync(debt);
+        Assert.Equal(300m, Assert.Single(form!.PaymentHistory).Amount);
+
+        var rest = await engine.RegisterDebtPaymentAsync(app.UserId, debt, new DebtPaymentWriteData(900m, Today));
+        Assert.Equal(0m, rest.RemainingBalance);
+        Assert.Equal("paid", rest.Status);
+        Assert.Equal(0m, (await engine.SnapshotAsync(app.UserId)).TotalDebts);
+        // A debt is paid only by its owner.
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            engine.RegisterDebtPaymentAsync(app.UserId + 1, debt, new DebtPaymentWriteData(10m, Today)));
+        app.AssertNoFaults();
+    }
+
+    [Fact]
+    public async Task Vault_reserve_is_capped_by_free_money_and_aligned_to_liquidity()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        var engine = app.Engine;
+        await app.IncomeAsync(1000m);
+        var vault = await app.Get<SaveMoneyVault>().CreateAsync(app.UserId,
+            new MoneyVaultWriteData { Name = "Emergencias", TargetAmount = 5000m });
+
+        await engine.RecordVaultMovementAsync(vault, VaultMovementKind.Deposit, 600m, "Reserva");
+        Assert.Equal(600m, (await engine.SnapshotAsync(app.UserId)).ReservedInVaults);
+        // Only free money (1000 - 600) can be reserved.
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            engine.RecordVaultMovementAsync(vault, VaultMovementKind.Deposit, 500m, null));
+        await app.Get<RecordMoneyVaultMovement>().ExecuteAsync(vault, release: true, 100m, "Liberar");
+        Assert.Equal(500m, (await engine.SnapshotAsync(app.UserId)).ReservedInVaults);
+
+        // Paying 800 leaves 200 of liquidity: the reserve above it is released.
+        await engine.RegisterExpenseAsync(app.UserId, new ExpenseWriteData(800m, "Arriendo", Today, "paid", true));
+        await engine.AlignVaultReservesAsync(app.UserId);
+
+        var board = await app.Get<LoadMoneyVaultsBoard>().ExecuteAsync(app.UserId);
+        Assert.Equal(200m, Assert.Single(board.Vaults, v => v.Id == vault).ReservedBalance);
+        var snapshot = await engine.SnapshotAsync(app.UserId);
+        Assert.Equal(200m, snapshot.ReservedInVaults);
+        Assert.Equal(200m, snapshot.GrossLiquidity);
+        app.AssertNoFaults();
+    }
+
+    [Fact]
+    public async Task Other_writes_show_up_in_their_module_lists()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        var engine = app.Engine;
+        var u = app.UserId;
+        await app.IncomeAsync(2000m);
+        var typeId = await engine.RegisterAssetTypeAsync(u, new AssetTypeWriteData(
+            "Inmuebles", "", "home", "#AA6633", "real_estate", "active", false, true, false, false, 0));
+
+        var expense = await engine.RegisterExpenseAsync(u, new ExpenseWriteData(120m, "Mercado", Today, "paid", true, Category: "Alimentación"));
+        var asset = await engine.RegisterAssetAsync(u, new AssetWriteData(
+            "Apartamento", "real_estate", 250000m, 200000m, "COP", false, null, null, typeId, ""));
+        var goal = await engine.RegisterGoalAsync(u, new GoalWriteData(
+            "Viaje", null, 5000m, 0m, "COP", null, "active", null, 0m, "#3366FF", "plane"));
+        var habit = await engine.RegisterHabitAsync(u, new HabitWriteData(
+            "Leer", null, null, "book", "#AA3366", 30m, "min", null, 0m, HabitPlanningData.Defaults));
+        var entry = await engine.UpsertJournalEntryAsync(u, new JournalWriteData(Today, "Buen día", "Ahorré", "happy", []));
+        var project = await engine.RegisterProjectAsync(u, new ProjectWriteData(
+            "Tienda web", "ACME", "Ana", 2000m, "COP", Today, null, "in_progress", "high", 10, ""));
+        await engine.RegisterProjectPaymentAsync(u, new ProjectPaymentWriteData(project, "advance", "Anticipo", 500m, Today, "COP"));
+
+        Assert.Contains((await app.ModuleAsync("expenses")).ExpenseRows, r => r.Id == expense && r.Amount == 120m);
+        Assert.Contains((await app.ModuleAsync("asset-items")).AssetCards, r => r.Id == asset && r.CurrentValue == 250000m);
+        Assert.Contains((await app.ModuleAsync("goals")).GoalCards, r => r.Id == goal && r.TargetAmount == 5000m);
+        // The built habits loader lists habits as Rows (the phone's habits page reads HabitCards: see report).
+        Assert.Contains((await app.ModuleAsync("habits")).Rows, r => r.Id == habit && r.Primary == "Leer");
+        Assert.Contains((await app.ModuleAsync("journal")).JournalEntries, r => r.Id == entry && r.Primary == "Buen día");
+        Assert.Equal(500m, Assert.Single((await app.ModuleAsync("projects")).ProjectCards, r => r.Id == project).PaidAmount);
+        // The payment is synced as an income of the project. The built incomes loader fills Rows
+        // (the phone's income screens read IncomeRows: see report).
+        var incomes = (await app.ModuleAsync("incomes")).Rows;
+        Assert.Equal(2, incomes.Count);
+        Assert.Contains(incomes, r => r.Primary == "Nómina");
+        Assert.Equal(2500m - 120m, (await engine.SnapshotAsync(u)).GrossLiquidity);
+
+        // With rows in every table, every module list still loads.
+        foreach (var id in FreshInstall.ModuleIds)
+            await app.ModuleAsync(id);
+    }
+}
