@@ -22,7 +22,7 @@ public sealed class CloudConnectivity
             var client = _httpFactory.CreateClient("CloudConnectivity");
             // Each probe is capped at 5 s, so an offline check can take about 10 s.
             client.Timeout = TimeSpan.FromSeconds(5);
-            using var request = new HttpRequestMessage(HttpMethod.Head, "https://www.google.com/generate_204");
+            using var request = new HttpRequestMessage(HttpMethod.Head, Providers.CloudApiUrl.Google("https://www.google.com/generate_204"));
             using var response = await client.SendAsync(request, ct).ConfigureAwait(false);
             // Any status below 500, including redirects and 4xx, counts as reachable. A 5xx answer
             // returns false without trying the second endpoint. Only an exception, such as a

@@ -197,7 +197,10 @@ ON CONFLICT(user_id, from_currency, to_currency, source, as_of) DO UPDATE SET
         try
         {
             int count = 0;
-            var url = ProviderEndpoint.Replace("{base}", settings.BaseCurrency, StringComparison.Ordinal);
+            // GALNOVEX365_EXCHANGE_RATES_URL, when set, names another server for the same API (path kept).
+            var server = Environment.GetEnvironmentVariable("GALNOVEX365_EXCHANGE_RATES_URL");
+            var endpoint = string.IsNullOrWhiteSpace(server) ? ProviderEndpoint : server.Trim().TrimEnd('/') + "/v6/latest/{base}";
+            var url = endpoint.Replace("{base}", settings.BaseCurrency, StringComparison.Ordinal);
 
             // The moment is written to last_fetch_at before the network call, so every attempt is
             // recorded even when the request or parsing throws below.

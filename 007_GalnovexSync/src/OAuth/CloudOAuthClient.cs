@@ -1,4 +1,5 @@
 using Galnovex.Application.Abstractions;
+using Galnovex.Sync.Providers;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Net;
@@ -281,7 +282,7 @@ public sealed class CloudOAuthClient
 
             if (provider == "google_drive")
             {
-                using var response = await client.GetAsync("https://www.googleapis.com/oauth2/v3/userinfo", ct).ConfigureAwait(false);
+                using var response = await client.GetAsync(CloudApiUrl.Google("https://www.googleapis.com/oauth2/v3/userinfo"), ct).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {
                     return null;
@@ -292,7 +293,7 @@ public sealed class CloudOAuthClient
 
             if (provider == "onedrive")
             {
-                using var response = await client.GetAsync("https://graph.microsoft.com/v1.0/me?$select=displayName,mail,userPrincipalName", ct).ConfigureAwait(false);
+                using var response = await client.GetAsync(CloudApiUrl.Graph("https://graph.microsoft.com/v1.0/me?$select=displayName,mail,userPrincipalName"), ct).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {
                     return null;
@@ -384,13 +385,13 @@ public sealed class CloudOAuthClient
             {
                 // The folder is looked up by path in the drive root. A 404 means it is absent, and
                 // any other non-success status throws.
-                using var lookup = await client.GetAsync("https://graph.microsoft.com/v1.0/me/drive/root:/Proyecto365", ct).ConfigureAwait(false);
+                using var lookup = await client.GetAsync(CloudApiUrl.Graph("https://graph.microsoft.com/v1.0/me/drive/root:/Proyecto365"), ct).ConfigureAwait(false);
                 if (lookup.StatusCode == HttpStatusCode.NotFound)
                 {
                     // With conflictBehavior "fail", a folder created concurrently under the same
                     // name makes this request fail instead of being renamed.
                     using var create = await client.PostAsync(
-                            "https://graph.microsoft.com/v1.0/me/drive/root/children",
+                            CloudApiUrl.Graph("https://graph.microsoft.com/v1.0/me/drive/root/children"),
                             new StringContent("{\"name\":\"Proyecto365\",\"folder\":{},\"@microsoft.graph.conflictBehavior\":\"fail\"}", Encoding.UTF8, "application/json"),
                             ct)
                         .ConfigureAwait(false);
@@ -505,7 +506,7 @@ public sealed class CloudOAuthClient
             : new { name = "Proyecto365", mimeType = "application/vnd.google-apps.folder" };
         var content = JsonSerializer.Serialize(body);
         using var create = await client.PostAsync(
-            "https://www.googleapis.com/drive/v3/files?fields=id",
+            CloudApiUrl.Google("https://www.googleapis.com/drive/v3/files?fields=id"),
             new StringContent(content, Encoding.UTF8, "application/json"),
             ct).ConfigureAwait(false);
         if (!create.IsSuccessStatusCode)
@@ -537,7 +538,7 @@ public sealed class CloudOAuthClient
         try
         {
             using var response = await _httpFactory.CreateClient("CloudOAuthClient")
-                .GetAsync("https://oauth2.googleapis.com/tokeninfo?access_token=" + Uri.EscapeDataString(accessToken), ct)
+                .GetAsync(CloudApiUrl.Google("https://oauth2.googleapis.com/tokeninfo?access_token=" + Uri.EscapeDataString(accessToken)), ct)
                 .ConfigureAwait(false);
             // A non-success tokeninfo response skips the check silently rather than failing the
             // connection.
@@ -575,7 +576,7 @@ public sealed class CloudOAuthClient
         var url = "https://www.googleapis.com/drive/v3/files?q=" + Uri.EscapeDataString(query)
                   + "&fields=" + Uri.EscapeDataString("files(id,name)")
                   + "&orderBy=modifiedTime%20desc&pageSize=1";
-        using var lookup = await client.GetAsync(url, ct).ConfigureAwait(false);
+        using var lookup = await client.GetAsync(CloudApiUrl.Google(url), ct).ConfigureAwait(false);
         if (!lookup.IsSuccessStatusCode)
         {
             return null;
@@ -601,7 +602,7 @@ public sealed class CloudOAuthClient
             using var content = new StringContent(patch, Encoding.UTF8, "application/json");
             using var request = new HttpRequestMessage(
                 HttpMethod.Patch,
-                "https://www.googleapis.com/drive/v3/files/" + Uri.EscapeDataString(fileId) + "?fields=id")
+                CloudApiUrl.Google("https://www.googleapis.com/drive/v3/files/" + Uri.EscapeDataString(fileId) + "?fields=id"))
             { Content = content };
             // The response status is ignored; tagging is only an aid to later lookups.
             using var _ = await client.SendAsync(request, ct).ConfigureAwait(false);

@@ -37,7 +37,7 @@ public sealed class GoogleDriveStorageProvider : ICloudStorageProvider
             // before this line.
             var client = Client(connection);
             using var response = await client.GetAsync(
-                "https://www.googleapis.com/drive/v3/about?fields=user,storageQuota",
+                CloudApiUrl.Google("https://www.googleapis.com/drive/v3/about?fields=user,storageQuota"),
                 ct).ConfigureAwait(false);
             return response.IsSuccessStatusCode;
         }
@@ -71,7 +71,7 @@ public sealed class GoogleDriveStorageProvider : ICloudStorageProvider
                 using var content = new StreamContent(stream);
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                 using var patch = await client.PatchAsync(
-                    "https://www.googleapis.com/upload/drive/v3/files/" + existingId + "?uploadType=media&fields=id,size",
+                    CloudApiUrl.Google("https://www.googleapis.com/upload/drive/v3/files/" + existingId + "?uploadType=media&fields=id,size"),
                     content,
                     ct).ConfigureAwait(false);
                 await EnsureDriveSuccessAsync(patch, "actualizar archivo en Google Drive", ct).ConfigureAwait(false);
@@ -116,7 +116,7 @@ public sealed class GoogleDriveStorageProvider : ICloudStorageProvider
         await OAuthConnectionTokenHelper.EnsureFreshAsync(connection, _oauth, _store, ct).ConfigureAwait(false);
         var client = Client(connection);
         using var response = await client.GetAsync(
-            $"https://www.googleapis.com/drive/v3/files/{remoteId}?alt=media",
+            CloudApiUrl.Google($"https://www.googleapis.com/drive/v3/files/{remoteId}?alt=media"),
             ct).ConfigureAwait(false);
         if (!response.IsSuccessStatusCode)
         {
@@ -149,7 +149,7 @@ public sealed class GoogleDriveStorageProvider : ICloudStorageProvider
                   Uri.EscapeDataString(query) +
                   "&fields=" + Uri.EscapeDataString("files(id,name,size,modifiedTime,createdTime)") +
                   "&orderBy=modifiedTime%20desc&pageSize=100&spaces=drive&corpora=user&includeItemsFromAllDrives=true&supportsAllDrives=true";
-        using var response = await client.GetAsync(url, ct).ConfigureAwait(false);
+        using var response = await client.GetAsync(CloudApiUrl.Google(url), ct).ConfigureAwait(false);
         await EnsureDriveSuccessAsync(response, "listar versiones en Google Drive", ct).ConfigureAwait(false);
 
         using var document = JsonDocument.Parse(await response.Content.ReadAsStringAsync(ct).ConfigureAwait(false));
@@ -186,7 +186,7 @@ public sealed class GoogleDriveStorageProvider : ICloudStorageProvider
         await OAuthConnectionTokenHelper.EnsureFreshAsync(connection, _oauth, _store, ct).ConfigureAwait(false);
         var client = Client(connection);
         using var response = await client.DeleteAsync(
-            $"https://www.googleapis.com/drive/v3/files/{remoteId}",
+            CloudApiUrl.Google($"https://www.googleapis.com/drive/v3/files/{remoteId}"),
             ct).ConfigureAwait(false);
         // Only a non-success status raises; the body of the refusal is not read.
         if (!response.IsSuccessStatusCode && response.StatusCode != System.Net.HttpStatusCode.NoContent)
@@ -204,7 +204,7 @@ public sealed class GoogleDriveStorageProvider : ICloudStorageProvider
             await OAuthConnectionTokenHelper.EnsureFreshAsync(connection, _oauth, _store, ct).ConfigureAwait(false);
             var client = Client(connection);
             using var response = await client.GetAsync(
-                "https://www.googleapis.com/drive/v3/about?fields=storageQuota",
+                CloudApiUrl.Google("https://www.googleapis.com/drive/v3/about?fields=storageQuota"),
                 ct).ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
                 return new CloudQuota(null, null);
@@ -254,7 +254,7 @@ public sealed class GoogleDriveStorageProvider : ICloudStorageProvider
 
         using var init = new HttpRequestMessage(
             HttpMethod.Post,
-            "https://www.googleapis.com/upload/drive/v3/files?uploadType=resumable&fields=id,size")
+            CloudApiUrl.Google("https://www.googleapis.com/upload/drive/v3/files?uploadType=resumable&fields=id,size"))
         {
             Content = new StringContent(JsonSerializer.Serialize(metadata), System.Text.Encoding.UTF8, "application/json")
         };
@@ -349,7 +349,7 @@ public sealed class GoogleDriveStorageProvider : ICloudStorageProvider
                   Uri.EscapeDataString(query) +
                   "&fields=" + Uri.EscapeDataString("files(id,name,modifiedTime)") +
                   "&orderBy=modifiedTime%20desc&pageSize=1&spaces=drive&corpora=user&includeItemsFromAllDrives=true&supportsAllDrives=true";
-        using var response = await client.GetAsync(url, ct).ConfigureAwait(false);
+        using var response = await client.GetAsync(CloudApiUrl.Google(url), ct).ConfigureAwait(false);
         if (!response.IsSuccessStatusCode)
             return null;
         using var document = JsonDocument.Parse(await response.Content.ReadAsStringAsync(ct).ConfigureAwait(false));
@@ -373,7 +373,7 @@ public sealed class GoogleDriveStorageProvider : ICloudStorageProvider
             });
             using var request = new HttpRequestMessage(
                 HttpMethod.Patch,
-                "https://www.googleapis.com/drive/v3/files/" + Uri.EscapeDataString(fileId) + "?fields=id");
+                CloudApiUrl.Google("https://www.googleapis.com/drive/v3/files/" + Uri.EscapeDataString(fileId) + "?fields=id"));
             request.Content = new StringContent(content, System.Text.Encoding.UTF8, "application/json");
             using var response = await client.SendAsync(request, ct).ConfigureAwait(false);
         }

@@ -29,7 +29,7 @@ public sealed class OneDriveStorageProvider : ICloudStorageProvider
         try
         {
             await OAuthConnectionTokenHelper.EnsureFreshAsync(connection, _oauth, _store, ct).ConfigureAwait(false);
-            using var response = await Client(connection).GetAsync("https://graph.microsoft.com/v1.0/me/drive", ct).ConfigureAwait(false);
+            using var response = await Client(connection).GetAsync(CloudApiUrl.Graph("https://graph.microsoft.com/v1.0/me/drive"), ct).ConfigureAwait(false);
             return response.IsSuccessStatusCode;
         }
         catch { return false; }
@@ -44,7 +44,7 @@ public sealed class OneDriveStorageProvider : ICloudStorageProvider
         await using var stream = File.OpenRead(localPath);
         using var content = new StreamContent(stream);
         content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-        using var response = await Client(connection).PutAsync($"https://graph.microsoft.com/v1.0/me/drive/root:/{remotePath}:/content", content, ct).ConfigureAwait(false);
+        using var response = await Client(connection).PutAsync(CloudApiUrl.Graph($"https://graph.microsoft.com/v1.0/me/drive/root:/{remotePath}:/content"), content, ct).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         using var json = JsonDocument.Parse(await response.Content.ReadAsStringAsync(ct).ConfigureAwait(false));
         var id = json.RootElement.GetProperty("id").GetString()!;
@@ -58,7 +58,7 @@ public sealed class OneDriveStorageProvider : ICloudStorageProvider
     public async Task DownloadAsync(CloudConnectionState connection, string remoteId, string localPath, CancellationToken ct = default)
     {
         await OAuthConnectionTokenHelper.EnsureFreshAsync(connection, _oauth, _store, ct).ConfigureAwait(false);
-        using var response = await Client(connection).GetAsync($"https://graph.microsoft.com/v1.0/me/drive/items/{remoteId}/content", ct).ConfigureAwait(false);
+        using var response = await Client(connection).GetAsync(CloudApiUrl.Graph($"https://graph.microsoft.com/v1.0/me/drive/items/{remoteId}/content"), ct).ConfigureAwait(false);
         // Status is checked before File.Create, so a rejected download leaves any existing local
         // file untouched.
         if (!response.IsSuccessStatusCode) throw new InvalidOperationException($"El proveedor rechazó la descarga (HTTP {(int)response.StatusCode}).");
@@ -73,7 +73,7 @@ public sealed class OneDriveStorageProvider : ICloudStorageProvider
     {
         await OAuthConnectionTokenHelper.EnsureFreshAsync(connection, _oauth, _store, ct).ConfigureAwait(false);
         var remoteFolder = EncodePath(Folder(connection));
-        using var response = await Client(connection).GetAsync($"https://graph.microsoft.com/v1.0/me/drive/root:/{remoteFolder}:/children", ct).ConfigureAwait(false);
+        using var response = await Client(connection).GetAsync(CloudApiUrl.Graph($"https://graph.microsoft.com/v1.0/me/drive/root:/{remoteFolder}:/children"), ct).ConfigureAwait(false);
         // A missing folder means nothing was uploaded yet, so it yields an empty list.
         if (response.StatusCode == System.Net.HttpStatusCode.NotFound) return Array.Empty<CloudRemoteVersion>();
         response.EnsureSuccessStatusCode();
@@ -101,7 +101,7 @@ public sealed class OneDriveStorageProvider : ICloudStorageProvider
     public async Task DeleteAsync(CloudConnectionState connection, string remoteId, CancellationToken ct = default)
     {
         await OAuthConnectionTokenHelper.EnsureFreshAsync(connection, _oauth, _store, ct).ConfigureAwait(false);
-        using var response = await Client(connection).DeleteAsync($"https://graph.microsoft.com/v1.0/me/drive/items/{remoteId}", ct).ConfigureAwait(false);
+        using var response = await Client(connection).DeleteAsync(CloudApiUrl.Graph($"https://graph.microsoft.com/v1.0/me/drive/items/{remoteId}"), ct).ConfigureAwait(false);
         if (!response.IsSuccessStatusCode && response.StatusCode != System.Net.HttpStatusCode.NoContent) throw new InvalidOperationException("No se pudo eliminar la versión remota.");
     }
 
@@ -112,7 +112,7 @@ public sealed class OneDriveStorageProvider : ICloudStorageProvider
         try
         {
             await OAuthConnectionTokenHelper.EnsureFreshAsync(connection, _oauth, _store, ct).ConfigureAwait(false);
-            using var response = await Client(connection).GetAsync("https://graph.microsoft.com/v1.0/me/drive", ct).ConfigureAwait(false);
+            using var response = await Client(connection).GetAsync(CloudApiUrl.Graph("https://graph.microsoft.com/v1.0/me/drive"), ct).ConfigureAwait(false);
             response.EnsureSuccessStatusCode();
             using var json = JsonDocument.Parse(await response.Content.ReadAsStringAsync(ct).ConfigureAwait(false));
             if (!json.RootElement.TryGetProperty("quota", out var q)) return new(null, null);
