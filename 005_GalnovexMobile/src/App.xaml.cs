@@ -199,10 +199,9 @@ public partial class App : Microsoft.Maui.Controls.Application
         // fault would have surfaced inside the try block above.
         var decision = await resolveTask.ConfigureAwait(true);
 
-        // The "and" binds tighter than "or", so this test is Login, or Onboarding together with a
-        // positive user id. A Login decision with no positive id still enters, and then
-        // startupUserId is unassigned.
-        if (decision is Galnovex.Application.UseCases.AuthLaunchDecision.Login
+        // A restored session (MainApp or Onboarding, with a positive user id) enters the app;
+        // Login and Register show the welcome stack.
+        if (decision is Galnovex.Application.UseCases.AuthLaunchDecision.MainApp
             or Galnovex.Application.UseCases.AuthLaunchDecision.Onboarding
             && host.Session.UserId is { } startupUserId and > 0)
         {
@@ -218,7 +217,7 @@ public partial class App : Microsoft.Maui.Controls.Application
                 return;
             }
 
-            if (decision is Galnovex.Application.UseCases.AuthLaunchDecision.Login)
+            if (decision is Galnovex.Application.UseCases.AuthLaunchDecision.MainApp)
             {
                 window.Page = MauiProgram.Services.GetRequiredService<AppShell>();
                 host.StartBackgroundBackupSync();

@@ -36,7 +36,11 @@ public interface IInitialSetupReadinessStore
 }
 
 /// <summary>Links between expenses and suppliers.</summary>
-public interface IExpenseSupplierLinkStore;
+public interface IExpenseSupplierLinkStore
+{
+    Task<IReadOnlyList<long>> GetLinkedSupplierIdsAsync(long expenseId, CancellationToken cancellationToken = default);
+    Task SyncLinksAsync(long expenseId, IReadOnlyList<long> supplierIds, CancellationToken cancellationToken = default);
+}
 
 /// <summary>Catalog of people responsible for projects.</summary>
 public interface IProjectResponsibleCatalog;

@@ -27,4 +27,8 @@ public sealed class DebtDetailRow
     public string Estado { get; init; } = "";
     public string EstadoKey { get; init; } = "";
     public string Currency { get; init; } = "USD";
+    public string Priority { get; init; } = "";
+    public DateOnly? StartDate { get; init; }
+    public DateOnly? DueDate { get; init; }
+    public long? CapitalFundId { get; init; }
 }

@@ -1,6 +1,7 @@
 using Galnovex.Application.Abstractions;
 using Galnovex.Application.Finance;
 using Galnovex.Application.ReadModels;
+using Galnovex.Domain.Finance;
 
 namespace Galnovex.Application.UseCases;
 
@@ -20,6 +21,18 @@ public sealed class LoadModuleList
     /// <summary>Gastos con zona fija + variable por período (default: desde hoy, 7 semanas).</summary>
     public Task<ModuleListReadModel> ExecuteExpensesAsync(ExpenseListPeriodRequest? period = null, CancellationToken cancellationToken = default)
         => _store.LoadExpensesModuleAsync(period, cancellationToken);
+
+    /// <summary>The stored income an edit (or duplicate) form starts from; null when it does not exist.</summary>
+    public Task<IncomeWriteData?> ExecuteIncomeFormAsync(long incomeId, CancellationToken cancellationToken = default)
+        => _store.LoadIncomeFormAsync(incomeId, cancellationToken);
+
+    /// <summary>The stored expense an edit form starts from; null when it does not exist.</summary>
+    public Task<ExpenseWriteData?> ExecuteExpenseFormAsync(long expenseId, CancellationToken cancellationToken = default)
+        => _store.LoadExpenseFormAsync(expenseId, cancellationToken);
+
+    /// <summary>The stored capital fund an edit form starts from; null when it does not exist.</summary>
+    public Task<CapitalFundWriteData?> ExecuteCapitalFundFormAsync(long fundId, CancellationToken cancellationToken = default)
+        => _store.LoadCapitalFundFormAsync(fundId, cancellationToken);
 
     /// <summary>Notas con mes, sección, búsqueda y filtros.</summary>
     public Task<ModuleListReadModel> ExecuteJournalAsync(

@@ -39,6 +39,15 @@ public sealed class LocalizingModuleListStore : IModuleListStore
     public Task<ProjectWorkspaceReadModel> LoadProjectWorkspaceAsync(long projectId, CancellationToken cancellationToken = default) =>
         _inner.LoadProjectWorkspaceAsync(projectId, cancellationToken);
 
+    public Task<Galnovex.Domain.Finance.IncomeWriteData?> LoadIncomeFormAsync(long incomeId, CancellationToken cancellationToken = default) =>
+        _inner.LoadIncomeFormAsync(incomeId, cancellationToken);
+
+    public Task<Galnovex.Domain.Finance.ExpenseWriteData?> LoadExpenseFormAsync(long expenseId, CancellationToken cancellationToken = default) =>
+        _inner.LoadExpenseFormAsync(expenseId, cancellationToken);
+
+    public Task<Galnovex.Domain.Finance.CapitalFundWriteData?> LoadCapitalFundFormAsync(long fundId, CancellationToken cancellationToken = default) =>
+        _inner.LoadCapitalFundFormAsync(fundId, cancellationToken);
+
     public async Task<ModuleListReadModel> LoadJournalModuleAsync(
         string? monthYm = null,
         string section = "all",

@@ -68,7 +68,8 @@ public sealed class SqliteBackupsStore : IBackupsStore
             var current = await ReadConnectionAsync(c, "google_drive", userId, cancellationToken).ConfigureAwait(false)
                           ?? await ReadConnectionAsync(c, "google", userId, cancellationToken).ConfigureAwait(false)
                           ?? await ReadConnectionAsync(c, "onedrive", userId, cancellationToken).ConfigureAwait(false)
-                          ?? await ReadConnectionAsync(c, "microsoft", userId, cancellationToken).ConfigureAwait(false);
+                          ?? await ReadConnectionAsync(c, "microsoft", userId, cancellationToken).ConfigureAwait(false)
+                          ?? await ReadConnectionAsync(c, "folder", userId, cancellationToken).ConfigureAwait(false);
 
             var gd = await ReadConnectionAsync(c, "google_drive", userId, cancellationToken).ConfigureAwait(false)
                      ?? await ReadConnectionAsync(c, "google", userId, cancellationToken).ConfigureAwait(false);

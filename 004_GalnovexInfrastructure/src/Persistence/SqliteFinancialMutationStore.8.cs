@@ -76,6 +76,18 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
             await tag.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
         }
 
+        // The journal list reads tag names from tags_json (filters, chips, favourites), so it follows the tag rows.
+        await using (var names = connection.CreateCommand())
+        {
+            names.CommandText = """
+                UPDATE journal_entries SET tags_json = (SELECT json_group_array(t.name) FROM journal_entry_tag et
+                    JOIN journal_tags t ON t.id = et.journal_tag_id WHERE et.journal_entry_id = $e)
+                WHERE id = $e;
+                """;
+            names.Parameters.AddWithValue("$e", entryId);
+            await names.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
+        }
+
         // At most one link is kept per entry. Old links are always removed, even when the new link
         // type is unknown or LinkId is missing, so such input clears the link.
         await using (var linkDel = connection.CreateCommand())

@@ -1,10 +1,8 @@
 using System.Linq;
 using Galnovex.Application.Abstractions;
-using Galnovex.Application.Persistence;
 using Galnovex.Application.ReadModels;
 using Galnovex.Domain;
 using Galnovex.Domain.Finance;
-using Galnovex.Domain.Imports;
 using Microsoft.Data.Sqlite;
 
 namespace Galnovex.Infrastructure.Persistence;
@@ -527,8 +525,8 @@ WHERE journal_entry_id IN ({string.Join(",", journalRecent.Select(r => r.Id))});
             HabitSummary = habitSummary,
             HabitStats = habitStats,
             HabitAchievements = achievements,
-            HabitCategories = cats,
-            JournalTags = tags,
+            HabitCategories = cats.Select(x => (x.Id, x.Color, x.Name, x.Icon)).ToList(),
+            JournalTags = tags.Select(x => (x.Id, x.Color, x.Name)).ToList(),
             JournalToday = journalToday,
             JournalRecentEntries = journalRecent,
             HabitGoalOptions = goalPickerOptions,

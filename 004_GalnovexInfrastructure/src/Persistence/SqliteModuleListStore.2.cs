@@ -89,7 +89,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                 "help" => await LoadHelpSummaryAsync(connection, cancellationToken),
                 "journal" => await LoadJournalModuleCoreAsync(connection, null, "all", "", "", "", cancellationToken),
                 "decisions" => await LoadDecisionsAsync(connection, cancellationToken),
-                "asset-types" => await LoadAssetTypesAsync(connection, cancellationToken),
+                "asset-types" => await GetAssetTypesListAsync(connection, cancellationToken),
                 "payment-methods" => await LoadPaymentMethodsModuleAsync(connection, cancellationToken),
                 "payment-methods-open" => await LoadNamedCatalogAsync(connection, "payment_methods", sessionUserId, cancellationToken),
                 "financial-origins" => await LoadNamedCatalogAsync(connection, "financial_origins", sessionUserId, cancellationToken),
@@ -243,6 +243,7 @@ LIMIT 80;
             Title = "Ingresos",
             Subtitle = $"Total {GalnovexMoneyFormatter.Format(total, DisplayCurrency.Value, compact: false)}",
             Rows = rows,
+            IncomeRows = await QueryIncomeRowsAsync(c, ct),
             Actions = [new ModuleAction { Id = "new", Label = "Nuevo", IsPrimary = true }],
             FinancialHotReloadKind = "incomes",
             FinancialListScopeCacheKey = BuildIncomesFinancialListScopeKey()

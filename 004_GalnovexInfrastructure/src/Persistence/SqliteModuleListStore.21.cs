@@ -27,7 +27,8 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
        COALESCE(status, ''),
        COALESCE(currency, 'USD'),
        COALESCE(next_installment_date, due_date),
-       COALESCE(notes, '')
+       COALESCE(notes, ''),
+       COALESCE(priority, ''), start_date, due_date, capital_fund_id
 FROM debts
 WHERE user_id = $u
 ORDER BY priority DESC, remaining_balance DESC
@@ -111,6 +112,10 @@ LIMIT 200;";
                     NextPaymentDate   = nextDate,
                     NextAmount        = nextAmount,
                     IsLate            = isLate || string.Equals(status, "overdue", StringComparison.OrdinalIgnoreCase),
+                    Priority          = r.GetValue(12)?.ToString() ?? "",
+                    StartDate         = TryParseDate(r.GetValue(13)?.ToString()),
+                    DueDate           = TryParseDate(r.GetValue(14)?.ToString()),
+                    CapitalFundId     = r.IsDBNull(15) ? null : Convert.ToInt64(r.GetValue(15)),
                 });
             }
             return list;

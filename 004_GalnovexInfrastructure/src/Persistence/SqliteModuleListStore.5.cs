@@ -79,7 +79,7 @@ VALUES ($u, $n, $color, $icon, $sort, datetime('now'), datetime('now'));
         // Seeding runs before the query so a first-time user sees starter categories on the board
         // instead of an empty filter list.
         await EnsureDefaultHabitCategoriesAsync(userId, ct).ConfigureAwait(false);
-        return await LoadHabitsAsync(c, ct);
+        return await LoadHabitModuleAsync(c, ct);
     }
 
     private static async Task<ModuleListReadModel> LoadHabitsAsync(SqliteConnection c, CancellationToken ct)

@@ -51,9 +51,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                 chosen = found;
             }
 
-            target.Subcategories = chosen;
-            card.SubcategoryCount = (byCat.TryGetValue(cat.Id, out counted) ? counted.Count : 0);
-            return card;
+            return target with { Subcategories = chosen, SubcategoryCount = (byCat.TryGetValue(cat.Id, out counted) ? counted.Count : 0) };
         }
     }
 

@@ -206,7 +206,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                 continue;
 
             var title = string.IsNullOrWhiteSpace(raw.Title) ? "Nueva entrada" : raw.Title.Trim();
-            var legacyContent = ComposeLegacyContent(raw);
+            var legacyContent = string.IsNullOrWhiteSpace(raw.Content) ? ComposeLegacyContent(raw) : raw.Content;
 
             // The search looks at the title and all text fields after HTML tags are removed, and
             // ignores case. Tag markup inside the text cannot cause a match.

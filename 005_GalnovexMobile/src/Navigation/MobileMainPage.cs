@@ -12,6 +12,7 @@ public sealed class MobileMainPage : ContentPage
     private readonly View[] _tabs;
     private readonly ContentView _host = new();
     private readonly MobileTabBar _tabBar = new();
+    private bool _appeared;
 
     public MobileMainPage(
         MobileHomePage home,
@@ -34,6 +35,9 @@ public sealed class MobileMainPage : ContentPage
         base.OnAppearing();
         if (MobileTabNavigation.PendingTabIndex is { } pending)
             _ = SelectAsync(pending);
+        else if (_host.Content is IMobileTab shown && _appeared)
+            _ = shown.OnSelectedAsync(); // back from a pushed page: the shown tab reloads what that page changed
+        _appeared = true;
     }
 
     /// <summary>Shows the tab, marks it in the bar, clears the pending index and lets the tab refresh.</summary>

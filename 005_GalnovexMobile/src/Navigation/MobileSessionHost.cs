@@ -101,6 +101,13 @@ public sealed class MobileSessionHost
     public Task EnterAfterAuthAsync(long userId, bool openOnboardingWizard = false,
         CancellationToken ct = default)
     {
+        // A new install without financial data first chooses between starting fresh and restoring.
+        if (NeedsPostAuthDataSetup(userId))
+        {
+            ShowPostAuthChoice();
+            return Task.CompletedTask;
+        }
+
         if (openOnboardingWizard)
         {
             ShowOnboardingWizard();

@@ -1,4 +1,6 @@
 using Galnovex.Application.Localization.UiStrings;
+using Galnovex.Application.UseCases;
+using Galnovex.Mobile.Navigation;
 using Galnovex.Mobile.Shared.Localization;
 using Galnovex.Mobile.Shared.ViewModels;
 
@@ -26,6 +28,7 @@ public partial class MobileAccountPage
         MauiUiLocalizer.SetTitle(this, AccountUiStrings.PageTitle);
         MauiUiLocalizer.SetText(ProfileTabLabel, AccountUiStrings.TabProfile);
         MauiUiLocalizer.SetText(SecurityTabLabel, AccountUiStrings.TabSecurity);
+        MauiUiLocalizer.SetText(SessionsTabLabel, AccountUiStrings.TabSessions);
         MauiUiLocalizer.SetText(PreferencesTabLabel, AccountUiStrings.TabPreferences);
         MauiUiLocalizer.SetText(SessionsLabel, AccountUiStrings.ActiveSessions);
     }
@@ -39,10 +42,21 @@ public partial class MobileAccountPage
         await _viewModel.LoadCommand.ExecuteAsync(null);
     }
 
+    /// <summary>Deletes the account after a confirmation; once deleted the user is signed out to the welcome screen.</summary>
+    private async void OnDeleteClicked(object? sender, EventArgs e)
+    {
+        if (!await DisplayAlert(AccountUiStrings.DeleteAccountTitle, AccountUiStrings.DeleteAccountConfirm, AccountUiStrings.DeleteAccount, CommonUiStrings.Cancel)
+            || !await _viewModel.DeleteAccountAsync())
+            return;
+        await MauiProgram.Services.GetRequiredService<LogoutUser>().ExecuteAsync();
+        await MauiProgram.Services.GetRequiredService<MobileSessionHost>().ShowAuthAsync();
+    }
+
     private void PaintTabs()
     {
         ApplyChipBackground(ProfileTab, _viewModel.IsProfileTab);
         ApplyChipBackground(SecurityTab, _viewModel.IsSecurityTab);
+        ApplyChipBackground(SessionsTab, _viewModel.IsSessionsTab);
         ApplyChipBackground(PreferencesTab, _viewModel.IsPreferencesTab);
     }
 }

@@ -31,6 +31,7 @@ public partial class MobileAppearanceSettingsPage : ContentPage
         MauiUiLocalizer.SetText(AbbreviatedValueLabel, Galnovex.Application.Localization.UiStrings.SettingsUiStrings.AbbreviatedValue);
         MauiUiLocalizer.SetText(FullActiveLabel, Galnovex.Application.Localization.UiStrings.MobileModuleUiStrings.ActiveFemale);
         MauiUiLocalizer.SetText(AbbreviatedActiveLabel, Galnovex.Application.Localization.UiStrings.MobileModuleUiStrings.ActiveFemale);
+        MauiUiLocalizer.SetText(DarkThemeLabel, Galnovex.Application.Localization.GalnovexLocale.T("mobile.appearance.darkTheme", "Tema oscuro"));
         SaveButton.Text = Galnovex.Application.Localization.UiStrings.MobileModuleUiStrings.SavePreferences;
     }
 
@@ -39,6 +40,14 @@ public partial class MobileAppearanceSettingsPage : ContentPage
         base.OnAppearing();
         // OnAppearing runs each time the page is shown, so the preference is reloaded on every
         // visit, not only the first.
+        DarkThemeSwitch.IsToggled = Microsoft.Maui.Controls.Application.Current?.UserAppTheme == AppTheme.Dark;
         await _viewModel.LoadCommand.ExecuteAsync(null);
+    }
+
+    /// <summary>The theme applies and is kept at once, apart from the amount format the Save button stores.</summary>
+    private void OnThemeToggled(object? sender, ToggledEventArgs e)
+    {
+        if ((Microsoft.Maui.Controls.Application.Current?.UserAppTheme == AppTheme.Dark) != e.Value)
+            App.ApplyThemePreference(e.Value ? AppTheme.Dark : AppTheme.Light);
     }
 }

@@ -177,16 +177,31 @@ public partial class MobileCapitalPage : ContentView, IMobileTab
                 return;
             }
 
-            await _deleteCapitalFund.ExecuteAsync(fund.Id);
-            await _viewModel.LoadCommand.ExecuteAsync(null);
+            await RunFundActionAsync(() => _deleteCapitalFund.ExecuteAsync(fund.Id));
             return;
         }
 
         // Restore runs without confirmation and then reloads so the card shows its new state.
         if (selected == restore)
         {
-            await _restoreCapitalFund.ExecuteAsync(fund.Id);
-            await _viewModel.LoadCommand.ExecuteAsync(null);
+            await RunFundActionAsync(() => _restoreCapitalFund.ExecuteAsync(fund.Id));
         }
+    }
+
+    /// <summary>Runs a fund action and reloads; a refusal (e.g. deleting a deleted fund) is shown as the tab's error.</summary>
+    private async Task RunFundActionAsync(System.Func<Task> action)
+    {
+        string? error = null;
+        try
+        {
+            await action();
+        }
+        catch (System.InvalidOperationException ex)
+        {
+            error = ex.Message;
+        }
+
+        await _viewModel.LoadCommand.ExecuteAsync(null);
+        _viewModel.ErrorMessage ??= error;
     }
 }

@@ -1,3 +1,5 @@
+using Galnovex.Application.Localization.UiStrings;
+using Galnovex.Mobile.Shared.Localization;
 using Galnovex.Mobile.Shared.ViewModels;
 
 namespace Galnovex.Mobile.Views;
@@ -12,11 +14,24 @@ public partial class MobileGoalContributionPage : ContentPage
     public MobileGoalContributionPage(MobileGoalContributionViewModel viewModel)
     {
         InitializeComponent();
+        MauiUiLocalizer.Bind(this, ApplyLocalizedStrings);
         _viewModel = viewModel;
         BindingContext = viewModel;
     }
 
     public string? GoalIdText { get; set; }
+
+    private void ApplyLocalizedStrings()
+    {
+        MauiUiLocalizer.SetTitle(this, FormUiStrings.GoalContribution);
+        MauiUiLocalizer.SetText(EyebrowLabel, MobileModuleUiStrings.GoalSavingsEyebrow);
+        MauiUiLocalizer.SetText(TitleLabel, FormUiStrings.GoalContribution);
+        MauiUiLocalizer.SetText(LeadLabel, MobileModuleUiStrings.GoalContributionLead);
+        MauiUiLocalizer.SetText(GoalFieldLabel, MobileModuleUiStrings.GoalField);
+        GoalPicker.Title = MobileModuleUiStrings.SelectGoal;
+        MauiUiLocalizer.SetText(AmountFieldLabel, MobileModuleUiStrings.ContributionAmount);
+        MauiUiLocalizer.SetText(SaveButton, MobileModuleUiStrings.RegisterContribution);
+    }
 
     protected override async void OnAppearing()
     {

@@ -5,20 +5,6 @@ namespace Galnovex.Mobile.Views;
 
 public partial class MobileGoalsListPage : ContentPage
 {
-    public MobileGoalsListPage()
-    {
-        InitializeComponent();
-    }
-
-    /// <summary>
-    /// Handles both the header "+ Nuevo" button and the empty-state button, so the two always do
-    /// the same thing.
-    /// </summary>
-    private void OnCreateClicked(object? sender, EventArgs e)
-    {
-        ViewModel.CreateNewGoal();
-    }
-
     private void InitializeComponent()
     {
         Title = "Objetivos";
@@ -285,7 +271,7 @@ public partial class MobileGoalsListPage : ContentPage
             return value;
         }
 
-        if (Application.Current is not null && Application.Current.Resources.TryGetValue(key, out value))
+        if (Microsoft.Maui.Controls.Application.Current is { } app && app.Resources.TryGetValue(key, out value))
         {
             return value;
         }

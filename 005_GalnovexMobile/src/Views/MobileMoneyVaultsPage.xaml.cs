@@ -1,4 +1,6 @@
+using Galnovex.Application.Abstractions;
 using Galnovex.Application.Localization.UiStrings;
+using Galnovex.Application.UseCases;
 using Galnovex.Mobile.Infrastructure;
 using Galnovex.Mobile.Navigation;
 using Galnovex.Mobile.Shared.Localization;
@@ -16,14 +18,22 @@ public partial class MobileMoneyVaultsPage : ContentPage
     private const string ModuleKey = "money-vaults";
     private readonly MobileModuleBoardViewModel _viewModel;
     private readonly MobilePresentationCoordinator _presentation;
+    private readonly MoveMoneyVaultSort _moveVault;
+    private readonly ILedgerUserId _ledgerUserId;
     private bool _isAppearing;
 
     public MobileMoneyVaultsPage(
         MobileModuleBoardViewModel viewModel,
-        MobilePresentationCoordinator presentation)
+        MobilePresentationCoordinator presentation,
+        MoveMoneyVaultSort moveVault,
+        ILedgerUserId ledgerUserId)
     {
         InitializeComponent();
         MauiUiLocalizer.Bind(this, ApplyLocalizedStrings);
+        // The vault card (reserved amount, target, completion bar) is the template built in MobileMoneyVaultsPage.3.
+        BindableLayout.SetItemTemplate(VaultsHost, new DataTemplate(LoadVaultItemTemplate));
+        _moveVault = moveVault;
+        _ledgerUserId = ledgerUserId;
 
         _viewModel = viewModel;
         _presentation = presentation;
@@ -131,7 +141,9 @@ public partial class MobileMoneyVaultsPage : ContentPage
             CommonUiStrings.Cancel,
             CommonUiStrings.Delete,
             CommonUiStrings.Edit,
-            statusLabel);
+            statusLabel,
+            MobileModuleUiStrings.ActionMoveUp,
+            MobileModuleUiStrings.ActionMoveDown);
 
         if (action == CommonUiStrings.Edit)
         {
@@ -140,6 +152,11 @@ public partial class MobileMoneyVaultsPage : ContentPage
         else if (action == statusLabel)
         {
             await _viewModel.ToggleManagedStatusAsync(item);
+        }
+        else if (action == MobileModuleUiStrings.ActionMoveUp || action == MobileModuleUiStrings.ActionMoveDown)
+        {
+            await _moveVault.ExecuteAsync(await _ledgerUserId.ResolveAsync(), item.Id, action == MobileModuleUiStrings.ActionMoveUp ? -1 : 1);
+            await _viewModel.LoadCommand.ExecuteAsync(null);
         }
         else if (action == CommonUiStrings.Delete)
         {

@@ -2,7 +2,7 @@ using Galnovex.Mobile.Shared.ViewModels;
 
 namespace Galnovex.Mobile.Views;
 
-/// <summary>Records a vault withdrawal or release.</summary>
+/// <summary>Moves money into a vault or releases it back to free money.</summary>
 public partial class MobileVaultMovementPage : ContentPage
 {
     private readonly MobileVaultMovementViewModel _viewModel;

@@ -1,3 +1,5 @@
+using Galnovex.Application.Localization;
+
 namespace Galnovex.Mobile.Shared.Models;
 
 /// <summary>
@@ -33,6 +35,9 @@ public sealed class MobileBoardListItem
     /// Defaults to "active" when no status is supplied.
     /// </summary>
     public string StatusKey { get; init; } = "active";
+    /// <summary>A standard entry that cannot be deleted (standard expense categories).</summary>
+    public bool IsLocked { get; init; }
+    public string LockLabel => IsLocked ? GalnovexLocale.T("mobile.categories.locked", "Las categorías estándar no se pueden eliminar.") : "";
     public double ProgressFraction { get; init; }
     public bool CanAcceptDismiss { get; init; }
     public string? CeoCode { get; init; }

@@ -198,6 +198,7 @@ public static class MobileModuleRegistry
         Mod("payment-methods", MobileRoutes.PaymentMethods, Phase.ProfileSettings, SecFinance, "Métodos de pago", subtitleFallback: "Gestiona tus métodos"),
         Mod("expense-categories", MobileRoutes.Categories, Phase.ProfileSettings, SecFinance, "Categorías", subtitleFallback: "Organiza tus finanzas"),
         Mod("suppliers", MobileRoutes.Suppliers, Phase.ProfileSettings, SecFinance, "Proveedores", subtitleFallback: "Gestiona proveedores"),
+        Mod("financial-purposes", MobileRoutes.FinancialPurposes, Phase.ProfileSettings, SecFinance, "Finalidades", subtitleFallback: "Propósitos financieros", lucide: "flag"),
 
         // ── Desarrollo ────────────────────────────────────────────────────
         Mod("habits", MobileRoutes.HabitsModule, Phase.DecisionsCeo, SecGrowth, "Hábitos", subtitleFallback: "Construye hábitos"),
@@ -215,6 +216,7 @@ public static class MobileModuleRegistry
         Mod("backups", MobileRoutes.Backups, Phase.SyncBackups, SecSystem, "Backup y sincronización", subtitleFallback: "Copias y nube"),
         Mod("settings", MobileRoutes.Settings, Phase.HelpConfig, SecSystem, "Configuración", subtitleFallback: "Preferencias"),
         Mod("help", MobileRoutes.ModuleBoard, Phase.HelpConfig, SecSystem, "Centro de ayuda", subtitleFallback: "Guías y soporte"),
+        Mod("mirror-map", MobileRoutes.MirrorMap, Phase.HelpConfig, SecSystem, "Mapa espejo", subtitleFallback: "Desktop → Mobile", lucide: "map"),
         Mod("money-vaults", MobileRoutes.MoneyVaults, Phase.VaultCurrency, SecSystem, "Bóvedas", subtitleFallback: "Reservas y movimientos"),
         Mod("currency-settings", MobileRoutes.CurrencySettings, Phase.VaultCurrency, SecSystem, "Moneda", subtitleFallback: "Moneda y tipo de cambio"),
         Mod("appearance-settings", MobileRoutes.AppearanceSettings, Phase.ProfileSettings, SecSystem, "Apariencia", subtitleFallback: "Formato de importes"),

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Galnovex.Application.Abstractions;
 using Galnovex.Application.Localization;
 using Galnovex.Application.Localization.UiStrings;
 using Galnovex.Application.UseCases;
@@ -19,6 +20,7 @@ public sealed partial class MobileAssetFormViewModel : MobileViewModelBase
     private readonly SaveAsset _save;
     private readonly ToggleAssetArchive _toggleArchive;
     private readonly DeleteAsset _delete;
+    private readonly ILedgerUserId _ledgerUserId;
     private bool _isArchived;
 
     [ObservableProperty] private long editingId;
@@ -44,12 +46,14 @@ public sealed partial class MobileAssetFormViewModel : MobileViewModelBase
     public string SaveButtonText => MobileViewModelUiStrings.SaveAssetButton;
     public IReadOnlyList<MobilePickerItem> Currencies => MobileFormCatalog.CurrenciesIncome;
 
-    public MobileAssetFormViewModel(LoadModuleList loadModuleList, SaveAsset save, ToggleAssetArchive toggleArchive, DeleteAsset delete)
+    public MobileAssetFormViewModel(LoadModuleList loadModuleList, SaveAsset save, ToggleAssetArchive toggleArchive, DeleteAsset delete,
+        ILedgerUserId ledgerUserId)
     {
         _loadModuleList = loadModuleList;
         _save = save;
         _toggleArchive = toggleArchive;
         _delete = delete;
+        _ledgerUserId = ledgerUserId;
     }
 
     [RelayCommand]
@@ -99,7 +103,7 @@ public sealed partial class MobileAssetFormViewModel : MobileViewModelBase
             SelectedCurrency?.Name ?? "COP", ProducesIncome, ProducesIncome ? Optional(MonthlyIncomeText) : null,
             SelectedFund is { Id: > 0 } fund ? fund.Id : null, SelectedType.Id, Notes.Trim(), DateOnly.FromDateTime(PurchaseDate));
         var isEdit = EditingId > 0;
-        EditingId = await _save.ExecuteAsync(isEdit ? EditingId : null, data, ct: ct);
+        EditingId = await _save.ExecuteAsync(isEdit ? EditingId : null, data, await _ledgerUserId.ResolveAsync(ct), ct);
         SuccessMessage = isEdit ? MobileViewModelUiStrings.AssetUpdated : MobileViewModelUiStrings.AssetCreated;
         if (!isEdit)
         {

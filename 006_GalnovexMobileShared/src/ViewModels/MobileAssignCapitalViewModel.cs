@@ -65,7 +65,8 @@ public sealed partial class MobileAssignCapitalViewModel : MobileViewModelBase
     [ObservableProperty] private string dateLabel = "";
     [ObservableProperty] private string effectivePendingLabel = "$0";
     [ObservableProperty] private string availableCapitalLabel = "$0";
-    [ObservableProperty] private string liquidityWarning = "";
+    /// <summary>Shows the page's warning that free capital covers only part of the pending utility.</summary>
+    [ObservableProperty] private bool liquidityWarning;
     [ObservableProperty] private string allocationTotalLabel = "0 %";
     [ObservableProperty] private string previewAssignedLabel = "$0";
     [ObservableProperty] private string capitalRemainingLabel = "$0";
@@ -119,9 +120,7 @@ public sealed partial class MobileAssignCapitalViewModel : MobileViewModelBase
             DateLabel = utility.DateLabel;
             EffectivePendingLabel = MobileMoneyFormatter.Format(amount.Effective);
             AvailableCapitalLabel = MobileMoneyFormatter.Format(amount.AvailableCapital);
-            LiquidityWarning = amount.Warning
-                ? GalnovexLocale.T("mobile.assign.liquidityWarning", "La liquidez disponible no cubre toda la utilidad pendiente; solo se asignará lo disponible.")
-                : "";
+            LiquidityWarning = amount.Warning;
             Funds = m.CapitalFundTemplates.Where(f => f.IsActive).Select(f => new MobileAssignCapitalFundItem(Recalculate)
             {
                 Id = f.Id,
@@ -157,9 +156,9 @@ public sealed partial class MobileAssignCapitalViewModel : MobileViewModelBase
             foreach (var fund in Funds.Where(f => f.IsSelected && f.AssignedPercentage <= 0))
                 fund.AssignedPercentage = (double)fund.DefaultPercentage;
         }
-        else if (Step == 2 && !DistributionPercentageRules.CanConfirmAssignment(Total))
+        else if (Step == 2 && Refusal(Total) is { } refusal)
         {
-            ErrorMessage = DistributionPercentageRules.GetAssignmentBlockedTooltip();
+            ErrorMessage = refusal;
             return;
         }
 
@@ -186,9 +185,12 @@ public sealed partial class MobileAssignCapitalViewModel : MobileViewModelBase
         ErrorMessage = null;
         SuccessMessage = null;
         var total = Total;
-        if (_utilityId is not { } utilityId || !DistributionPercentageRules.CanConfirmAssignment(total))
+        var refusal = _utilityId is null
+            ? GalnovexLocale.T("mobile.assign.noPending", "No hay utilidades pendientes por asignar.")
+            : Refusal(total);
+        if (refusal is not null || _utilityId is not { } utilityId)
         {
-            ErrorMessage = DistributionPercentageRules.GetAssignmentBlockedTooltip();
+            ErrorMessage = refusal;
             return CapitalAssignmentConfirmResult.Invalid;
         }
 
@@ -213,6 +215,14 @@ public sealed partial class MobileAssignCapitalViewModel : MobileViewModelBase
             IsSaving = false;
         }
     }
+
+    /// <summary>The assignment rule's message for a total it refuses (over 100 % or zero); null when it can be confirmed.</summary>
+    private static string? Refusal(decimal total) => DistributionPercentageRules.Evaluate(total).Status switch
+    {
+        DistributionTotalStatus.Over => DistributionPercentageRules.GetAssignmentBlockedTooltip(),
+        DistributionTotalStatus.Zero => GalnovexLocale.T("mobile.assign.zero", "Debes asignar al menos un fondo con porcentaje mayor a cero."),
+        _ => null,
+    };
 
     private void Recalculate()
     {

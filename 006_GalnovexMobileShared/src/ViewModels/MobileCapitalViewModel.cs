@@ -132,7 +132,8 @@ public sealed partial class MobileCapitalViewModel : MobileViewModelBase
             FirstPendingUtilityId = m.FirstPendingUtilityId;
             TemplateHeadline = m.TemplateDistributionHeadline;
             TemplateDetail = m.TemplateDistributionDetail;
-            Funds = m.CapitalFundCards;
+            // The "funds" list also carries archived (deleted) funds, so the card's sheet can offer Restore.
+            Funds = (await _loadModuleList.ExecuteAsync("funds", ct)).CapitalFundCards;
             PendingUtilities = m.CapitalUtilities.Where(u => u.CanAssign).Select(u => new MobileCapitalPendingItem
             {
                 Id = u.Id,

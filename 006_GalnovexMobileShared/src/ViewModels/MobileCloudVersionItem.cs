@@ -19,4 +19,9 @@ public sealed class MobileCloudVersionItem
     /// Empty when no size is shown.
     /// </summary>
     public string SizeLabel { get; init; } = "";
+
+    /// <summary>The size and icon under the names the shared archive card binds.</summary>
+    public string AmountLabel => SizeLabel;
+
+    public string MetaIcon => "cloud";
 }

@@ -75,17 +75,23 @@ public sealed partial class MobileDebtFormViewModel
         var debt = (await _loadModuleList.ExecuteAsync("debts", ct)).DebtRows.FirstOrDefault(d => d.Id == EditingId)
             ?? throw new InvalidOperationException(MobileViewModelUiStrings.DebtNotFound);
         Creditor = debt.Acreedor;
-        PrincipalText = debt.Principal.ToString("0.##");
-        RemainingText = debt.Remaining.ToString("0.##");
-        PaidText = debt.Paid.ToString("0.##");
-        InterestText = debt.InterestRate.ToString("0.##");
+        PrincipalText = debt.Principal.ToString("0.##", Es);
+        RemainingText = debt.Remaining.ToString("0.##", Es);
+        PaidText = debt.Paid.ToString("0.##", Es);
+        InterestText = debt.InterestRate.ToString("0.##", Es);
         InstallmentsText = debt.InstallmentsTotal?.ToString() ?? "";
-        InstallmentText = debt.NextAmount > 0 ? debt.NextAmount.ToString("0.##") : "";
+        InstallmentText = debt.NextAmount > 0 ? debt.NextAmount.ToString("0.##", Es) : "";
         Notes = debt.Notes;
         if (debt.NextPaymentDate is { } next)
             NextDate = next.ToDateTime(TimeOnly.MinValue);
+        if (debt.StartDate is { } start)
+            StartDate = start.ToDateTime(TimeOnly.MinValue);
+        if (debt.DueDate is { } due)
+            DueDate = due.ToDateTime(TimeOnly.MinValue);
         SelectedCurrency = Currencies.FirstOrDefault(c => c.Name == debt.Currency) ?? SelectedCurrency;
         SelectedStatus = Statuses.FirstOrDefault(s => s.Subtitle == debt.EstadoKey) ?? SelectedStatus;
+        SelectedPriority = Priorities.FirstOrDefault(p => p.Subtitle == debt.Priority) ?? SelectedPriority;
+        SelectedOrigin = Origins.FirstOrDefault(o => o.Id == debt.CapitalFundId) ?? SelectedOrigin;
     });
 
     [RelayCommand]
@@ -102,7 +108,7 @@ public sealed partial class MobileDebtFormViewModel
             Amount(PaidText),
             Amount(InstallmentText),
             int.TryParse(InstallmentsText, out var n) && n > 0 ? n : null,
-            Amount(InterestText),
+            Rate(InterestText),
             SelectedCurrency?.Name ?? "COP",
             SelectedStatus?.Subtitle ?? "active",
             SelectedPriority?.Subtitle ?? "medium",
@@ -120,6 +126,18 @@ public sealed partial class MobileDebtFormViewModel
         await _engine.RecalculateAsync(userId, ct);
         SuccessMessage = isEdit ? MobileViewModelUiStrings.DebtUpdated : MobileViewModelUiStrings.DebtRegistered;
     }, b => IsSaving = b);
+
+    /// <summary>A percentage ("24,5" or "24.5"); blank is zero. Not an amount: no word or thousands reading.</summary>
+    private static decimal Rate(string text)
+    {
+        if (string.IsNullOrWhiteSpace(text))
+            return 0m;
+        if (!decimal.TryParse(text.Trim().Replace('.', ','), System.Globalization.NumberStyles.Number, Es, out var value) || value < 0)
+            throw new InvalidOperationException(MobileViewModelUiStrings.AmountsNonNegative);
+        return value;
+    }
+
+    private static readonly System.Globalization.CultureInfo Es = System.Globalization.CultureInfo.GetCultureInfo("es-CO");
 
     /// <summary>Blank is zero; anything else must be a non-negative amount.</summary>
     private static decimal Amount(string text)

@@ -18,6 +18,7 @@ public sealed partial class MobileFundFormViewModel : MobileViewModelBase
     private readonly ILedgerUserId _ledgerUserId;
     private long? _fundId;
     private int _sortOrder;
+    private long? _purposeId;
 
     [ObservableProperty] private string pageTitle = GalnovexLocale.T("fundForm.new", "Nuevo fondo");
     [ObservableProperty] private string name = "";
@@ -85,24 +86,28 @@ public sealed partial class MobileFundFormViewModel : MobileViewModelBase
             if (_fundId is not { } id)
                 return;
 
-            var m = await _loadModuleList.ExecuteAsync("capital", ct);
-            var card = m.CapitalFundCards.FirstOrDefault(f => f.Id == id);
-            var template = m.CapitalFundTemplates.FirstOrDefault(f => f.Id == id);
-            if (card is null && template is null)
+            var fund = await _loadModuleList.ExecuteCapitalFundFormAsync(id, ct);
+            if (fund is null)
             {
                 ErrorMessage = GalnovexLocale.T("fundForm.notFound", "No se encontró el fondo.");
                 return;
             }
 
             PageTitle = GalnovexLocale.T("fundForm.edit", "Editar fondo");
-            Name = card?.Name ?? template!.Name;
-            Description = card?.Description ?? "";
-            PercentText = MobileFormHelpers.Amount(template?.DefaultPercentage ?? 0m);
-            _sortOrder = template?.SortOrder ?? 0;
-            MobileFormHelpers.Select(ColorChoices, card?.Color ?? template?.Color);
-            SelectedPriority = Priorities.FirstOrDefault(p => p.Name == (card?.PriorityLabel ?? template?.PriorityLabel)) ?? Priorities[1];
-            var archived = card?.IsArchived ?? false;
-            SelectedStatus = card is { IsActive: false } ? Statuses[1] : Statuses[0];
+            Name = fund.Name;
+            Description = fund.Description;
+            PercentText = MobileFormHelpers.Amount(fund.DefaultPercentage);
+            _sortOrder = fund.SortOrder;
+            _purposeId = fund.FinancialPurposeId;
+            Notes = fund.Notes;
+            AllowsAutomaticAssignments = fund.AllowsAutomaticAssignments;
+            MobileFormHelpers.Select(IconChoices, fund.Icon);
+            MobileFormHelpers.Select(ColorChoices, fund.Color);
+            SelectedPriority = MobileFormHelpers.Find(Priorities, fund.Priority) ?? Priorities[1];
+            SelectedStatus = fund.Status == "inactive" ? Statuses[1] : Statuses[0];
+            SelectedGoal = Goals.FirstOrDefault(g => g.Id == fund.PrimaryGoalId) ?? Goals[0];
+            // Deleting a fund archives it (DeleteCapitalFund), so "archived" is what Restore undoes.
+            var archived = fund.Status == "archived";
             ShowArchive = !archived;
             ShowRestore = archived;
             ShowDelete = true;
@@ -133,7 +138,7 @@ public sealed partial class MobileFundFormViewModel : MobileViewModelBase
                 SelectedStatus?.Subtitle ?? "active",
                 SelectedPriority?.Subtitle ?? "medium",
                 MobileFormHelpers.ParseAmount(PercentText),
-                null,
+                _purposeId,
                 SelectedGoal is { Id: > 0 } goal ? goal.Id : null,
                 _sortOrder,
                 Notes ?? "",

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Galnovex.Application.Abstractions;
 using Galnovex.Application.Localization;
+using Galnovex.Application.Localization.UiStrings;
 using Galnovex.Application.ReadModels;
 using Galnovex.Application.UseCases;
 using Galnovex.Domain.Finance;
@@ -66,7 +67,7 @@ public sealed partial class MobileGoalContributionViewModel : MobileViewModelBas
         var goal = _cards.FirstOrDefault(c => c.Id == SelectedGoal?.Id);
         if (goal is null || !MobileMoneyFormatter.TryParseAmount(AmountText, out var amount) || amount <= 0)
         {
-            ErrorMessage = GalnovexLocale.T("goalContribution.invalid", "Elige un objetivo e indica un monto mayor a cero.");
+            ErrorMessage = goal is null ? MobileViewModelUiStrings.GoalSelectRequired : MobileViewModelUiStrings.AmountMustBePositive;
             return;
         }
 
@@ -77,8 +78,8 @@ public sealed partial class MobileGoalContributionViewModel : MobileViewModelBas
                 goal.Currency, goal.TargetDateIso, goal.StatusKey, goal.CapitalFundId, goal.FundSharePercentage, goal.Color, goal.Icon);
             await _saveGoal.ExecuteAsync(goal.Id, data, await _ledgerUserId.ResolveAsync());
             AmountText = "";
-            SuccessMessage = GalnovexLocale.T("goalContribution.saved", "Aporte registrado.");
             await LoadAsync(goal.Id);
+            SuccessMessage = string.Format(MobileViewModelUiStrings.ContributionRegistered, MobileMoneyFormatter.FormatKpi(amount, goal.Currency));
         }
         catch (Exception ex)
         {

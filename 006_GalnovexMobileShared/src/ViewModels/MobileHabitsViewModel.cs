@@ -60,6 +60,8 @@ public sealed partial class MobileHabitsViewModel : MobileViewModelBase
             ProgressPct = h.ProgressPct,
             ProgressLabel = $"{h.ProgressPct:0}%",
             StatusKey = h.IsArchived ? "archived" : h.TodayCompleted ? "done" : "pending",
+            ShowReminder = h.Planning.ReminderEnabled,
+            ReminderLabel = h.Planning.Time ?? "",
         }).ToList();
         IsEmpty = Habits.Count == 0;
         var s = model.HabitSummary;

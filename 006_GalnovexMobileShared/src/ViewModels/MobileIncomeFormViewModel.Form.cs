@@ -58,6 +58,9 @@ public sealed partial class MobileIncomeFormViewModel
     public IReadOnlyList<MobilePickerItem> Currencies => MobileFormCatalog.CurrenciesIncome;
     public IReadOnlyList<MobilePickerItem> Frequencies => MobileFormCatalog.RecurrenceFrequencies;
     public IReadOnlyList<MobileVisualChoice> DestinationChoices { get; } = MobileFormCatalog.CreateIncomeDestinations();
+    /// <summary>The description limit the form's editor and counter show.</summary>
+    public const int MaxDescriptionLength = 200;
+
     public int DescriptionLength => Description?.Length ?? 0;
 
     public string PreviewLabel => MobileMoneyFormatter.TryParseAmount(AmountText, out var amount)
@@ -89,37 +92,43 @@ public sealed partial class MobileIncomeFormViewModel
             SelectedSource ??= Sources.FirstOrDefault();
             SelectedMethod ??= Methods[0];
             SelectedOrigin ??= Origins[0];
-            var vaults = await _loadVaults.ExecuteAsync(cancellationToken: ct);
-            VaultAllocations = vaults.Vaults.Where(v => !v.IsArchived).Select(v => new MobileVaultAllocationItem
+
+            IncomeWriteData? income = null;
+            if ((_incomeId ?? duplicateFrom) is { } id)
             {
-                VaultId = v.Id,
-                Name = v.Name,
-                DefaultPercentage = v.AutomaticPercentage ?? 0m,
-                Percentage = v.AutomaticPercentage ?? 0m,
-                PercentageText = MobileFormHelpers.Amount(v.AutomaticPercentage ?? 0m),
+                income = await _loadModuleList.ExecuteIncomeFormAsync(id, ct);
+                if (income is null)
+                    ErrorMessage = GalnovexLocale.T("incomeForm.notFound", "No se encontró el ingreso.");
+            }
+
+            var reserved = income?.VaultPercentages ?? new Dictionary<long, decimal>();
+            var vaults = await _loadVaults.ExecuteAsync(cancellationToken: ct);
+            VaultAllocations = vaults.Vaults.Where(v => !v.IsArchived).Select(v =>
+            {
+                var pct = reserved.Count > 0 ? reserved.GetValueOrDefault(v.Id) : v.AutomaticPercentage ?? 0m;
+                return new MobileVaultAllocationItem
+                {
+                    VaultId = v.Id,
+                    Name = v.Name,
+                    DefaultPercentage = v.AutomaticPercentage ?? 0m,
+                    Percentage = pct,
+                    PercentageText = MobileFormHelpers.Amount(pct),
+                };
             }).ToList();
             VaultTotalLabel = MobileFormHelpers.Amount(VaultAllocations.Sum(v => v.Percentage)) + "%";
-
-            var sourceId = _incomeId ?? duplicateFrom;
-            if (sourceId is not { } id)
-                return;
-            var income = (await _loadModuleList.ExecuteAsync("incomes", ct)).IncomeRows.FirstOrDefault(r => r.Id == id);
             if (income is null)
-            {
-                ErrorMessage = GalnovexLocale.T("incomeForm.notFound", "No se encontró el ingreso.");
                 return;
-            }
 
             PageTitle = _incomeId is null ? FormUiStrings.DuplicateIncome : FormUiStrings.EditIncome;
             AmountText = MobileFormHelpers.Amount(income.Amount);
-            Description = income.Descripcion;
-            SelectedCurrency = MobileFormHelpers.Find(Currencies, income.Moneda);
-            SelectedSource = Sources.FirstOrDefault(s => s.Id.ToString(CultureInfo.InvariantCulture) == income.FuenteId)
-                ?? Sources.FirstOrDefault(s => s.Name == income.Fuente) ?? SelectedSource;
-            SelectedMethod = Methods.FirstOrDefault(m => m.Name == income.Metodo) ?? Methods[0];
+            Description = income.Description;
+            SelectedCurrency = MobileFormHelpers.Find(Currencies, income.Currency);
+            SelectedSource = Sources.FirstOrDefault(s => s.Id == income.IncomeSourceId) ?? SelectedSource;
+            SelectedMethod = Methods.FirstOrDefault(m => m.Id == income.PaymentMethodId) ?? Methods[0];
+            SelectedOrigin = Origins.FirstOrDefault(o => o.Id == income.FinancialOriginId) ?? Origins[0];
             IsRecurring = income.IsRecurring;
-            if (DateTime.TryParse(income.Fecha, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
-                ReceivedAt = date;
+            ReserveInVaults = reserved.Count > 0;
+            ReceivedAt = income.ReceivedAt.ToDateTime(TimeOnly.MinValue);
         }
         catch (Exception ex)
         {
@@ -142,9 +151,17 @@ public sealed partial class MobileIncomeFormViewModel
             return;
         }
 
+        if ((Description ?? "").Length > MaxDescriptionLength)
+        {
+            ErrorMessage = GalnovexLocale.T("incomeForm.descriptionTooLong", "La descripción no puede superar 200 caracteres.");
+            return;
+        }
+
         if (SelectedSource is null)
         {
-            ErrorMessage = GalnovexLocale.T("incomeForm.sourceRequired", "Selecciona una fuente de ingreso.");
+            ErrorMessage = Sources.Count == 0
+                ? GalnovexLocale.T("incomeForm.noSources", "No hay fuentes de ingreso configuradas. Créalas en Más → Fuentes de ingreso.")
+                : GalnovexLocale.T("incomeForm.sourceRequired", "Selecciona una fuente de ingreso.");
             return;
         }
 

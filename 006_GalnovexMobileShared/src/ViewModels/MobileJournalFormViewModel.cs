@@ -47,29 +47,32 @@ public sealed partial class MobileJournalFormViewModel : MobileViewModelBase
         SelectedMood = Moods[1];
     }
 
+    /// <summary>The tag catalog and the entry (full text, tag ids) come from the habits-and-journal module; older entries from the month's journal rows.</summary>
     [RelayCommand]
     private Task LoadAsync(CancellationToken ct) => RunAsync(async () =>
     {
         SuccessMessage = null;
         if (DateTime.TryParse(EntryDateIso, out var date))
             EntryDate = date;
-        var model = await _loadModuleList.ExecuteJournalAsync(EntryDate.ToString("yyyy-MM"), cancellationToken: ct);
+        var model = await _loadModuleList.ExecuteAsync("habits", ct);
         var selected = Tags.Where(t => t.IsSelected).Select(t => t.Id).ToHashSet();
         if (EntryId is > 0)
         {
-            var entry = model.JournalModuleEntries.FirstOrDefault(e => e.Id == EntryId);
-            var row = model.JournalEntries.FirstOrDefault(r => r.Id == EntryId);
+            var entry = model.JournalRecentEntries.FirstOrDefault(e => e.Id == EntryId);
+            var row = entry is null
+                ? (await _loadModuleList.ExecuteJournalAsync(EntryDate.ToString("yyyy-MM"), cancellationToken: ct)).JournalEntries.FirstOrDefault(r => r.Id == EntryId)
+                : null;
             if (entry is null && row is null)
                 throw new InvalidOperationException(MobileViewModelUiStrings.JournalEntryNotFound);
-            Title = entry?.RawTitle ?? entry?.Title ?? row!.Primary;
-            Content = entry?.Content ?? entry?.Preview ?? row!.Tertiary;
+            Title = entry?.Title ?? row!.Primary;
+            Content = entry?.Content ?? row!.Tertiary;
             SelectedMood = Moods.FirstOrDefault(m => m.Value == (entry?.Mood ?? row?.Status)) ?? SelectedMood;
-            if (DateTime.TryParse(entry?.EntryDateIso ?? row?.Meta, out var entryDate))
+            if (DateTime.TryParse(entry?.DateIso ?? row?.Meta, out var entryDate))
                 EntryDate = entryDate;
-            selected = entry?.AllTagIds.ToHashSet() ?? selected;
+            selected = entry?.TagIds.ToHashSet() ?? selected;
         }
 
-        Tags = (model.JournalModuleTags.Count > 0 ? model.JournalModuleTags : model.JournalTagCloud).Select(t => new MobileJournalTagItem { Id = t.Id, Name = t.Name, Color = t.Color, IsSelected = selected.Contains(t.Id) }).ToList();
+        Tags = model.JournalTags.Select(t => new MobileJournalTagItem { Id = t.TagId, Name = t.Label, Color = t.Color, IsSelected = selected.Contains(t.TagId) }).ToList();
     });
 
     [RelayCommand]

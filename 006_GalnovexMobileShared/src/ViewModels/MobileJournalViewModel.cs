@@ -70,7 +70,7 @@ public sealed partial class MobileJournalViewModel : MobileViewModelBase
             null, SectionKey, null, SelectedMoodFilter?.Subtitle, SelectedTagFilter?.Subtitle, ct);
         var tagKey = SelectedTagFilter?.Subtitle ?? "";
         var tags = model.JournalModuleTags.Count > 0 ? model.JournalModuleTags : model.JournalTagCloud;
-        TagFilters = [Item(0, MobileViewModelUiStrings.TagAll, ""), .. tags.Select(t => Item(t.Id, t.Name, t.Id.ToString()))];
+        TagFilters = [Item(0, MobileViewModelUiStrings.TagAll, ""), .. tags.Select(t => Item(t.Id, t.Name, t.Name))];
         SelectedTagFilter = TagFilters.FirstOrDefault(t => t.Subtitle == tagKey) ?? TagFilters[0];
         Entries = model.JournalModuleEntries.Select(e => new MobileJournalListItem
         {

@@ -36,6 +36,9 @@ public sealed partial class MobileModuleBoardViewModel
     private readonly DeleteAsset _deleteAsset;
     private readonly CreateLocalBackup _createBackup;
     private readonly RecalculateEngine _recalculate;
+    private readonly AnalyzeCeo _analyzeCeo;
+    private readonly AcceptCeoOpportunity _acceptCeo;
+    private readonly DismissCeoOpportunity _dismissCeo;
     private IReadOnlyList<MobileBoardListItem> _allItems = [];
     private string _helpCategory = "";
 
@@ -85,7 +88,8 @@ public sealed partial class MobileModuleBoardViewModel
         LoadModuleList loadModuleList, LoadMoneyVaultsBoard loadVaults, ToggleMoneyVaultArchive toggleVault, DeleteMoneyVault deleteVault,
         LoadCeoAdvisorBoard loadCeo, LoadExecutiveReport loadReport, ExportExecutiveReport exportReport, ExportModuleReport exportModule,
         SaveSetupCatalog saveCatalog, SaveAssetType saveAssetType, SaveExpenseCatalog saveExpenseCatalog,
-        ToggleAssetArchive toggleAsset, DeleteAsset deleteAsset, CreateLocalBackup createBackup, RecalculateEngine recalculate)
+        ToggleAssetArchive toggleAsset, DeleteAsset deleteAsset, CreateLocalBackup createBackup, RecalculateEngine recalculate,
+        AnalyzeCeo analyzeCeo, AcceptCeoOpportunity acceptCeo, DismissCeoOpportunity dismissCeo)
     {
         _loadModuleList = loadModuleList;
         _loadVaults = loadVaults;
@@ -102,6 +106,9 @@ public sealed partial class MobileModuleBoardViewModel
         _deleteAsset = deleteAsset;
         _createBackup = createBackup;
         _recalculate = recalculate;
+        _analyzeCeo = analyzeCeo;
+        _acceptCeo = acceptCeo;
+        _dismissCeo = dismissCeo;
         eyebrow = MobileModuleUiStrings.ModuleEyebrow;
         kpis = [];
         items = [];
@@ -187,9 +194,11 @@ public sealed partial class MobileModuleBoardViewModel
                     AmountLabel = MobileMoneyFormatter.Format(d.Remaining, d.Currency), StatusKey = d.EstadoKey,
                     CanNavigate = true, NavigateRoute = MobileRoutes.DebtForm, NavigateItemId = d.Id,
                 }).Concat(_allItems).ToList();
+                Kpis = [.. Kpis, new MobileBoardKpiItem { Label = MobileHomeUiStrings.TotalAssets, Value = m.WealthAssets },
+                    new MobileBoardKpiItem { Label = MobileHomeUiStrings.NetWorth, Value = m.WealthNet }];
                 ShowExportAction = true;
                 break;
-            case "income-sources":
+            case "income-sources" when m.IncomeSourceRows.Count > 0:
                 _allItems = m.IncomeSourceRows.Select(s => new MobileBoardListItem
                 {
                     Id = s.Id, Title = s.Name, Subtitle = s.Description, Detail = s.LastLabel, Color = s.Color, MetaIcon = s.Icon,
@@ -222,12 +231,10 @@ public sealed partial class MobileModuleBoardViewModel
                 {
                     Id = c.Id, Title = c.Name, Subtitle = c.Description, Badge = c.StatusLabel, Color = c.Color, MetaIcon = c.Icon,
                     Detail = string.Join(" · ", c.Subcategories.Select(s => s.Name)), MetaSortOrder = c.SortOrder,
-                    StatusKey = c.StatusKey, CanManage = true, ManageKind = "category",
+                    StatusKey = c.StatusKey, CanManage = true, ManageKind = "category", IsLocked = c.IsStandard,
                 }).ToList();
-                CategoryKpi1Value = cards.Count.ToString();
-                CategoryKpi2Value = cards.Sum(c => c.SubcategoryCount).ToString();
-                CategoryKpi3Value = cards.Count(c => c.IsActive).ToString();
-                CategoryKpi4Value = cards.Count(c => !c.IsActive).ToString();
+                (CategoryKpi1Value, CategoryKpi1Hint, CategoryKpi2Value, CategoryKpi2Hint) = (m.Kpi1, m.Kpi1Hint, m.Kpi2, m.Kpi2Hint);
+                (CategoryKpi3Value, CategoryKpi3Hint, CategoryKpi4Value, CategoryKpi4Hint) = (m.Kpi3, m.Kpi3Hint, m.Kpi4, m.Kpi4Hint);
                 break;
             case "payment-methods":
                 CatalogCreateLabel = MobileModuleUiStrings.NewPaymentMethod;
@@ -239,6 +246,7 @@ public sealed partial class MobileModuleBoardViewModel
             case "financial-purposes":
                 CatalogCreateLabel = MobileModuleUiStrings.NewPurpose;
                 ShowCatalogCreateAction = ShowPurposesLayout = true;
+                Title = GalnovexLocale.T("mobile.purposes.title", "Finalidades financieras");
                 _allItems = m.Rows.Select(r => Row(r, "purpose")).ToList();
                 PurposeActiveCount = _allItems.Count(i => i.StatusKey == "active").ToString();
                 PurposeArchivedCount = _allItems.Count(i => i.StatusKey != "active").ToString();
@@ -255,6 +263,7 @@ public sealed partial class MobileModuleBoardViewModel
             case "financial-origins":
                 CatalogCreateLabel = MobileModuleUiStrings.NewOrigin;
                 ShowCatalogCreateAction = true;
+                Title = GalnovexLocale.T("mobile.origins.title", "Orígenes de ingreso");
                 _allItems = m.Rows.Select(r => Row(r, "origin")).ToList();
                 OriginActiveCount = _allItems.Count(i => i.StatusKey == "active").ToString();
                 OriginArchivedCount = _allItems.Count(i => i.StatusKey != "active").ToString();
@@ -280,7 +289,7 @@ public sealed partial class MobileModuleBoardViewModel
         VaultCompletionProgress = MobileVaultPresentation.ParseLabelToFraction(mt.CompletionLabel);
         _allItems = board.AllVaults.Select(v => new MobileBoardListItem
         {
-            Id = v.Id, Title = v.Name, Subtitle = v.PriorityLabel, Detail = v.TargetLabel ?? v.AutomaticLabel, AmountLabel = v.ReservedLabel,
+            Id = v.Id, Title = v.Name, Subtitle = v.PriorityLabel, Detail = v.TargetLabel is { } target ? string.Format(GalnovexLocale.T("mobile.vaults.progressOf", "{0} de {1}"), v.ProgressLabel, target) : v.AutomaticLabel, AmountLabel = v.ReservedLabel,
             Badge = v.StatusLabel, Color = v.Color, MetaIcon = v.Icon, StatusKey = v.Status, ProgressFraction = MobileVaultPresentation.ToProgressFraction(v.ProgressPct),
             BadgeBackground = MobileVaultPresentation.ResolveBadgeBackground(v.Status), BadgeForeground = MobileVaultPresentation.ResolveBadgeForeground(v.Status),
             IconBackground = MobileVaultPresentation.SoftBackgroundFromColor(v.Color), IconTint = v.Color,
@@ -342,9 +351,23 @@ public sealed partial class MobileModuleBoardViewModel
 
     private static MobileBoardListItem Row(ModuleListRow r, string manageKind) => new()
     {
-        Id = r.Id, Title = r.Primary, Subtitle = r.Secondary, Detail = r.Tertiary, AmountLabel = r.Amount != 0 ? MobileMoneyFormatter.Format(r.Amount) : "",
+        Id = r.Id, Title = r.Primary, Subtitle = r.Secondary, Detail = CatalogText(manageKind, r.Tertiary), AmountLabel = r.Amount != 0 ? MobileMoneyFormatter.Format(r.Amount) : "",
         Color = string.IsNullOrEmpty(r.Color) ? "#6D5DF6" : r.Color, MetaIcon = r.Icon, StatusKey = string.IsNullOrEmpty(r.Status) ? "active" : r.Status,
-        Badge = r.Status, CanManage = manageKind.Length > 0, ManageKind = manageKind,
+        Badge = CatalogText(manageKind, r.Status), CanManage = manageKind.Length > 0, ManageKind = manageKind,
+    };
+
+    /// <summary>Spanish label of a catalog row's stored key (status, payment type), with the catalog form's option keys; other text as is.</summary>
+    private static string CatalogText(string manageKind, string key) => manageKind.Length == 0 ? key : key switch
+    {
+        "active" => GalnovexLocale.T("mobile.catalogForm.option.active", "Activo"),
+        "inactive" => GalnovexLocale.T("mobile.catalogForm.option.inactive", "Inactivo"),
+        "archived" => GalnovexLocale.T("mobile.catalogForm.option.archived", "Archivado"),
+        "cash" => GalnovexLocale.T("mobile.catalogForm.option.cash", "Efectivo"),
+        "bank" => GalnovexLocale.T("mobile.catalogForm.option.bank", "Cuenta bancaria"),
+        "card" => GalnovexLocale.T("mobile.catalogForm.option.card", "Tarjeta"),
+        "wallet" => GalnovexLocale.T("mobile.catalogForm.option.wallet", "Billetera digital"),
+        "other" => GalnovexLocale.T("mobile.catalogForm.option.other", "Otro"),
+        _ => key,
     };
 
     private static MobilePickerItem Filter(string key, string name) => new() { Name = name, Subtitle = key };
@@ -422,19 +445,36 @@ public sealed partial class MobileModuleBoardViewModel
         return MobileViewModelUiStrings.EngineRecalculated;
     });
 
+    /// <summary>Runs the CEO analysis, reloads the board and shows the analysis summary.</summary>
     [RelayCommand]
-    private Task AnalyzeCeoAsync(CancellationToken ct) => LoadAsync(ct);
+    private Task AnalyzeCeoAsync(CancellationToken ct) => Act(async () => (await _analyzeCeo.ExecuteAsync(ct)).Lede);
 
-    /// <summary>Exports the current module (reports, liabilities) as PDF and hands the file to the system save dialog.</summary>
+    /// <summary>Accepts a CEO opportunity; the board stops offering it.</summary>
+    public Task AcceptCeoOpportunityAsync(MobileBoardListItem item) => Act(async () =>
+    {
+        await _acceptCeo.ExecuteAsync(item.CeoCode ?? "", item.CeoFingerprint ?? "");
+        return GalnovexLocale.T("mobile.ceo.accepted", "Oportunidad aceptada.");
+    });
+
+    /// <summary>Dismisses a CEO opportunity; the board stops offering it.</summary>
+    public Task DismissCeoOpportunityAsync(MobileBoardListItem item) => Act(async () =>
+    {
+        await _dismissCeo.ExecuteAsync(item.CeoCode ?? "", item.CeoFingerprint ?? "");
+        return GalnovexLocale.T("mobile.ceo.dismissed", "Oportunidad descartada.");
+    });
+
+    /// <summary>Exports the current module (reports as PDF and XLSX, liabilities as PDF) and hands the files to the system save dialog.</summary>
     [RelayCommand]
     private Task ExportAsync(CancellationToken ct) => Act(async () =>
     {
         var dir = Path.Combine(Path.GetTempPath(), "galnovex-exports");
-        var path = Key == "reports"
-            ? await _exportReport.ExecuteAsync(ModuleExportFormat.Pdf, dir, ct: ct)
-            : await _exportModule.ExecuteAsync(Key, ModuleExportFormat.Pdf, dir, ct);
-        var saved = await MobileReportSaveHelper.SaveFileAsync(Path.GetFileName(path), path, ct);
-        return string.Format(MobileViewModelUiStrings.SavedPath, saved ?? path);
+        var paths = Key == "reports"
+            ? [await _exportReport.ExecuteAsync(ModuleExportFormat.Pdf, dir, ct: ct), await _exportReport.ExecuteAsync(ModuleExportFormat.Xlsx, dir, ct: ct)]
+            : new[] { await _exportModule.ExecuteAsync(Key, ModuleExportFormat.Pdf, dir, ct) };
+        var saved = new List<string>();
+        foreach (var path in paths)
+            saved.Add(await MobileReportSaveHelper.SaveFileAsync(Path.GetFileName(path), path, ct) ?? path);
+        return string.Format(MobileViewModelUiStrings.SavedPath, string.Join(", ", saved));
     }, reload: false);
 
     public Task ToggleManagedStatusAsync(MobileBoardListItem item) => Act(async () =>
@@ -446,7 +486,7 @@ public sealed partial class MobileModuleBoardViewModel
             case "asset-type": await _saveAssetType.ToggleArchiveAsync(item.Id); break;
             case "category": await _saveExpenseCatalog.SetCategoryStatusAsync(item.Id, active ? "archived" : "active"); break;
             case "vault": await _toggleVault.ExecuteAsync(1, item.Id); break;
-            case "payment-method": await _saveCatalog.SetPaymentMethodStatusAsync(item.Id, active ? "inactive" : "active"); break;
+            case "payment-method": await _saveCatalog.SetPaymentMethodStatusAsync(item.Id, active ? "archived" : "active"); break;
             case "purpose": await _saveCatalog.SetFinancialPurposeStatusAsync(item.Id, active ? "archived" : "active"); break;
             case "origin":
                 if (active) await _saveCatalog.ArchiveFinancialOriginAsync(item.Id);

@@ -1,4 +1,3 @@
-using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Galnovex.Application.UseCases;
@@ -45,7 +44,7 @@ public sealed partial class MobileMovementsViewModel : MobileViewModelBase
                     AmountLabel = MobileMoneyFormatter.FormatSigned(r.Amount, r.Moneda),
                     AmountValue = r.Amount,
                     DateLabel = r.Fecha,
-                    SortKey = SortKey(r.Fecha),
+                    SortKey = SortKey(r.DueDate),
                     IsIncome = true,
                     IsRecurring = r.IsRecurring,
                 })
@@ -60,7 +59,7 @@ public sealed partial class MobileMovementsViewModel : MobileViewModelBase
                     AmountLabel = MobileMoneyFormatter.FormatSigned(-r.Amount, r.Moneda),
                     AmountValue = r.Amount,
                     DateLabel = r.Fecha,
-                    SortKey = SortKey(r.Fecha),
+                    SortKey = SortKey(r.DueDate),
                     EstadoKey = r.EstadoKey,
                     StatusLabel = r.Estado,
                     IsRecurring = r.IsRecurring,
@@ -90,9 +89,5 @@ public sealed partial class MobileMovementsViewModel : MobileViewModelBase
         IsEmpty = Items.Count == 0;
     }
 
-    private static long SortKey(string date) =>
-        DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d)
-            || DateTime.TryParse(date, CultureInfo.GetCultureInfo("es-CO"), DateTimeStyles.None, out d)
-            ? d.Ticks
-            : 0;
+    private static long SortKey(DateOnly? date) => date?.DayNumber ?? 0;
 }

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Galnovex.Application.Abstractions;
 using Galnovex.Application.Localization;
 using Galnovex.Application.Localization.UiStrings;
 using Galnovex.Application.Projects;
@@ -15,6 +16,7 @@ public sealed partial class MobileProjectFormViewModel : MobileViewModelBase
 {
     private readonly LoadProjectWorkspace _loadWorkspace;
     private readonly SaveProject _saveProject;
+    private readonly ILedgerUserId _ledgerUserId;
 
     [ObservableProperty] private long projectId;
     [ObservableProperty] private string name = "";
@@ -35,8 +37,9 @@ public sealed partial class MobileProjectFormViewModel : MobileViewModelBase
 
     public IReadOnlyList<MobilePickerItem> Priorities => MobileFormCatalog.PrioritiesMedium;
 
-    public MobileProjectFormViewModel(LoadProjectWorkspace loadWorkspace, SaveProject saveProject)
+    public MobileProjectFormViewModel(LoadProjectWorkspace loadWorkspace, SaveProject saveProject, ILedgerUserId ledgerUserId)
     {
+        _ledgerUserId = ledgerUserId;
         _loadWorkspace = loadWorkspace;
         _saveProject = saveProject;
     }
@@ -53,7 +56,7 @@ public sealed partial class MobileProjectFormViewModel : MobileViewModelBase
         Name = p.Name;
         Client = p.Client;
         Responsible = p.Responsible;
-        QuoteText = p.QuoteAmount.ToString("0.##");
+        QuoteText = p.QuoteAmount.ToString("0.##", System.Globalization.CultureInfo.GetCultureInfo("es-CO"));
         Currency = p.Currency;
         ProgressPercent = p.ProgressPercent;
         Notes = p.Notes;
@@ -68,7 +71,7 @@ public sealed partial class MobileProjectFormViewModel : MobileViewModelBase
     {
         SuccessMessage = null;
         if (string.IsNullOrWhiteSpace(Name))
-            throw new InvalidOperationException(GalnovexLocale.T("mobile.projectForm.nameRequired", "Indica el nombre del proyecto."));
+            throw new InvalidOperationException(CommonUiStrings.ProjectNameRequired);
         decimal quote = 0m;
         if (!string.IsNullOrWhiteSpace(QuoteText) && (!MobileMoneyFormatter.TryParseAmount(QuoteText, out quote) || quote < 0))
             throw new InvalidOperationException(MobileViewModelUiStrings.InvalidAmount);
@@ -78,7 +81,7 @@ public sealed partial class MobileProjectFormViewModel : MobileViewModelBase
             DateOnly.FromDateTime(StartDate), DateOnly.FromDateTime(EndDate),
             SelectedStatus?.Subtitle ?? "in_progress", SelectedPriority?.Subtitle ?? "medium",
             (int)Math.Round(ProgressPercent), Notes.Trim());
-        ProjectId = await _saveProject.ExecuteAsync(ProjectId > 0 ? ProjectId : null, data, ct: ct);
+        ProjectId = await _saveProject.ExecuteAsync(ProjectId > 0 ? ProjectId : null, data, await _ledgerUserId.ResolveAsync(ct), ct);
         SuccessMessage = GalnovexLocale.T("mobile.projectForm.saved", "Proyecto guardado.");
     });
 }

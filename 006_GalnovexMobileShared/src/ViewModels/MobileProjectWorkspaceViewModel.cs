@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Galnovex.Application.Abstractions;
 using Galnovex.Application.Localization;
 using Galnovex.Application.Localization.UiStrings;
 using Galnovex.Application.UseCases;
@@ -18,6 +19,7 @@ public sealed partial class MobileProjectWorkspaceViewModel : MobileViewModelBas
     private readonly LoadProjectWorkspace _loadWorkspace;
     private readonly RegisterProjectPayment _registerPayment;
     private readonly UpdateProjectPayment _updatePayment;
+    private readonly ILedgerUserId _ledgerUserId;
     private string _currency = "COP";
     private long _editingPaymentId;
 
@@ -41,8 +43,9 @@ public sealed partial class MobileProjectWorkspaceViewModel : MobileViewModelBas
         new() { Id = 3, Name = MobileViewModelUiStrings.PaymentTypeFinal, Subtitle = "final" },
     ];
 
-    public MobileProjectWorkspaceViewModel(LoadProjectWorkspace loadWorkspace, RegisterProjectPayment registerPayment, UpdateProjectPayment updatePayment)
+    public MobileProjectWorkspaceViewModel(LoadProjectWorkspace loadWorkspace, RegisterProjectPayment registerPayment, UpdateProjectPayment updatePayment, ILedgerUserId ledgerUserId)
     {
+        _ledgerUserId = ledgerUserId;
         _loadWorkspace = loadWorkspace;
         _registerPayment = registerPayment;
         _updatePayment = updatePayment;
@@ -79,7 +82,7 @@ public sealed partial class MobileProjectWorkspaceViewModel : MobileViewModelBas
             return;
         _editingPaymentId = payment.Id;
         PaymentConcept = payment.Concept;
-        PaymentAmountText = payment.Amount.ToString("0.##");
+        PaymentAmountText = payment.Amount.ToString("0.##", System.Globalization.CultureInfo.GetCultureInfo("es-CO"));
         PaymentDate = DateTime.TryParse(payment.PaidAtIso, out var d) ? d : DateTime.Today;
         SelectedPaymentType = PaymentTypes.FirstOrDefault(t => t.Subtitle == payment.TypeKey) ?? SelectedPaymentType;
         PaymentButtonText = MobileViewModelUiStrings.UpdatePaymentButton;
@@ -110,7 +113,7 @@ public sealed partial class MobileProjectWorkspaceViewModel : MobileViewModelBas
         if (updated)
             await _updatePayment.ExecuteAsync(_editingPaymentId, data, ct);
         else
-            await _registerPayment.ExecuteAsync(1, data, ct);
+            await _registerPayment.ExecuteAsync(await _ledgerUserId.ResolveAsync(ct), data, ct);
         CancelEditPayment();
         await LoadAsync(ct);
         SuccessMessage = updated ? MobileViewModelUiStrings.PaymentUpdated : MobileViewModelUiStrings.PaymentRegistered;

@@ -61,7 +61,10 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
     public IReadOnlyList<MobilePickerItem> OriginTypes { get; } = Options(("salary", "Salario"), ("business", "Negocio"), ("investment", "Inversión"), ("rent", "Renta"), ("other", "Otro"));
     public IReadOnlyList<MobilePickerItem> PaymentTypes { get; } = Options(("cash", "Efectivo"), ("bank", "Cuenta bancaria"), ("card", "Tarjeta"), ("wallet", "Billetera digital"), ("other", "Otro"));
     public IReadOnlyList<MobilePickerItem> SupplierTypes { get; } = Options(("company", "Empresa"), ("person", "Persona"));
-    public IReadOnlyList<MobilePickerItem> StatusOptions { get; } = Options(("active", "Activo"), ("inactive", "Inactivo"), ("archived", "Archivado"));
+    [ObservableProperty] private IReadOnlyList<MobilePickerItem> statusOptions = AllStatuses;
+
+    /// <summary>Every status; suppliers keep active/inactive, payment methods and purposes active/archived (what their store saves).</summary>
+    private static readonly IReadOnlyList<MobilePickerItem> AllStatuses = Options(("active", "Activo"), ("inactive", "Inactivo"), ("archived", "Archivado"));
     public IReadOnlyList<MobilePickerItem> AssetCategories { get; } =
     [
         new() { Id = 1, Name = MobileModuleUiStrings.FilterLiquidity, Subtitle = "liquidity" },
@@ -117,6 +120,12 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
         ShowActiveSwitch = kind is "origin" or "category";
         ShowAssetFlags = kind == "asset-type";
         PageTitle = ItemId > 0 ? CommonUiStrings.Edit : MobileModuleUiStrings.Create;
+        StatusOptions = kind switch
+        {
+            "supplier" => [AllStatuses[0], AllStatuses[1]],
+            "payment" or "purpose" => [AllStatuses[0], AllStatuses[2]],
+            _ => AllStatuses,
+        };
         SelectedOriginType ??= OriginTypes[^1];
         SelectedCurrency ??= Currencies[0];
         SelectedPaymentType ??= PaymentTypes[0];

@@ -102,10 +102,14 @@ public sealed partial class MobileVaultFormViewModel : MobileViewModelBase
             FundOptions = capital.CapitalFundTemplates.Where(f => f.IsActive)
                 .Select(f => new MobilePickerItem { Id = f.Id, Name = f.Name }).ToList();
             ShowFundSection = FundOptions.Count > 0;
-            if (_vaultId is not { } id)
-                return;
-
             var board = await _loadBoard.ExecuteAsync(filter: "all", cancellationToken: ct);
+            if (_vaultId is not { } id)
+            {
+                // A new vault goes last, so moving vaults up or down has distinct positions to swap.
+                _sortOrder = board.AllVaults.Select(v => v.SortOrder + 1).DefaultIfEmpty(0).Max();
+                return;
+            }
+
             var vault = board.AllVaults.Concat(board.Vaults).FirstOrDefault(v => v.Id == id);
             if (vault is null)
             {

@@ -7,7 +7,10 @@ using Galnovex.Mobile.Shared.Models;
 
 namespace Galnovex.Mobile.Shared.ViewModels;
 
-/// <summary>Records a withdrawal from, or a release of, a money vault's reserve (RecordMoneyVaultMovement).</summary>
+/// <summary>
+/// Moves money into a vault or back out of it (RecordMoneyVaultMovement). The use case's two kinds:
+/// Withdrawal takes free money into the vault (stored as a manual reservation), Release returns it.
+/// </summary>
 public sealed partial class MobileVaultMovementViewModel : MobileViewModelBase
 {
     private readonly LoadMoneyVaultsBoard _loadBoard;
@@ -30,8 +33,8 @@ public sealed partial class MobileVaultMovementViewModel : MobileViewModelBase
 
     public IReadOnlyList<MobilePickerItem> Kinds { get; } =
     [
-        MobileFormHelpers.Pick("withdrawal", "vaultMovement.withdrawal", "Retiro"),
-        MobileFormHelpers.Pick("release", "vaultMovement.release", "Liberar reserva"),
+        MobileFormHelpers.Pick("deposit", "vaultMovement.deposit", "Depositar (reservar dinero libre)"),
+        MobileFormHelpers.Pick("release", "vaultMovement.release", "Retirar (liberar reserva)"),
     ];
 
     [RelayCommand]
@@ -42,9 +45,10 @@ public sealed partial class MobileVaultMovementViewModel : MobileViewModelBase
         try
         {
             var board = await _loadBoard.ExecuteAsync(cancellationToken: ct);
+            var selectedId = SelectedVault?.Id;
             Vaults = board.Vaults.Where(v => !v.IsArchived)
                 .Select(v => new MobilePickerItem { Id = v.Id, Name = v.Name, Subtitle = v.ReservedLabel }).ToList();
-            SelectedVault ??= Vaults.FirstOrDefault();
+            SelectedVault = Vaults.FirstOrDefault(v => v.Id == selectedId) ?? Vaults.FirstOrDefault();
         }
         catch (Exception ex)
         {
@@ -73,6 +77,7 @@ public sealed partial class MobileVaultMovementViewModel : MobileViewModelBase
             await _recordMovement.ExecuteAsync(SelectedVault.Id, SelectedKind?.Subtitle == "release", amount, Description ?? "");
             AmountText = "";
             Description = "";
+            await LoadAsync(CancellationToken.None);
             SuccessMessage = GalnovexLocale.T("vaultMovement.saved", "Movimiento registrado.");
         }
         catch (Exception ex)

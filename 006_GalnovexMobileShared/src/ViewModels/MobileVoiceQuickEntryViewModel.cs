@@ -51,7 +51,19 @@ public sealed partial class MobileVoiceQuickEntryViewModel : MobileViewModelBase
         if (IsListening || IsProcessing)
             return;
         ErrorMessage = null;
-        if (!await _capture.RequestPermissionsAsync())
+        bool granted;
+        try
+        {
+            granted = await _capture.RequestPermissionsAsync();
+        }
+        catch (Exception)
+        {
+            // Off a device the permission APIs are not implemented: there is no recognizer to use.
+            ErrorMessage = VoiceUserMessages.SpeechUnavailable;
+            return;
+        }
+
+        if (!granted)
         {
             ErrorMessage = VoiceUserMessages.MicPermissionDenied;
             return;

@@ -46,6 +46,10 @@ public sealed class RecoveryKeyOwnershipProof : IRecoveryKeyOwnershipProof
         try
         {
             canonical = _keys.VerifyForRestore(trimmed, hasServerFp ? expectedFp : null);
+            // VerifyForRestore takes any older plain password of 12+ characters; as a proof it
+            // counts only when it is the secret kept on this device.
+            if (!_validator.IsValid(canonical) && !string.Equals(localKey?.Trim(), canonical, StringComparison.Ordinal))
+                throw new InvalidOperationException();
         }
         catch (InvalidOperationException)
         {

@@ -144,8 +144,7 @@ public sealed class StoreTests
         Assert.Contains((await app.ModuleAsync("expenses")).ExpenseRows, r => r.Id == expense && r.Amount == 120m);
         Assert.Contains((await app.ModuleAsync("asset-items")).AssetCards, r => r.Id == asset && r.CurrentValue == 250000m);
         Assert.Contains((await app.ModuleAsync("goals")).GoalCards, r => r.Id == goal && r.TargetAmount == 5000m);
-        // The built habits loader lists habits as Rows (the phone's habits page reads HabitCards: see report).
-        Assert.Contains((await app.ModuleAsync("habits")).Rows, r => r.Id == habit && r.Primary == "Leer");
+        Assert.Contains((await app.ModuleAsync("habits")).HabitCards, r => r.Id == habit && r.Name == "Leer");
         Assert.Contains((await app.ModuleAsync("journal")).JournalEntries, r => r.Id == entry && r.Primary == "Buen día");
         Assert.Equal(500m, Assert.Single((await app.ModuleAsync("projects")).ProjectCards, r => r.Id == project).PaidAmount);
         // The payment is synced as an income of the project. The built incomes loader fills Rows

@@ -31,7 +31,7 @@ public sealed class VoiceDialogTests
         object form = kind switch
         {
             VoiceFinancialIntentKind.Income => new MobileIncomeFormViewModel(null!, null!, null!, null!),
-            VoiceFinancialIntentKind.Expense => new MobileExpenseFormViewModel(null!, null!, null!),
+            VoiceFinancialIntentKind.Expense => new MobileExpenseFormViewModel(null!, null!, null!, null!),
             _ => new MobileDebtFormViewModel(null!, null!, null!),
         };
         Assert.True(VoiceFormPrefillSession.TryApplyTo(form));

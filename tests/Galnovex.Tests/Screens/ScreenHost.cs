@@ -1,6 +1,8 @@
 using Galnovex.Application.UseCases;
 using Galnovex.Host;
+using System.Reflection;
 using Galnovex.Mobile;
+using Galnovex.Mobile.Infrastructure;
 using Galnovex.Tests.Host;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -20,6 +22,8 @@ public sealed class ScreenHost : IDisposable
     {
         Environment.SetEnvironmentVariable("GALNOVEX365_SQLITE", null);
         DataFolder = Path.Combine(Path.GetTempPath(), "galnovex-screen-" + Guid.NewGuid().ToString("N"));
+        // The app runs its start-up bootstrap once per process; a new app on a new folder needs its own.
+        typeof(MobileBootstrapRunner).GetField("_running", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
         App = AppHost.Start(DataFolder, MauiProgram.CreateMauiApp, typeof(MauiProgram).Assembly, Output);
         Idle();
         if (!signedIn)

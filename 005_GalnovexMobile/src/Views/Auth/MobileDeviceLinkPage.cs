@@ -138,9 +138,10 @@ public class MobileDeviceLinkPage : ContentPage
         }
         catch (Exception ex)
         {
-            // Camera failures surface as exceptions whose message mentions the camera; those get
-            // the localized hint, and any other message is shown as is.
-            var message = ex.Message.Contains("CAMERA", StringComparison.OrdinalIgnoreCase)
+            // Camera failures (a message that mentions the camera, or no camera API on this device)
+            // get the localized hint; any other message is shown as is.
+            var message = ex is NotImplementedException or FeatureNotSupportedException
+                          || ex.Message.Contains("CAMERA", StringComparison.OrdinalIgnoreCase)
                 ? AuthUiStrings.DeviceLinkCameraNeeded
                 : ex.Message;
             _error.Text = message;
