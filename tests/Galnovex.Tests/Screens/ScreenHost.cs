@@ -26,6 +26,8 @@ public sealed class ScreenHost : IDisposable
         typeof(MobileBootstrapRunner).GetField("_running", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
         App = AppHost.Start(DataFolder, MauiProgram.CreateMauiApp, typeof(MauiProgram).Assembly, Output);
         Idle();
+        // A slow machine may still be making the database: wait for the app's own bootstrap.
+        Run(() => MobileBootstrapRunner.EnsureAsync(MauiProgram.Services!));
         if (!signedIn)
             return;
         var (ok, error, id) = Run(() => Get<RegisterUser>().ExecuteAsync("Ana Prueba", "ana@example.com", "secreta123", "secreta123"));
