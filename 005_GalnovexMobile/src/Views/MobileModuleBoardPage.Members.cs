@@ -47,7 +47,7 @@ public partial class MobileModuleBoardPage
 
     private void OnHelpCategoryTapped(object? sender, TappedEventArgs e) => _viewModel.SelectHelpCategory(e.Parameter as string);
 
-    /// <summary>Managed rows (assets) offer edit, archive and delete; other rows open their form when they have one.</summary>
+    /// <summary>Managed rows (assets, catalog entries) offer edit, archive and delete; other rows open their form when they have one.</summary>
     private async void OnItemTapped(object? sender, TappedEventArgs e)
     {
         if (e.Parameter is not MobileBoardListItem item)
@@ -62,7 +62,12 @@ public partial class MobileModuleBoardPage
         var status = item.StatusKey is "archived" or "inactive" ? MobileModuleUiStrings.ActionRestore : MobileModuleUiStrings.ActionArchive;
         var action = await DisplayActionSheet(item.Title, CommonUiStrings.Cancel, CommonUiStrings.Delete, CommonUiStrings.Edit, status);
         if (action == CommonUiStrings.Edit)
-            await MobileNavigator.GoToAssetFormAsync(item.Id);
+            await (item.ManageKind switch
+            {
+                "asset" => MobileNavigator.GoToAssetFormAsync(item.Id),
+                "vault" => MobileNavigator.GoToVaultFormAsync(item.Id),
+                _ => MobileNavigator.GoToSetupCatalogFormAsync(_viewModel.ModuleKey, item.Id),
+            });
         else if (action == status)
             await _viewModel.ToggleManagedStatusAsync(item);
         else if (action == CommonUiStrings.Delete

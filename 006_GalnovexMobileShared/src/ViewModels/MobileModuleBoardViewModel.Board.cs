@@ -39,6 +39,7 @@ public sealed partial class MobileModuleBoardViewModel
     private readonly AnalyzeCeo _analyzeCeo;
     private readonly AcceptCeoOpportunity _acceptCeo;
     private readonly DismissCeoOpportunity _dismissCeo;
+    private readonly IFinancialEngine _engine;
     private IReadOnlyList<MobileBoardListItem> _allItems = [];
     private string _helpCategory = "";
 
@@ -89,7 +90,7 @@ public sealed partial class MobileModuleBoardViewModel
         LoadCeoAdvisorBoard loadCeo, LoadExecutiveReport loadReport, ExportExecutiveReport exportReport, ExportModuleReport exportModule,
         SaveSetupCatalog saveCatalog, SaveAssetType saveAssetType, SaveExpenseCatalog saveExpenseCatalog,
         ToggleAssetArchive toggleAsset, DeleteAsset deleteAsset, CreateLocalBackup createBackup, RecalculateEngine recalculate,
-        AnalyzeCeo analyzeCeo, AcceptCeoOpportunity acceptCeo, DismissCeoOpportunity dismissCeo)
+        AnalyzeCeo analyzeCeo, AcceptCeoOpportunity acceptCeo, DismissCeoOpportunity dismissCeo, IFinancialEngine engine)
     {
         _loadModuleList = loadModuleList;
         _loadVaults = loadVaults;
@@ -109,6 +110,7 @@ public sealed partial class MobileModuleBoardViewModel
         _analyzeCeo = analyzeCeo;
         _acceptCeo = acceptCeo;
         _dismissCeo = dismissCeo;
+        _engine = engine;
         eyebrow = MobileModuleUiStrings.ModuleEyebrow;
         kpis = [];
         items = [];
@@ -198,12 +200,16 @@ public sealed partial class MobileModuleBoardViewModel
                     new MobileBoardKpiItem { Label = MobileHomeUiStrings.NetWorth, Value = m.WealthNet }];
                 ShowExportAction = true;
                 break;
-            case "income-sources" when m.IncomeSourceRows.Count > 0:
-                _allItems = m.IncomeSourceRows.Select(s => new MobileBoardListItem
-                {
-                    Id = s.Id, Title = s.Name, Subtitle = s.Description, Detail = s.LastLabel, Color = s.Color, MetaIcon = s.Icon,
-                    AmountLabel = MobileMoneyFormatter.Format(s.Total, m.DisplayCurrency), StatusKey = s.IsActive ? "active" : "inactive",
-                }).ToList();
+            case "income-sources":
+                CatalogCreateLabel = MobileModuleUiStrings.NewIncomeSource;
+                ShowCatalogCreateAction = true;
+                if (m.IncomeSourceRows.Count > 0)
+                    _allItems = m.IncomeSourceRows.Select(s => new MobileBoardListItem
+                    {
+                        Id = s.Id, Title = s.Name, Subtitle = s.Description, Detail = s.LastLabel, Color = s.Color, MetaIcon = s.Icon,
+                        AmountLabel = MobileMoneyFormatter.Format(s.Total, m.DisplayCurrency), StatusKey = s.IsActive ? "active" : "inactive",
+                        CanManage = true, ManageKind = "income-source",
+                    }).ToList();
                 break;
             case "asset-types":
                 CatalogCreateLabel = MobileModuleUiStrings.NewAssetType;
@@ -488,6 +494,9 @@ public sealed partial class MobileModuleBoardViewModel
             case "vault": await _toggleVault.ExecuteAsync(1, item.Id); break;
             case "payment-method": await _saveCatalog.SetPaymentMethodStatusAsync(item.Id, active ? "archived" : "active"); break;
             case "purpose": await _saveCatalog.SetFinancialPurposeStatusAsync(item.Id, active ? "archived" : "active"); break;
+            case "income-source":
+                await _engine.UpdateIncomeSourceAsync(item.Id, new IncomeSourceWriteData(item.Title, item.Subtitle, item.Color, item.MetaIcon ?? "wallet", !active));
+                break;
             case "origin":
                 if (active) await _saveCatalog.ArchiveFinancialOriginAsync(item.Id);
                 else await _saveCatalog.RestoreFinancialOriginAsync(item.Id);
@@ -510,6 +519,7 @@ public sealed partial class MobileModuleBoardViewModel
             case "origin": await _saveCatalog.DeleteFinancialOriginAsync(item.Id); break;
             case "purpose": await _saveCatalog.DeleteFinancialPurposeAsync(item.Id); break;
             case "supplier": await _saveCatalog.DeleteSupplierAsync(item.Id); break;
+            case "income-source": await _engine.DeleteIncomeSourceAsync(item.Id); break;
             default: throw new InvalidOperationException(string.Format(MobileViewModelUiStrings.CatalogUnsupported, item.ManageKind));
         }
 

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Galnovex.Application.Abstractions;
 using Galnovex.Application.Localization;
 using Galnovex.Application.Localization.UiStrings;
 using Galnovex.Application.UseCases;
@@ -10,8 +11,9 @@ namespace Galnovex.Mobile.Shared.ViewModels;
 
 /// <summary>
 /// Creates or edits one entry of a setup catalog (origins, payment methods, suppliers, purposes,
-/// asset types, expense categories). <see cref="CatalogKey"/> picks the fields shown; writes go
-/// through <see cref="SaveSetupCatalog"/>, <see cref="SaveAssetType"/> or <see cref="SaveExpenseCatalog"/>.
+/// asset types, expense categories, income sources). <see cref="CatalogKey"/> picks the fields shown; writes go
+/// through <see cref="SaveSetupCatalog"/>, <see cref="SaveAssetType"/>, <see cref="SaveExpenseCatalog"/> or,
+/// for income sources, the engine.
 /// </summary>
 public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBase
 {
@@ -19,6 +21,8 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
     private readonly SaveAssetType _assetTypes;
     private readonly SaveExpenseCatalog _categories;
     private readonly LoadModuleList _loadModuleList;
+    private readonly IFinancialEngine _engine;
+    private readonly ILedgerUserId _ledgerUserId;
 
     [ObservableProperty] private string pageTitle = "";
     [ObservableProperty] private string eyebrow = MobileModuleUiStrings.ConfigFinanceEyebrow;
@@ -51,7 +55,7 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
     [ObservableProperty] private bool isSaving;
     [ObservableProperty] private string? successMessage;
 
-    /// <summary>Catalog being edited ("financial-origins", "payment-methods", "suppliers", "financial-purposes", "asset-types", "expense-categories").</summary>
+    /// <summary>Catalog being edited ("financial-origins", "payment-methods", "suppliers", "financial-purposes", "asset-types", "expense-categories", "income-sources").</summary>
     public string CatalogKey { get; set; } = "";
 
     /// <summary>Id of the entry being edited; 0 creates a new one.</summary>
@@ -80,12 +84,15 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
     public IReadOnlyList<MobileVisualChoice> ColorChoices { get; } =
         MobileFormCatalog.ColorSwatches("#6D5DF6", "#159A91", "#3B82F6", "#F59E0B", "#EF4444", "#EC4899", "#10B981", "#64748B");
 
-    public MobileSetupCatalogFormViewModel(SaveSetupCatalog catalog, SaveAssetType assetTypes, SaveExpenseCatalog categories, LoadModuleList loadModuleList)
+    public MobileSetupCatalogFormViewModel(SaveSetupCatalog catalog, SaveAssetType assetTypes, SaveExpenseCatalog categories, LoadModuleList loadModuleList,
+        IFinancialEngine engine, ILedgerUserId ledgerUserId)
     {
         _catalog = catalog;
         _assetTypes = assetTypes;
         _categories = categories;
         _loadModuleList = loadModuleList;
+        _engine = engine;
+        _ledgerUserId = ledgerUserId;
     }
 
     private string Kind => CatalogKey.Trim().ToLowerInvariant() switch
@@ -96,6 +103,7 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
         "financial-purposes" => "purpose",
         "asset-types" => "asset-type",
         "expense-categories" or "categories" => "category",
+        "income-sources" => "income-source",
         _ => "",
     };
 
@@ -110,14 +118,14 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
     {
         SuccessMessage = null;
         var kind = Kind;
-        ShowDescription = kind is "payment" or "purpose" or "asset-type" or "category";
+        ShowDescription = kind is "payment" or "purpose" or "asset-type" or "category" or "income-source";
         ShowNotes = kind is "origin" or "supplier";
         ShowOriginFields = kind == "origin";
         ShowPaymentFields = kind == "payment";
         ShowSupplierFields = kind == "supplier";
-        ShowIconColor = kind is "payment" or "purpose" or "asset-type" or "category";
+        ShowIconColor = kind is "payment" or "purpose" or "asset-type" or "category" or "income-source";
         ShowStatusPicker = kind is "payment" or "supplier" or "purpose" or "asset-type";
-        ShowActiveSwitch = kind is "origin" or "category";
+        ShowActiveSwitch = kind is "origin" or "category" or "income-source";
         ShowAssetFlags = kind == "asset-type";
         PageTitle = ItemId > 0 ? CommonUiStrings.Edit : MobileModuleUiStrings.Create;
         StatusOptions = kind switch
@@ -185,6 +193,11 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
                 Fill(c.Name, c.Description, null, c.Icon, c.Color, null);
                 IsActive = c.IsActive;
                 break;
+            case "income-source":
+                var src = (await _loadModuleList.ExecuteAsync("income-sources", ct)).IncomeSourceRows.First(x => x.Id == ItemId);
+                Fill(src.Name, src.Description, null, src.Icon, src.Color, null);
+                IsActive = src.IsActive;
+                break;
         }
     });
 
@@ -239,6 +252,12 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
                 var cat = new ExpenseCatalogCategoryWriteData(name, desc ?? "", icon, color, IsActive ? "active" : "archived");
                 id = await _categories.SaveCategoryAsync(isNew ? null : id, cat, ct: ct);
                 SuccessMessage = isNew ? MobileViewModelUiStrings.CategoryCreated : MobileViewModelUiStrings.CategoryUpdated;
+                break;
+            case "income-source":
+                var source = new IncomeSourceWriteData(name, desc ?? "", color, icon, IsActive);
+                if (isNew) id = await _engine.RegisterIncomeSourceAsync(await _ledgerUserId.ResolveAsync(ct), source, ct);
+                else await _engine.UpdateIncomeSourceAsync(id, source, ct);
+                SuccessMessage = isNew ? MobileViewModelUiStrings.IncomeSourceCreated : MobileViewModelUiStrings.SourceUpdated;
                 break;
             default:
                 throw new InvalidOperationException(string.Format(MobileViewModelUiStrings.CatalogUnsupported, CatalogKey));

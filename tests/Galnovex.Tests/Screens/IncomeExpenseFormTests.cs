@@ -94,8 +94,15 @@ public sealed class IncomeExpenseFormTests
         app.Run(() => income.SaveCommand.ExecuteAsync(null));
         Assert.StartsWith("No hay fuentes de ingreso", income.ErrorMessage);
 
-        AddSource(app, "Salario");
+        // As the message says, a source is created from More → Fuentes de ingreso (the catalog form).
+        var catalog = app.Get<MobileSetupCatalogFormViewModel>();
+        catalog.CatalogKey = "income-sources";
+        app.Run(() => catalog.LoadCommand.ExecuteAsync(null));
+        catalog.Name = "Salario";
+        app.Run(() => catalog.SaveCommand.ExecuteAsync(null));
+        Assert.Null(catalog.ErrorMessage);
         app.Run(() => income.LoadAsync(null, null));
+        Assert.Equal("Salario", income.SelectedSource?.Name);
         income.AmountText = "";
         app.Run(() => income.SaveCommand.ExecuteAsync(null));
         Assert.Equal("Indica un monto mayor a cero.", income.ErrorMessage);

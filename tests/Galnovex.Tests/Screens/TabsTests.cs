@@ -1,6 +1,8 @@
 using Galnovex.Application.Abstractions;
 using Galnovex.Domain.Finance;
 using Galnovex.Mobile.Navigation;
+using Galnovex.Mobile.Shared.Navigation;
+using Galnovex.Mobile.Views;
 using Galnovex.Mobile.Shared.ViewModels;
 using Galnovex.Tests.Host;
 using Microsoft.Maui.Controls;
@@ -39,17 +41,18 @@ public sealed class TabsTests
         Assert.Contains(home.RecentMovements, m => m.Title == "Nómina diciembre" && m.Route == "incomes");
         Assert.Contains(home.RecentMovements, m => m.Title == "Mercado" && m.Route == "expenses");
 
-        var movements = app.Get<MobileMovementsViewModel>();
-        app.Run(() => movements.LoadCommand.ExecuteAsync(null));
+        // Home's "Ingreso" shortcut opens the tab with the income filter preset.
+        var page = app.Run(() => Task.FromResult(app.Get<MobileMovementsPage>()));
+        MobileTabNavigation.PendingMovementsFilter = "income";
+        app.Run(page.OnSelectedAsync);
+        var movements = (MobileMovementsViewModel)page.BindingContext;
         Assert.Null(movements.ErrorMessage);
-        Assert.Equal(["Mercado", "Nómina diciembre"], movements.Items.Select(i => i.Title).Order());
-        movements.SetFilterCommand.Execute("income");
         Assert.Equal("Nómina diciembre", Assert.Single(movements.Items).Title);
         Assert.Contains("2.500.000", movements.Items[0].AmountLabel);
         movements.SetFilterCommand.Execute("expense");
         Assert.Equal("Mercado", Assert.Single(movements.Items).Title);
         movements.SetFilterCommand.Execute("all");
-        Assert.Equal(2, movements.Items.Count);
+        Assert.Equal(["Mercado", "Nómina diciembre"], movements.Items.Select(i => i.Title).Order());
     }
 
     [Fact]
