@@ -39,7 +39,6 @@ public sealed partial class MobileModuleBoardViewModel
     private readonly AnalyzeCeo _analyzeCeo;
     private readonly AcceptCeoOpportunity _acceptCeo;
     private readonly DismissCeoOpportunity _dismissCeo;
-    private readonly IFinancialEngine _engine;
     private IReadOnlyList<MobileBoardListItem> _allItems = [];
     private string _helpCategory = "";
 
@@ -90,7 +89,7 @@ public sealed partial class MobileModuleBoardViewModel
         LoadCeoAdvisorBoard loadCeo, LoadExecutiveReport loadReport, ExportExecutiveReport exportReport, ExportModuleReport exportModule,
         SaveSetupCatalog saveCatalog, SaveAssetType saveAssetType, SaveExpenseCatalog saveExpenseCatalog,
         ToggleAssetArchive toggleAsset, DeleteAsset deleteAsset, CreateLocalBackup createBackup, RecalculateEngine recalculate,
-        AnalyzeCeo analyzeCeo, AcceptCeoOpportunity acceptCeo, DismissCeoOpportunity dismissCeo, IFinancialEngine engine)
+        AnalyzeCeo analyzeCeo, AcceptCeoOpportunity acceptCeo, DismissCeoOpportunity dismissCeo)
     {
         _loadModuleList = loadModuleList;
         _loadVaults = loadVaults;
@@ -110,7 +109,6 @@ public sealed partial class MobileModuleBoardViewModel
         _analyzeCeo = analyzeCeo;
         _acceptCeo = acceptCeo;
         _dismissCeo = dismissCeo;
-        _engine = engine;
         eyebrow = MobileModuleUiStrings.ModuleEyebrow;
         kpis = [];
         items = [];
@@ -208,7 +206,6 @@ public sealed partial class MobileModuleBoardViewModel
                     {
                         Id = s.Id, Title = s.Name, Subtitle = s.Description, Detail = s.LastLabel, Color = s.Color, MetaIcon = s.Icon,
                         AmountLabel = MobileMoneyFormatter.Format(s.Total, m.DisplayCurrency), StatusKey = s.IsActive ? "active" : "inactive",
-                        CanManage = true, ManageKind = "income-source",
                     }).ToList();
                 break;
             case "asset-types":
@@ -494,8 +491,9 @@ public sealed partial class MobileModuleBoardViewModel
             case "vault": await _toggleVault.ExecuteAsync(1, item.Id); break;
             case "payment-method": await _saveCatalog.SetPaymentMethodStatusAsync(item.Id, active ? "archived" : "active"); break;
             case "purpose": await _saveCatalog.SetFinancialPurposeStatusAsync(item.Id, active ? "archived" : "active"); break;
-            case "income-source":
-                await _engine.UpdateIncomeSourceAsync(item.Id, new IncomeSourceWriteData(item.Title, item.Subtitle, item.Color, item.MetaIcon ?? "wallet", !active));
+            case "supplier":
+                var s = await _saveCatalog.GetSupplierAsync(item.Id);
+                await _saveCatalog.UpdateSupplierAsync(item.Id, s.Name, s.Type, active ? "inactive" : "active", s.Phone, s.Email, s.Notes);
                 break;
             case "origin":
                 if (active) await _saveCatalog.ArchiveFinancialOriginAsync(item.Id);
@@ -519,7 +517,6 @@ public sealed partial class MobileModuleBoardViewModel
             case "origin": await _saveCatalog.DeleteFinancialOriginAsync(item.Id); break;
             case "purpose": await _saveCatalog.DeleteFinancialPurposeAsync(item.Id); break;
             case "supplier": await _saveCatalog.DeleteSupplierAsync(item.Id); break;
-            case "income-source": await _engine.DeleteIncomeSourceAsync(item.Id); break;
             default: throw new InvalidOperationException(string.Format(MobileViewModelUiStrings.CatalogUnsupported, item.ManageKind));
         }
 

@@ -193,11 +193,6 @@ public sealed partial class MobileSetupCatalogFormViewModel : MobileViewModelBas
                 Fill(c.Name, c.Description, null, c.Icon, c.Color, null);
                 IsActive = c.IsActive;
                 break;
-            case "income-source":
-                var src = (await _loadModuleList.ExecuteAsync("income-sources", ct)).IncomeSourceRows.First(x => x.Id == ItemId);
-                Fill(src.Name, src.Description, null, src.Icon, src.Color, null);
-                IsActive = src.IsActive;
-                break;
         }
     });
 

@@ -15,7 +15,7 @@ public sealed class CatalogTests
         foreach (var (key, name) in new[]
                  {
                      ("financial-purposes", "Libertad financiera"), ("financial-origins", "Salario empresa"), ("payment-methods", "Nequi"),
-                     ("expense-categories", "Mascotas exóticas"), ("suppliers", "Ferretería Central"),
+                     ("expense-categories", "Mascotas exóticas"), ("suppliers", "Ferretería Central"), ("income-sources", "Arriendos"),
                  })
         {
             var form = Form(app, key);
@@ -61,6 +61,8 @@ public sealed class CatalogTests
         var suppliers = Board(app, "suppliers");
         Assert.Equal("inactive", Assert.Single(suppliers.Items).StatusKey);
         Assert.Equal("1", suppliers.SupplierInactiveCount);
+        app.Run(() => suppliers.ToggleManagedStatusAsync(suppliers.Items[0]));
+        Assert.Equal(("active", "Papelería Sol"), (Assert.Single(suppliers.Items).StatusKey, suppliers.Items[0].Title));
     }
 
     [Fact]
