@@ -98,9 +98,7 @@ public sealed partial class MobileAssignCapitalViewModel : MobileViewModelBase
     [RelayCommand]
     private async Task LoadAsync(CancellationToken ct)
     {
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             var m = await _loadModuleList.ExecuteAsync("capital", ct);
             var utility = m.CapitalUtilities.FirstOrDefault(u => u.Id == _utilityId)
@@ -130,15 +128,7 @@ public sealed partial class MobileAssignCapitalViewModel : MobileViewModelBase
             }).ToList();
             Step = 1;
             Recalculate();
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     [RelayCommand]

@@ -21,9 +21,7 @@ public sealed partial class MobileCapitalModuleViewModel : MobileViewModelBase
     [RelayCommand]
     private async Task LoadAsync(CancellationToken ct)
     {
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             var m = await _loadModuleList.ExecuteAsync("capital", ct);
             Title = m.Title;
@@ -45,14 +43,6 @@ public sealed partial class MobileCapitalModuleViewModel : MobileViewModelBase
                 AmountLabel = t.AmountLabel,
                 Color = t.Color,
             }).ToList();
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 }

@@ -113,9 +113,7 @@ public sealed partial class MobileCapitalViewModel : MobileViewModelBase
     [RelayCommand]
     private async Task LoadAsync(CancellationToken ct)
     {
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             var m = await _loadModuleList.ExecuteAsync("capital", ct);
             var snap = await _getSnapshot.ExecuteAsync(await _ledgerUserId.ResolveAsync(ct), ct);
@@ -149,15 +147,7 @@ public sealed partial class MobileCapitalViewModel : MobileViewModelBase
                 Summary = $"{h.Origin} {h.PercentLabel}".Trim(),
             }).ToList();
             UpdateEmpty();
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     private void UpdateEmpty()

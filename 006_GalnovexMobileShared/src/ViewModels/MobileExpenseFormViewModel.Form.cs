@@ -64,9 +64,7 @@ public sealed partial class MobileExpenseFormViewModel
     public async Task LoadAsync(long? expenseId, CancellationToken ct = default)
     {
         _expenseId = expenseId is > 0 ? expenseId : null;
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             static MobilePickerItem Pick(long id, string name, string? key = null) => new() { Id = id, Name = name, Subtitle = key };
             // Subtitle holds "category|subcategory" slugs; Id is the subcategory id.
@@ -120,15 +118,7 @@ public sealed partial class MobileExpenseFormViewModel
             SelectedSupplier = Suppliers.FirstOrDefault(s => s.Id > 0 && linked.Contains(s.Id)) ?? Suppliers[0];
             IsPaid = expense.PaymentStatus == "paid";
             Notes = expense.Notes ?? "";
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     [RelayCommand]
@@ -154,8 +144,7 @@ public sealed partial class MobileExpenseFormViewModel
             return;
         }
 
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             var slugs = (SelectedCategory?.Subtitle ?? "|").Split('|');
             long? Funding(string kind) => SelectedFunding is { Id: > 0 } f && f.Subtitle == kind ? f.Id : null;
@@ -188,14 +177,6 @@ public sealed partial class MobileExpenseFormViewModel
             await _engine.RecalculateAsync(userId);
             PageTitle = FormUiStrings.EditExpense;
             SuccessMessage = GalnovexLocale.T("expenseForm.saved", "Gasto guardado.");
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 }

@@ -74,9 +74,7 @@ public sealed partial class MobileFundFormViewModel : MobileViewModelBase
     public async Task LoadAsync(long? fundId, CancellationToken ct = default)
     {
         _fundId = fundId is > 0 ? fundId : null;
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             var goalsModel = await _loadModuleList.ExecuteAsync("goals", ct);
             Goals = new[] { MobileFormCatalog.NoneGoal }
@@ -111,15 +109,7 @@ public sealed partial class MobileFundFormViewModel : MobileViewModelBase
             ShowArchive = !archived;
             ShowRestore = archived;
             ShowDelete = true;
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     [RelayCommand]
@@ -127,8 +117,7 @@ public sealed partial class MobileFundFormViewModel : MobileViewModelBase
     {
         ErrorMessage = null;
         SuccessMessage = null;
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             var data = new CapitalFundWriteData(
                 Name,
@@ -148,15 +137,7 @@ public sealed partial class MobileFundFormViewModel : MobileViewModelBase
             PageTitle = GalnovexLocale.T("fundForm.edit", "Editar fondo");
             ShowDelete = true;
             ShowArchive = !ShowRestore;
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 
     [RelayCommand]
@@ -175,22 +156,12 @@ public sealed partial class MobileFundFormViewModel : MobileViewModelBase
     {
         if (_fundId is not { } id)
             return;
-        ErrorMessage = null;
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             await action(id);
             ShowArchive = !archived;
             ShowRestore = archived;
             SuccessMessage = message;
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 }

@@ -39,24 +39,14 @@ public sealed partial class MobileGoalContributionViewModel : MobileViewModelBas
     /// <summary>Loads the active goals and preselects the given one.</summary>
     public async Task LoadAsync(long? goalId, CancellationToken ct = default)
     {
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             _cards = (await _loadModuleList.ExecuteAsync("goals", ct)).GoalCards.Where(c => !c.IsArchived).ToList();
             Goals = _cards.Select(c => new MobilePickerItem { Id = c.Id, Name = c.Title }).ToList();
             SelectedGoal = Goals.FirstOrDefault(g => g.Id == goalId) ?? Goals.FirstOrDefault();
             if (Goals.Count == 0)
                 ErrorMessage = GalnovexLocale.T("goalContribution.noGoals", "No tienes objetivos activos.");
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     [RelayCommand]
@@ -71,8 +61,7 @@ public sealed partial class MobileGoalContributionViewModel : MobileViewModelBas
             return;
         }
 
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             var data = new GoalWriteData(goal.Title, goal.Description, goal.TargetAmount, goal.CurrentAmount + amount,
                 goal.Currency, goal.TargetDateIso, goal.StatusKey, goal.CapitalFundId, goal.FundSharePercentage, goal.Color, goal.Icon);
@@ -80,14 +69,6 @@ public sealed partial class MobileGoalContributionViewModel : MobileViewModelBas
             AmountText = "";
             await LoadAsync(goal.Id);
             SuccessMessage = string.Format(MobileViewModelUiStrings.ContributionRegistered, MobileMoneyFormatter.FormatKpi(amount, goal.Currency));
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 }

@@ -70,9 +70,7 @@ public sealed partial class MobileGoalFormViewModel : MobileViewModelBase
     public async Task LoadAsync(long? goalId, CancellationToken ct = default)
     {
         _goalId = goalId is > 0 ? goalId : null;
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             var capital = await _loadModuleList.ExecuteAsync("capital", ct);
             Funds = new[] { MobileFormCatalog.NoneFunding }
@@ -108,15 +106,7 @@ public sealed partial class MobileGoalFormViewModel : MobileViewModelBase
             ShowArchive = !goal.IsArchived;
             ShowRestore = goal.IsArchived;
             ShowDelete = true;
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     [RelayCommand]
@@ -124,8 +114,7 @@ public sealed partial class MobileGoalFormViewModel : MobileViewModelBase
     {
         ErrorMessage = null;
         SuccessMessage = null;
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             var data = new GoalWriteData(
                 Title,
@@ -145,15 +134,7 @@ public sealed partial class MobileGoalFormViewModel : MobileViewModelBase
             SaveButtonText = GalnovexLocale.T("goalForm.save", "Guardar cambios");
             ShowDelete = true;
             ShowArchive = !ShowRestore;
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 
     [RelayCommand]
@@ -177,22 +158,12 @@ public sealed partial class MobileGoalFormViewModel : MobileViewModelBase
     {
         if (_goalId is not { } id)
             return;
-        ErrorMessage = null;
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             await action(id);
             ShowArchive = !archived;
             ShowRestore = archived;
             SuccessMessage = message;
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 }

@@ -64,9 +64,7 @@ public sealed partial class MobileGoalsListViewModel : MobileViewModelBase
     [RelayCommand]
     private async Task LoadAsync(CancellationToken ct)
     {
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             var m = await _loadModuleList.ExecuteAsync("goals", ct);
             _cards = m.GoalCards;
@@ -76,15 +74,7 @@ public sealed partial class MobileGoalsListViewModel : MobileViewModelBase
             CompletedCount = _cards.Count(c => c.IsCompleted);
             ArchivedCount = _cards.Count(c => c.IsArchived);
             ApplyCards();
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     private void ApplyCards()

@@ -39,20 +39,10 @@ public sealed partial class MobileHomeViewModel : MobileViewModelBase
     [RelayCommand]
     private async Task LoadAsync(CancellationToken ct)
     {
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             Apply(await _loadLiveDashboard.ExecuteAsync(null, ct));
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     private void Apply(LiveDashboardReadModel m)

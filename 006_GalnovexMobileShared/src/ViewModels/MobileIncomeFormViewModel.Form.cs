@@ -81,9 +81,7 @@ public sealed partial class MobileIncomeFormViewModel
     public async Task LoadAsync(long? incomeId, long? duplicateFrom, CancellationToken ct = default)
     {
         _incomeId = incomeId is > 0 ? incomeId : null;
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             static MobilePickerItem Row(Galnovex.Application.ReadModels.ModuleListRow r) => new() { Id = r.Id, Name = r.Primary };
             Sources = (await _loadModuleList.ExecuteAsync("income-sources-open", ct)).Rows.Select(Row).ToList();
@@ -129,15 +127,7 @@ public sealed partial class MobileIncomeFormViewModel
             IsRecurring = income.IsRecurring;
             ReserveInVaults = reserved.Count > 0;
             ReceivedAt = income.ReceivedAt.ToDateTime(TimeOnly.MinValue);
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     [RelayCommand]
@@ -165,8 +155,7 @@ public sealed partial class MobileIncomeFormViewModel
             return;
         }
 
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             var vaults = ReserveInVaults
                 ? VaultAllocations.ToDictionary(v => v.VaultId, v => MobileFormHelpers.ParseAmount(v.PercentageText))
@@ -190,14 +179,6 @@ public sealed partial class MobileIncomeFormViewModel
             await _engine.RecalculateAsync(userId);
             PageTitle = FormUiStrings.EditIncome;
             SuccessMessage = GalnovexLocale.T("incomeForm.saved", "Ingreso guardado.");
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 }

@@ -27,9 +27,7 @@ public sealed partial class MobileMovementsViewModel : MobileViewModelBase
     [RelayCommand]
     private async Task LoadAsync(CancellationToken ct)
     {
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             var incomes = await _loadModuleList.ExecuteAsync("incomes", ct);
             var expenses = await _loadModuleList.ExecuteAsync("expenses", ct);
@@ -67,15 +65,7 @@ public sealed partial class MobileMovementsViewModel : MobileViewModelBase
                 .OrderByDescending(i => i.SortKey)
                 .ToList();
             ApplyFilter();
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     private void ApplyFilter()

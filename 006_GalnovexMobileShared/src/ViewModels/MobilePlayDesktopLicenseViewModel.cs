@@ -35,23 +35,14 @@ public sealed partial class MobilePlayDesktopLicenseViewModel : MobileViewModelB
             return;
         }
 
-        IsBusy = true;
-        try
+        await RunAsync(async () =>
         {
             var purchase = await _billing.PurchaseDesktopLicenseAsync(ct);
             if (purchase is null)
                 ErrorMessage = GalnovexLocale.T("mobile.playLicense.notCompleted", "La compra no se completó.");
             else
                 SuccessMessage = GalnovexLocale.T("mobile.playLicense.completed", "Compra completada.");
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsBusy = false;
-        }
+        }, b => IsBusy = b);
     }
 
     [RelayCommand]

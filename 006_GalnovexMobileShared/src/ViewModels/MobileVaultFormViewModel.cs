@@ -94,9 +94,7 @@ public sealed partial class MobileVaultFormViewModel : MobileViewModelBase
     public async Task LoadAsync(long? vaultId, CancellationToken ct = default)
     {
         _vaultId = vaultId is > 0 ? vaultId : null;
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             var capital = await _loadModuleList.ExecuteAsync("capital", ct);
             FundOptions = capital.CapitalFundTemplates.Where(f => f.IsActive)
@@ -142,15 +140,7 @@ public sealed partial class MobileVaultFormViewModel : MobileViewModelBase
             ShowArchive = !vault.IsArchived;
             ShowRestore = vault.IsArchived;
             ShowDelete = true;
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     [RelayCommand]
@@ -164,8 +154,7 @@ public sealed partial class MobileVaultFormViewModel : MobileViewModelBase
             return;
         }
 
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             var target = MobileFormHelpers.ParseAmount(TargetText);
             var auto = MobileFormHelpers.ParseAmount(AutoPercentText);
@@ -200,15 +189,7 @@ public sealed partial class MobileVaultFormViewModel : MobileViewModelBase
             SaveButtonLabel = GalnovexLocale.T("vaultForm.save", "Guardar cambios");
             ShowDelete = true;
             ShowArchive = !ShowRestore;
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 
     [RelayCommand]
@@ -221,9 +202,7 @@ public sealed partial class MobileVaultFormViewModel : MobileViewModelBase
     {
         if (_vaultId is not { } id)
             return;
-        ErrorMessage = null;
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             await _toggleArchive.ExecuteAsync(await _ledgerUserId.ResolveAsync(), id);
             ShowArchive = !archived;
@@ -232,15 +211,7 @@ public sealed partial class MobileVaultFormViewModel : MobileViewModelBase
             SuccessMessage = archived
                 ? GalnovexLocale.T("vaultForm.archived", "Bóveda archivada.")
                 : GalnovexLocale.T("vaultForm.restored", "Bóveda restaurada.");
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 
     [RelayCommand]
@@ -248,22 +219,12 @@ public sealed partial class MobileVaultFormViewModel : MobileViewModelBase
     {
         if (_vaultId is not { } id)
             return;
-        ErrorMessage = null;
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             await _deleteMoneyVault.ExecuteAsync(await _ledgerUserId.ResolveAsync(), id);
             _vaultId = null;
             ShowArchive = ShowRestore = ShowDelete = false;
             SuccessMessage = GalnovexLocale.T("vaultForm.deleted", "Bóveda eliminada.");
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 }

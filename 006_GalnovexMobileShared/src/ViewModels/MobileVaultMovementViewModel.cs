@@ -40,24 +40,14 @@ public sealed partial class MobileVaultMovementViewModel : MobileViewModelBase
     [RelayCommand]
     private async Task LoadAsync(CancellationToken ct)
     {
-        IsLoading = true;
-        ErrorMessage = null;
-        try
+        await RunAsync(async () =>
         {
             var board = await _loadBoard.ExecuteAsync(cancellationToken: ct);
             var selectedId = SelectedVault?.Id;
             Vaults = board.Vaults.Where(v => !v.IsArchived)
                 .Select(v => new MobilePickerItem { Id = v.Id, Name = v.Name, Subtitle = v.ReservedLabel }).ToList();
             SelectedVault = Vaults.FirstOrDefault(v => v.Id == selectedId) ?? Vaults.FirstOrDefault();
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     [RelayCommand]
@@ -71,22 +61,13 @@ public sealed partial class MobileVaultMovementViewModel : MobileViewModelBase
             return;
         }
 
-        IsSaving = true;
-        try
+        await RunAsync(async () =>
         {
             await _recordMovement.ExecuteAsync(SelectedVault.Id, SelectedKind?.Subtitle == "release", amount, Description ?? "");
             AmountText = "";
             Description = "";
             await LoadAsync(CancellationToken.None);
             SuccessMessage = GalnovexLocale.T("vaultMovement.saved", "Movimiento registrado.");
-        }
-        catch (Exception ex)
-        {
-            ErrorMessage = ex.Message;
-        }
-        finally
-        {
-            IsSaving = false;
-        }
+        }, b => IsSaving = b);
     }
 }
