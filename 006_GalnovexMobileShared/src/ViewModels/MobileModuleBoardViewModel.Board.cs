@@ -201,12 +201,6 @@ public sealed partial class MobileModuleBoardViewModel
             case "income-sources":
                 CatalogCreateLabel = MobileModuleUiStrings.NewIncomeSource;
                 ShowCatalogCreateAction = true;
-                if (m.IncomeSourceRows.Count > 0)
-                    _allItems = m.IncomeSourceRows.Select(s => new MobileBoardListItem
-                    {
-                        Id = s.Id, Title = s.Name, Subtitle = s.Description, Detail = s.LastLabel, Color = s.Color, MetaIcon = s.Icon,
-                        AmountLabel = MobileMoneyFormatter.Format(s.Total, m.DisplayCurrency), StatusKey = s.IsActive ? "active" : "inactive",
-                    }).ToList();
                 break;
             case "asset-types":
                 CatalogCreateLabel = MobileModuleUiStrings.NewAssetType;
