@@ -65,8 +65,9 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
 
             await using var connection = _factory.OpenReadOnly();
             var sessionUserId = await SqliteCurrentUser.ResolveReadOnlyAsync(connection, cancellationToken).ConfigureAwait(false);
-            DisplayCurrency.Value = await ReadBaseCurrencyAsync(connection, sessionUserId, cancellationToken).ConfigureAwait(false);
-            return moduleKey switch
+            var currency = await ReadBaseCurrencyAsync(connection, sessionUserId, cancellationToken).ConfigureAwait(false);
+            DisplayCurrency.Value = currency;
+            var model = moduleKey switch
             {
                 "incomes" => await LoadIncomesAsync(connection, cancellationToken),
                 "income-sources" => await LoadIncomeSourcesAsync(connection, sessionUserId, cancellationToken),
@@ -99,6 +100,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                 "financial-purposes" => await LoadNamedCatalogAsync(connection, "financial_purposes", sessionUserId, cancellationToken),
                 _ => EmptyShell(moduleId)
             };
+            return model with { DisplayCurrency = currency };
         }
         catch (Exception ex)
         {

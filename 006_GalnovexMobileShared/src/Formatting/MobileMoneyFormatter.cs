@@ -50,8 +50,18 @@ public static class MobileMoneyFormatter
         }
 
         var trimmed = text.Trim();
-        // Word amounts are tried first; a null or non-positive result falls through to numeric
-        // parsing.
+        var colombia = System.Globalization.CultureInfo.GetCultureInfo("es-CO");
+        // es-CO goes first, so "1.500" reads as 1500 with '.' as thousands separator; invariant
+        // culture is used only if that fails.
+        if (decimal.TryParse(trimmed, System.Globalization.NumberStyles.Number, colombia, out amount)
+            || decimal.TryParse(trimmed, System.Globalization.NumberStyles.Number,
+                System.Globalization.CultureInfo.InvariantCulture, out amount))
+        {
+            return true;
+        }
+
+        // Text that is not a plain number is read as a word amount; a null or non-positive result
+        // fails.
         var spanish = VoiceSpanishAmountParser.TryParse(trimmed);
         if (spanish is > 0)
         {
@@ -59,12 +69,7 @@ public static class MobileMoneyFormatter
             return true;
         }
 
-        var colombia = System.Globalization.CultureInfo.GetCultureInfo("es-CO");
-        // es-CO goes first, so "1.500" reads as 1500 with '.' as thousands separator; invariant
-        // culture is used only if that fails.
-        return decimal.TryParse(trimmed, System.Globalization.NumberStyles.Number, colombia, out amount)
-            || decimal.TryParse(trimmed, System.Globalization.NumberStyles.Number,
-                System.Globalization.CultureInfo.InvariantCulture, out amount);
+        return false;
     }
 
     public static string FormatPercent(decimal? value)

@@ -117,13 +117,13 @@ public sealed partial class MobileCapitalViewModel : MobileViewModelBase
         {
             var m = await _loadModuleList.ExecuteAsync("capital", ct);
             var snap = await _getSnapshot.ExecuteAsync(await _ledgerUserId.ResolveAsync(ct), ct);
-            string Money(decimal v) => MobileMoneyFormatter.FormatKpi(v, "COP");
+            var cur = m.DisplayCurrency;
+            string Money(decimal v) => MobileMoneyFormatter.FormatKpi(v, cur);
             CapitalTotalLabel = Money(snap.GrossLiquidity);
             ProductiveLabel = Money(snap.AssignedCapital);
             AvailableLabel = Money(snap.AvailableCapital);
             FreeCapitalLabel = Money(snap.FreeMoney);
             ProtectedLabel = Money(snap.ReservedInVaults);
-            var cur = m.DisplayCurrency;
             PendingUtilityCount = m.PendingUtilityCount;
             PendingUtilityLabel = MobileMoneyFormatter.FormatKpi(m.PendingUtilityAmount, cur);
             HasPendingUtilities = m.PendingUtilityCount > 0 && m.FirstPendingUtilityId is not null;

@@ -27,6 +27,16 @@ public sealed class StoreTests
     }
 
     [Fact]
+    public async Task Module_lists_carry_the_users_base_currency()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        await app.Get<SaveCurrencySettings>().ExecuteAsync(app.UserId, "EUR", "automatic", false, 7);
+
+        Assert.Equal("EUR", (await app.ModuleAsync("capital")).DisplayCurrency);
+        Assert.Equal("EUR", (await app.ModuleAsync("goals")).DisplayCurrency);
+    }
+
+    [Fact]
     public async Task Income_utility_and_distribution_reach_the_funds_in_the_snapshot()
     {
         await using var app = await FreshInstall.StartAsync();

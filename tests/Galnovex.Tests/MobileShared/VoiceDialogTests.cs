@@ -60,6 +60,16 @@ public sealed class VoiceDialogTests
         Assert.Equal(doubtful, low);
     }
 
+    [Theory]
+    [InlineData("250,50", 250.50)]
+    [InlineData("-5", -5)]
+    [InlineData("50 mil", 50_000)]
+    public void Typed_amounts_keep_decimals_and_sign_and_word_amounts_still_parse(string text, decimal amount)
+    {
+        Assert.True(Galnovex.Mobile.Shared.Formatting.MobileMoneyFormatter.TryParseAmount(text, out var got));
+        Assert.Equal(amount, got);
+    }
+
     [Fact]
     public void Kind_amount_and_detail_can_come_one_reply_at_a_time_and_fillers_are_dropped()
     {
