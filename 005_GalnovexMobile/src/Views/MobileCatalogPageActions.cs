@@ -23,8 +23,7 @@ internal static class MobileCatalogPageActions
             return;
         var archived = item.StatusKey is "archived" or "inactive";
         var status = archived ? MobileModuleUiStrings.ActionActivate : MobileModuleUiStrings.ActionArchive;
-        string[] buttons = item.ManageKind == "supplier" ? [CommonUiStrings.Edit] : [CommonUiStrings.Edit, status];
-        var action = await page.DisplayActionSheet(item.Title, CommonUiStrings.Cancel, CommonUiStrings.Delete, buttons);
+        var action = await page.DisplayActionSheet(item.Title, CommonUiStrings.Cancel, CommonUiStrings.Delete, CommonUiStrings.Edit, status);
         if (action == CommonUiStrings.Edit)
             await MobileNavigator.GoToSetupCatalogFormAsync(vm.ModuleKey, item.Id);
         else if (action == status)

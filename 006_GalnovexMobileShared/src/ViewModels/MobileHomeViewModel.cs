@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Galnovex.Application.Abstractions;
 using Galnovex.Application.Localization;
 using Galnovex.Application.ReadModels;
 using Galnovex.Application.UseCases;
@@ -12,6 +13,9 @@ namespace Galnovex.Mobile.Shared.ViewModels;
 public sealed partial class MobileHomeViewModel : MobileViewModelBase
 {
     private readonly LoadLiveDashboard _loadLiveDashboard;
+    private readonly LoadModuleList _loadModuleList;
+    private readonly GetDashboardSnapshot _getSnapshot;
+    private readonly ILedgerUserId _ledgerUserId;
 
     [ObservableProperty] private string availableCapitalLabel = "$0";
     [ObservableProperty] private string monthIncomeLabel = "$0";
@@ -34,18 +38,27 @@ public sealed partial class MobileHomeViewModel : MobileViewModelBase
     [ObservableProperty] private bool isEmpty;
     [ObservableProperty] private bool hasFunds;
 
-    public MobileHomeViewModel(LoadLiveDashboard loadLiveDashboard) => _loadLiveDashboard = loadLiveDashboard;
+    public MobileHomeViewModel(LoadLiveDashboard loadLiveDashboard, LoadModuleList loadModuleList, GetDashboardSnapshot getSnapshot, ILedgerUserId ledgerUserId)
+    {
+        _loadLiveDashboard = loadLiveDashboard;
+        _loadModuleList = loadModuleList;
+        _getSnapshot = getSnapshot;
+        _ledgerUserId = ledgerUserId;
+    }
 
     [RelayCommand]
     private async Task LoadAsync(CancellationToken ct)
     {
         await RunAsync(async () =>
         {
-            Apply(await _loadLiveDashboard.ExecuteAsync(null, ct));
+            var m = await _loadLiveDashboard.ExecuteAsync(null, ct);
+            // Assigned capital and the fund balances are the figures the Funds tab shows.
+            var snap = await _getSnapshot.ExecuteAsync(await _ledgerUserId.ResolveAsync(ct), ct);
+            Apply(m, snap.AssignedCapital, (await _loadModuleList.ExecuteAsync("funds", ct)).CapitalFundCards);
         });
     }
 
-    private void Apply(LiveDashboardReadModel m)
+    private void Apply(LiveDashboardReadModel m, decimal assigned, IReadOnlyList<CapitalFundCardRow> fundCards)
     {
         if (m.ErrorMessage is not null)
             ErrorMessage = m.ErrorMessage;
@@ -53,7 +66,6 @@ public sealed partial class MobileHomeViewModel : MobileViewModelBase
         string Money(decimal v) => MobileMoneyFormatter.FormatKpi(v, cur);
 
         var available = m.EngineAvailableCapital ?? m.Snapshot?.AvailableCapital ?? 0m;
-        var assigned = m.Funds.Sum(f => f.BalanceAfter ?? 0m);
         AvailableCapitalLabel = Money(available);
         MonthIncomeLabel = Money(m.Period.MonthIncome);
         MonthExpenseLabel = Money(m.Period.MonthExpenses);
@@ -103,10 +115,10 @@ public sealed partial class MobileHomeViewModel : MobileViewModelBase
             AmountLabel = MobileMoneyFormatter.FormatKpi(g.CurrentAmount, g.Currency),
             Route = "goals",
         }).ToList();
-        Funds = m.Funds.Select(f => new MobileDistributionItem
+        Funds = fundCards.Where(f => !f.IsArchived).Select(f => new MobileDistributionItem
         {
             Label = f.Name,
-            AmountLabel = Money(f.BalanceAfter ?? 0m),
+            AmountLabel = f.BalanceLabel,
             AccentColor = f.Color,
         }).ToList();
         HasFunds = Funds.Count > 0;

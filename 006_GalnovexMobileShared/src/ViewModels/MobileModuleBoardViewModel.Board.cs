@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Galnovex.Application.Abstractions;
 using Galnovex.Application.Exports;
 using Galnovex.Application.Localization;
 using Galnovex.Application.Localization.UiStrings;
@@ -39,6 +40,7 @@ public sealed partial class MobileModuleBoardViewModel
     private readonly AnalyzeCeo _analyzeCeo;
     private readonly AcceptCeoOpportunity _acceptCeo;
     private readonly DismissCeoOpportunity _dismissCeo;
+    private readonly ILedgerUserId _ledgerUserId;
     private IReadOnlyList<MobileBoardListItem> _allItems = [];
     private string _helpCategory = "";
 
@@ -89,7 +91,7 @@ public sealed partial class MobileModuleBoardViewModel
         LoadCeoAdvisorBoard loadCeo, LoadExecutiveReport loadReport, ExportExecutiveReport exportReport, ExportModuleReport exportModule,
         SaveSetupCatalog saveCatalog, SaveAssetType saveAssetType, SaveExpenseCatalog saveExpenseCatalog,
         ToggleAssetArchive toggleAsset, DeleteAsset deleteAsset, CreateLocalBackup createBackup, RecalculateEngine recalculate,
-        AnalyzeCeo analyzeCeo, AcceptCeoOpportunity acceptCeo, DismissCeoOpportunity dismissCeo)
+        AnalyzeCeo analyzeCeo, AcceptCeoOpportunity acceptCeo, DismissCeoOpportunity dismissCeo, ILedgerUserId ledgerUserId)
     {
         _loadModuleList = loadModuleList;
         _loadVaults = loadVaults;
@@ -109,6 +111,7 @@ public sealed partial class MobileModuleBoardViewModel
         _analyzeCeo = analyzeCeo;
         _acceptCeo = acceptCeo;
         _dismissCeo = dismissCeo;
+        _ledgerUserId = ledgerUserId;
         eyebrow = MobileModuleUiStrings.ModuleEyebrow;
         kpis = [];
         items = [];
@@ -179,7 +182,7 @@ public sealed partial class MobileModuleBoardViewModel
                     AssetFilters =
                     [
                         Filter("", MobileModuleUiStrings.FilterAll), Filter("liquidity", MobileModuleUiStrings.FilterLiquidity),
-                        Filter("stocks", MobileModuleUiStrings.FilterStocks), Filter("business", MobileModuleUiStrings.FilterBusiness),
+                        Filter("investment", MobileModuleUiStrings.FilterStocks), Filter("business", MobileModuleUiStrings.FilterBusiness),
                         Filter("real_estate", MobileModuleUiStrings.FilterRealEstate), Filter("vehicles", MobileModuleUiStrings.FilterVehicles),
                         Filter("crypto", MobileModuleUiStrings.FilterCrypto), Filter("others", MobileModuleUiStrings.FilterOthers),
                         Filter("archived", MobileModuleUiStrings.FilterArchived),
@@ -193,7 +196,7 @@ public sealed partial class MobileModuleBoardViewModel
                     Id = d.Id, Title = d.Acreedor, Subtitle = d.Estado, Detail = d.NextPayment,
                     AmountLabel = MobileMoneyFormatter.Format(d.Remaining, d.Currency), StatusKey = d.EstadoKey,
                     CanNavigate = true, NavigateRoute = MobileRoutes.DebtForm, NavigateItemId = d.Id,
-                }).Concat(_allItems).ToList();
+                }).ToList();
                 Kpis = [.. Kpis, new MobileBoardKpiItem { Label = MobileHomeUiStrings.TotalAssets, Value = m.WealthAssets },
                     new MobileBoardKpiItem { Label = MobileHomeUiStrings.NetWorth, Value = m.WealthNet }];
                 ShowExportAction = true;
@@ -482,7 +485,7 @@ public sealed partial class MobileModuleBoardViewModel
             case "asset": await _toggleAsset.ExecuteAsync(item.Id); break;
             case "asset-type": await _saveAssetType.ToggleArchiveAsync(item.Id); break;
             case "category": await _saveExpenseCatalog.SetCategoryStatusAsync(item.Id, active ? "archived" : "active"); break;
-            case "vault": await _toggleVault.ExecuteAsync(1, item.Id); break;
+            case "vault": await _toggleVault.ExecuteAsync(await _ledgerUserId.ResolveAsync(), item.Id); break;
             case "payment-method": await _saveCatalog.SetPaymentMethodStatusAsync(item.Id, active ? "archived" : "active"); break;
             case "purpose": await _saveCatalog.SetFinancialPurposeStatusAsync(item.Id, active ? "archived" : "active"); break;
             case "supplier":
@@ -506,7 +509,7 @@ public sealed partial class MobileModuleBoardViewModel
             case "asset": await _deleteAsset.ExecuteAsync(item.Id); break;
             case "asset-type": await _saveAssetType.DeleteAsync(item.Id); break;
             case "category": await _saveExpenseCatalog.DeleteCategoryAsync(item.Id); break;
-            case "vault": await _deleteVault.ExecuteAsync(1, item.Id); break;
+            case "vault": await _deleteVault.ExecuteAsync(await _ledgerUserId.ResolveAsync(), item.Id); break;
             case "payment-method": await _saveCatalog.DeletePaymentMethodAsync(item.Id); break;
             case "origin": await _saveCatalog.DeleteFinancialOriginAsync(item.Id); break;
             case "purpose": await _saveCatalog.DeleteFinancialPurposeAsync(item.Id); break;

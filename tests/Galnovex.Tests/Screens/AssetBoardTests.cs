@@ -64,6 +64,20 @@ public sealed class AssetBoardTests
         Assert.Equal(("Cuadro", arte.Id, "2500000"), (edit.Name, edit.SelectedType?.Id, edit.CurrentValueText));
         app.Run(() => edit.DeleteCommand.ExecuteAsync(null));
         Assert.Empty(Board(app, "asset-items").Items);
+
+        foreach (var (name, typeName) in new[] { ("ETF global", "Acciones"), ("Lote", "Bien Raíz") })
+        {
+            var add = app.Get<MobileAssetFormViewModel>();
+            app.Run(() => add.LoadCommand.ExecuteAsync(null));
+            (add.Name, add.CurrentValueText) = (name, "1000");
+            add.SelectedType = add.AssetTypes.Single(t => t.Name == typeName);
+            app.Run(() => add.SaveCommand.ExecuteAsync(null));
+            Assert.Null(add.ErrorMessage);
+        }
+        assets = Board(app, "asset-items");
+        assets.SelectedAssetFilter = assets.AssetFilters.Single(f => f.Name == MobileModuleUiStrings.FilterStocks);
+        assets.ChangeAssetFilterCommand.Execute(null);
+        Assert.Equal("ETF global", Assert.Single(assets.Items).Title);
     }
 
     [Fact]

@@ -42,6 +42,13 @@ public sealed class CapitalTests
         var module = app.Get<MobileCapitalModuleViewModel>();
         app.Run(() => module.LoadCommand.ExecuteAsync(null));
         Assert.Equal(2, module.Timeline.Count);
+
+        // Home shows the same assigned capital and fund balances.
+        var home = app.Get<MobileHomeViewModel>();
+        app.Run(() => home.LoadCommand.ExecuteAsync(null));
+        Assert.Equal("$1.000.000 COP", home.AssignedLabel);
+        Assert.Equal([("Ahorro", "$600.000 COP"), ("Gastos fijos", "$400.000 COP")],
+            home.Funds.Select(f => (f.Label, f.AmountLabel)).Order());
     }
 
     [Fact]

@@ -35,6 +35,10 @@ public sealed class DebtTests
         Assert.True(list.IsEmpty);
         list.SearchText = "banco";
         Assert.Single(list.Items);
+        var liabilities = app.Get<MobileModuleBoardViewModel>();
+        liabilities.ModuleKey = "liabilities";
+        app.Run(() => liabilities.LoadCommand.ExecuteAsync(null));
+        Assert.Equal("Banco Uno", Assert.Single(liabilities.Items).Title);
 
         // Editing reloads what was saved, so a re-save keeps it.
         var edit = app.Get<MobileDebtFormViewModel>();
