@@ -45,10 +45,10 @@ public sealed class AppHost
             Environment.SetEnvironmentVariable(variable, Directory.CreateDirectory(Path.Combine(home, folder)).FullName);
         }
 
-        HostEssentials.Install(dataFolder, app, output);
+        var dialogs = new Dialogs(output);
+        HostEssentials.Install(dataFolder, app, dialogs, output);
         var ui = new UiThread();
         ui.Error += ex => output.WriteLine($"-- error on the UI thread: {ex.GetType().Name}: {ex.Message}");
-        var dialogs = new Dialogs(output);
 
         var host = ui.Invoke(() =>
         {

@@ -5,9 +5,9 @@ using Microsoft.Maui.Controls.Internals;
 namespace Galnovex.Host;
 
 /// <summary>
-/// Alerts, action sheets and prompts. MAUI asks the window's services for the keyed functions
-/// below; the host prints the dialog and completes it with the next <c>answer</c> line.
-/// Dialogs shown while one is open wait in line.
+/// Alerts, action sheets and prompts, and the file picker's question. MAUI asks the window's services
+/// for the keyed functions below; the host prints the dialog and completes it with the next
+/// <c>answer</c> line. Dialogs shown while one is open wait in line.
 /// </summary>
 public sealed class Dialogs(TextWriter output)
 {
@@ -42,6 +42,10 @@ public sealed class Dialogs(TextWriter output)
         string?[] hints = [a.Message, string.IsNullOrEmpty(a.Placeholder) ? null : $"[{a.Placeholder}]", string.IsNullOrEmpty(a.InitialValue) ? null : $"(now: {a.InitialValue})"];
         return Open($"prompt: {a.Title}", string.Join(" ", hints.Where(h => !string.IsNullOrEmpty(h))), []).ContinueWith(t => t.Result.Text!, TaskScheduler.Default);
     }
+
+    /// <summary>The file picker's question: the path of the file to pick (null when none is given).</summary>
+    public Task<string?> PickFile(string? title) =>
+        Open($"file picker: {title}", "path of the file", []).ContinueWith(t => t.Result.Text, TaskScheduler.Default);
 
     /// <summary>
     /// Answers the open dialog: a choice number for alerts and action sheets, the text for a prompt

@@ -14,7 +14,7 @@ namespace Galnovex.Host;
 /// </summary>
 public static class HostEssentials
 {
-    public static void Install(string dataFolder, Assembly app, TextWriter output)
+    public static void Install(string dataFolder, Assembly app, Dialogs dialogs, TextWriter output)
     {
         Set(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(dataFolder, "preferences.json")));
         Set(typeof(FileSystem), "SetCurrent", new HostFileSystem(dataFolder, AppContext.BaseDirectory));
@@ -23,6 +23,7 @@ public static class HostEssentials
         Set(typeof(Browser), "SetDefault", new HostLauncher(output));
         Set(typeof(Clipboard), "SetDefault", new HostClipboard());
         Set(typeof(DeviceDisplay), "SetCurrent", new HostDisplay());
+        Set(typeof(FilePicker), "SetDefault", new HostFilePicker(dialogs, output));
     }
 
     private static void Set(Type essential, string setter, object implementation) =>
@@ -178,6 +179,28 @@ public sealed class HostLauncher(TextWriter output) : ILauncher, IBrowser
         output.WriteLine($"-- opens {target}");
         return Task.FromResult(true);
     }
+}
+
+/// <summary>
+/// Picking a file: the host asks for its path as a dialog. No answer cancels; so does a path that
+/// does not exist, which is reported.
+/// </summary>
+public sealed class HostFilePicker(Dialogs dialogs, TextWriter output) : IFilePicker
+{
+    public async Task<FileResult?> PickAsync(PickOptions? options = null)
+    {
+        var path = await dialogs.PickFile(options?.PickerTitle).ConfigureAwait(false);
+        if (path is not null && !File.Exists(path))
+        {
+            output.WriteLine($"-- no file {path}");
+            path = null;
+        }
+
+        return path is null ? null : new FileResult(Path.GetFullPath(path));
+    }
+
+    public async Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null) =>
+        await PickAsync(options).ConfigureAwait(false) is { } file ? [file] : [];
 }
 
 /// <summary>A clipboard in memory.</summary>
