@@ -144,18 +144,11 @@ public static class FinancialHistoryTableNormalizer
             return false;
         }
 
-        // Any cell containing "total", "suma", "resumen" and the like marks the whole row,
-        // including a data row whose description holds one of those words.
-        var joined = string.Join(" ", cells.Where(c => !string.IsNullOrWhiteSpace(c)));
-        if (TotalTokenRx.IsMatch(joined))
-        {
-            return true;
-        }
-
-        // Only reached when the joined text did not match, and the first cell is part of that
-        // text, so this check adds no new matches.
+        // A row is a totals row when its first non-empty cell begins with "total", "suma",
+        // "resumen" and the like; those words later in a description leave the row as data.
         var first = cells.FirstOrDefault(c => !string.IsNullOrWhiteSpace(c)) ?? "";
-        return TotalTokenRx.IsMatch(first);
+        var lead = TotalTokenRx.Match(first.TrimStart());
+        return lead.Success && lead.Index == 0;
     }
 
     private static int FindHeaderRowIndex(IReadOnlyList<IReadOnlyList<string>> rows)
