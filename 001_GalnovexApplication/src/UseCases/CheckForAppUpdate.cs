@@ -121,14 +121,31 @@ public sealed class CheckForAppUpdate
             return false;
 
         string installed = currentVersion.Trim();
-        if (file.Contains(installed, StringComparison.OrdinalIgnoreCase))
+        if (ContainsVersion(file, installed))
             return true;
 
         // Nombres estilo 0.1.0-beta.5 vs paquete "beta5"
         string installedCompact = installed.Replace("-", "", StringComparison.Ordinal);
         // Hyphens are stripped on both sides, e.g. "0.1.0-beta.5" becomes "0.1.0beta.5", so
         // package names written with and without hyphens can still match.
-        return file.Replace("-", "", StringComparison.Ordinal)
-            .Contains(installedCompact, StringComparison.OrdinalIgnoreCase);
+        return ContainsVersion(file.Replace("-", "", StringComparison.Ordinal), installedCompact);
+    }
+
+    /// <summary>
+    /// True when version occurs in text and is not continued by more version digits.
+    /// </summary>
+    private static bool ContainsVersion(string text, string version)
+    {
+        int index = text.IndexOf(version, StringComparison.OrdinalIgnoreCase);
+        while (index >= 0)
+        {
+            int end = index + version.Length;
+            bool continues = end < text.Length && (char.IsDigit(text[end])
+                || (text[end] == '.' && end + 1 < text.Length && char.IsDigit(text[end + 1])));
+            if (!continues)
+                return true;
+            index = text.IndexOf(version, index + 1, StringComparison.OrdinalIgnoreCase);
+        }
+        return false;
     }
 }
