@@ -138,9 +138,10 @@ public sealed class InitializeDeviceLinkCloudSync
                 }
             }
 
-            // This call is not wrapped, unlike the earlier status refresh, so an exception here
-            // leaves ExecuteAsync.
-            await _cloud.RefreshConnectionStatusAsync(userId, ct).ConfigureAwait(false);
+            // Best-effort like the earlier status refresh; a failure here is logged and the pull
+            // still runs.
+            try { await _cloud.RefreshConnectionStatusAsync(userId, ct).ConfigureAwait(false); }
+            catch (Exception ex) { _logger.LogDebug(ex, "DeviceLinkCloud: refresh status best-effort failed."); }
             if (await _cloud.PullIfRemoteNewerAsync(userId, promptConflictIfLocalDirty: true, ct: ct).ConfigureAwait(false))
             {
                 result.PullConfirmed = true;
