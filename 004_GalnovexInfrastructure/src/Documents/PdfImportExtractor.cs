@@ -88,7 +88,7 @@ namespace Galnovex.Infrastructure.Documents
         {
             // Only Spanish-style amounts with a comma and two decimals match, for example
             // 1.234,56; plain 1234.56 is ignored.
-            var regex = new Regex(@"(?<!\d)\d{1,3}(?:\.\d{3})*,\d{2}(?!\d)");
+            var regex = new Regex(@"(?<!\d)(?:\d{1,3}(?:\.\d{3})+|\d+),\d{2}(?!\d)");
             var matches = regex.Matches(text);
             decimal maxAmount = 0;
 
