@@ -174,7 +174,7 @@ internal sealed class BackupSchemaUpgrader
                     using var drop = conn.CreateCommand();
                     // Dropping first replaces any outdated local definition with the donor's. If
                     // the create then fails, the view stays missing.
-                    drop.CommandText = "DROP VIEW IF EXISTS " + QuoteIdentifier(view.Name) + ";";
+                    drop.CommandText = "DROP VIEW IF EXISTS main." + QuoteIdentifier(view.Name) + ";";
                     drop.ExecuteNonQuery();
                     using var create = conn.CreateCommand();
                     create.CommandText = view.Sql;
@@ -194,7 +194,7 @@ internal sealed class BackupSchemaUpgrader
                 try
                 {
                     using var drop = conn.CreateCommand();
-                    drop.CommandText = "DROP TRIGGER IF EXISTS " + QuoteIdentifier(trigger.Name) + ";";
+                    drop.CommandText = "DROP TRIGGER IF EXISTS main." + QuoteIdentifier(trigger.Name) + ";";
                     drop.ExecuteNonQuery();
                     using var create = conn.CreateCommand();
                     create.CommandText = trigger.Sql;
