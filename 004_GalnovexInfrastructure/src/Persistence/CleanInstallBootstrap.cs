@@ -94,6 +94,7 @@ public static class CleanInstallBootstrap
         // deletes a database it cannot rebuild.
         if (!string.IsNullOrWhiteSpace(schemaSourcePath) && File.Exists(schemaSourcePath) && !PathsEqual(schemaSourcePath, targetPath))
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(targetPath))!);
             File.Copy(schemaSourcePath, targetPath, overwrite: true);
         }
 
