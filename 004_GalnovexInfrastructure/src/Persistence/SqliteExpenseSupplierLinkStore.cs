@@ -38,10 +38,12 @@ public sealed class SqliteExpenseSupplierLinkStore : IExpenseSupplierLinkStore
         await EnsureTableAsync(cancellationToken).ConfigureAwait(false);
         await using var c = _factory.OpenReadWrite();
         var now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-        // The delete and the inserts run without a transaction, so a failure partway leaves the
-        // expense with only some of its suppliers.
+        // The delete and the inserts run in one transaction, so a failure partway leaves the
+        // previous links in place.
+        await using var tx = c.BeginTransaction();
         await using (var clear = c.CreateCommand())
         {
+            clear.Transaction = tx;
             clear.CommandText = "DELETE FROM expense_supplier WHERE expense_id = $e;";
             clear.Parameters.AddWithValue("$e", expenseId);
             await clear.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
@@ -59,8 +61,11 @@ public sealed class SqliteExpenseSupplierLinkStore : IExpenseSupplierLinkStore
             ins.Parameters.AddWithValue("$e", expenseId);
             ins.Parameters.AddWithValue("$s", sid);
             ins.Parameters.AddWithValue("$now", now);
+            ins.Transaction = tx;
             await ins.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
         }
+
+        await tx.CommitAsync(cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
