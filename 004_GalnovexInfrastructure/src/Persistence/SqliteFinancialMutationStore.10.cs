@@ -84,7 +84,7 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
             // The header total records the full computed excess, even if rounding or caps release
             // slightly less across items.
             cmd.Parameters.AddWithValue("$tot", amountToRelease);
-            cmd.Parameters.AddWithValue("$notes", description);
+            cmd.Parameters.AddWithValue("$notes", (object?)description ?? DBNull.Value);
             cmd.Parameters.AddWithValue("$now", now);
             distributionId = Convert.ToInt64(await cmd.ExecuteScalarAsync(ct));
         }
@@ -126,7 +126,7 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
                 // The item is stored negative so it nets against earlier positive items in the
                 // capital sums above. A later run then sees the reduced capital.
                 cmd.Parameters.AddWithValue("$a", -release);
-                cmd.Parameters.AddWithValue("$notes", description);
+                cmd.Parameters.AddWithValue("$notes", (object?)description ?? DBNull.Value);
                 cmd.Parameters.AddWithValue("$now", now);
                 itemId = Convert.ToInt64(await cmd.ExecuteScalarAsync(ct));
             }
