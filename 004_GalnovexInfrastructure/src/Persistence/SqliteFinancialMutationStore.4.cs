@@ -420,7 +420,8 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
             check.Transaction = tx;
             check.CommandText = """
                 SELECT COUNT(1) FROM income_sources
-                WHERE lower(name) = lower($n) AND id <> $id;
+                WHERE user_id = (SELECT user_id FROM income_sources WHERE id = $id)
+                  AND lower(name) = lower($n) AND id <> $id;
                 """;
             check.Parameters.AddWithValue("$n", data.Name.Trim());
             check.Parameters.AddWithValue("$id", incomeSourceId);
