@@ -71,7 +71,7 @@ WHERE id = $id
       );";
         fundCmd.Parameters.AddWithValue("$id", data.CapitalFundId.Value);
         // Usar edición actual para no bloquear al modal de edición de un recurso con un fondo cerrado temporal o si el usuario no hace cambios
-        fundCmd.Parameters.AddWithValue("$current", editingFundId != null && editingFundId > 0 ? editingFundId.Value : data.CapitalFundId.Value);
+        fundCmd.Parameters.AddWithValue("$current", editingFundId != null && editingFundId > 0 ? (object)editingFundId.Value : DBNull.Value);
         // The existing comment explains $current. A count of zero covers a fund that is missing,
         // deleted, or inactive and not the current one.
         int fundCount = Convert.ToInt32(await fundCmd.ExecuteScalarAsync(ct) ?? 0L);
