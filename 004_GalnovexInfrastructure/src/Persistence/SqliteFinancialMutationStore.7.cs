@@ -355,9 +355,9 @@ ON CONFLICT(habit_id, logged_date) DO UPDATE SET
             await habitCmd.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
         }
 
-        // The contribution is added only when the habit goes from not done to done. Unchecking
-        // never subtracts it, so toggling off and on again adds it a second time.
-        if (nowCompleted && !wasCompleted && goalId is > 0 && contribution > 0m)
+        // The contribution is added when the habit goes from not done to done, and subtracted
+        // when it goes back from done to not done.
+        if (nowCompleted != wasCompleted && goalId is > 0 && contribution > 0m)
         {
             await using var habitCmd = c.CreateCommand();
             habitCmd.CommandText = """
@@ -371,7 +371,7 @@ WHERE id = $g AND deleted_at IS NULL;
             {
                 // Example: a current amount of 90 plus a contribution of 15 gives 105. With a
                 // target of 100, ResolveStatus then gets 105 against 100.
-                var current = Convert.ToDecimal(hr.GetValue(0)) + contribution;
+                var current = Math.Max(0m, Convert.ToDecimal(hr.GetValue(0)) + (nowCompleted ? contribution : -contribution));
                 var target = Convert.ToDecimal(hr.GetValue(1));
                 var status = hr.GetValue(2)?.ToString();
                 // The reader is disposed before the UPDATE runs on the same connection, so no open
