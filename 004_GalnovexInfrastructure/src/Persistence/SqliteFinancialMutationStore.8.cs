@@ -25,6 +25,15 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
             throw new InvalidOperationException("El contenido no puede superar 20000 caracteres.");
         }
 
+        // Attachment sizes are checked before anything is written, so an oversized file leaves the
+        // entry, its tags, link and attachments untouched.
+        foreach (var srcPath in data.PendingAttachmentPaths ?? []) {
+            if (!string.IsNullOrWhiteSpace(srcPath) && File.Exists(srcPath)
+                && new FileInfo(srcPath).Length > 10 * 1024 * 1024) {
+                throw new InvalidOperationException("Cada adjunto debe pesar máximo 10 MB.");
+            }
+        }
+
         await using var connection = _factory.OpenReadWrite();
         // The index check runs before the upsert because ON CONFLICT needs a unique constraint on
         // its target columns, or SQLite rejects the statement.
@@ -136,9 +145,8 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
                 }
 
                 var fi = new FileInfo(srcPath);
-                // The limit is 10 * 1024 * 1024 = 10485760 bytes. The check happens per file
-                // inside the loop, so files copied before an oversized one are already on disk and
-                // recorded when the exception is thrown.
+                // The limit is 10 * 1024 * 1024 = 10485760 bytes. All sizes were already checked
+                // before the entry was saved; this repeats the check per file inside the loop.
                 if (fi.Length > 10 * 1024 * 1024) {
                     throw new InvalidOperationException("Cada adjunto debe pesar máximo 10 MB.");
                 }
