@@ -223,7 +223,7 @@ SELECT last_insert_rowid();";
         await using (var q = c.CreateCommand())
         {
             q.Transaction = tx;
-            q.CommandText = @"SELECT pp.project_id, pp.income_id, p.user_id
+            q.CommandText = @"SELECT pp.project_id, pp.income_id, p.user_id, COALESCE(p.currency,'COP')
 FROM project_payments pp
 INNER JOIN projects p ON p.id = pp.project_id
 WHERE pp.id = $id;";
@@ -236,6 +236,10 @@ WHERE pp.id = $id;";
             projectId = Convert.ToInt64(r.GetValue(0));
             incomeId = r.IsDBNull(1) ? (long?)null : Convert.ToInt64(r.GetValue(1));
             userId = Convert.ToInt64(r.GetValue(2));
+            if (string.IsNullOrWhiteSpace(data.Currency))
+            {
+                currency = r.IsDBNull(3) ? "COP" : r.GetString(3);
+            }
         }
 
         // A ProjectId of zero or less skips this check. Ownership comes from the joined project
