@@ -536,13 +536,16 @@ LIMIT 5;
         SqliteConnection connection,
         CancellationToken ct)
     {
+        var userId = await SqliteCurrentUser.ResolveReadOnlyAsync(connection, ct).ConfigureAwait(false);
         await using var cmd = connection.CreateCommand();
         cmd.CommandText = """
 SELECT name, COALESCE(CAST(target_value AS TEXT) || ' ' || COALESCE(unit, ''), '')
 FROM habits
+WHERE user_id = $u
 ORDER BY sort_order ASC, name ASC
 LIMIT 8;
 """;
+        cmd.Parameters.AddWithValue("$u", userId);
         var list = new List<HabitRow>();
         await using var reader = await cmd.ExecuteReaderAsync(ct);
         while (await reader.ReadAsync(ct))
@@ -764,6 +767,7 @@ LIMIT 40;
         CancellationToken ct)
     {
         var items = new List<(string Key, UpcomingDueRow Row)>();
+        var userId = await SqliteCurrentUser.ResolveReadOnlyAsync(connection, ct).ConfigureAwait(false);
 
         try
         {
@@ -774,10 +778,12 @@ SELECT COALESCE(NULLIF(description, ''), nature, 'Gasto recurrente') AS descript
        date(spent_at) AS due_at,
        COALESCE(payment_status, 'pending')
 FROM expenses
-WHERE payment_status IN ('pending', 'scheduled')
+WHERE user_id = $u
+  AND payment_status IN ('pending', 'scheduled')
 ORDER BY spent_at ASC
 LIMIT 6;
 """;
+            cmd.Parameters.AddWithValue("$u", userId);
             await using var reader = await cmd.ExecuteReaderAsync(ct);
             while (await reader.ReadAsync(ct))
             {
@@ -811,11 +817,13 @@ SELECT creditor,
        COALESCE(installment, remaining_balance, 0),
        COALESCE(next_installment_date, due_date) AS due_at
 FROM debts
-WHERE lower(COALESCE(status, '')) <> 'paid'
+WHERE user_id = $u
+  AND lower(COALESCE(status, '')) <> 'paid'
   AND COALESCE(next_installment_date, due_date) IS NOT NULL
 ORDER BY due_at ASC
 LIMIT 8;
 """;
+            cmd.Parameters.AddWithValue("$u", userId);
             await using var reader = await cmd.ExecuteReaderAsync(ct);
             while (await reader.ReadAsync(ct))
             {

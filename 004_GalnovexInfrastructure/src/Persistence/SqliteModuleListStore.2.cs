@@ -33,7 +33,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             // The base currency is published through DisplayCurrency before any row is formatted,
             // because the loaders read DisplayCurrency.Value when building amount labels.
             DisplayCurrency.Value = currency;
-            return await LoadExpensesAsync(connection, period, cancellationToken);
+            return await LoadExpensesAsync(connection, userId, period, cancellationToken);
         }
         catch (Exception ex)
         {
@@ -71,7 +71,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             {
                 "incomes" => await LoadIncomesAsync(connection, cancellationToken),
                 "income-sources" => await LoadIncomeSourcesAsync(connection, sessionUserId, cancellationToken),
-                "expenses" => await LoadExpensesAsync(connection, null, cancellationToken),
+                "expenses" => await LoadExpensesAsync(connection, sessionUserId, null, cancellationToken),
                 "debts" => await LoadDebtsAsync(connection, sessionUserId, cancellationToken),
                 "pasivos" or "liabilities" => await LoadLiabilitiesReportAsync(connection, sessionUserId, cancellationToken),
                 "funds" => await LoadFundsAsync(connection, sessionUserId, cancellationToken),

@@ -128,7 +128,7 @@ LIMIT 200;";
     /// scheduled, template or recurring items by oldest spent_at. Returns an empty list on any
     /// failure.
     /// </summary>
-    public async Task<IReadOnlyList<ExpenseDetailRow>> GetExpenseDetailsAsync(SqliteConnection c, bool monthOnly, CancellationToken ct = default)
+    public async Task<IReadOnlyList<ExpenseDetailRow>> GetExpenseDetailsAsync(SqliteConnection c, long userId, bool monthOnly, CancellationToken ct = default)
     {
         try
         {
@@ -136,8 +136,8 @@ LIMIT 200;";
             // strftime 'now' is evaluated by SQLite in UTC, so near month boundaries the month
             // filter can differ from the local date used for the late flag.
             var monthClause = monthOnly
-                ? "WHERE strftime('%Y-%m', e.spent_at) = strftime('%Y-%m', 'now')\n  AND COALESCE(e.payment_status,'') != 'template'"
-                : "WHERE COALESCE(e.payment_status,'') IN ('pending','scheduled','template')\n   OR COALESCE(e.is_recurring,0) = 1";
+                ? "WHERE e.user_id = $u AND strftime('%Y-%m', e.spent_at) = strftime('%Y-%m', 'now')\n  AND COALESCE(e.payment_status,'') != 'template'"
+                : "WHERE e.user_id = $u AND (COALESCE(e.payment_status,'') IN ('pending','scheduled','template')\n   OR COALESCE(e.is_recurring,0) = 1)";
 
             cmd.CommandText = $@"SELECT e.id,
        COALESCE(NULLIF(e.description,''), 'Gasto'),
@@ -154,6 +154,7 @@ LEFT JOIN projects p ON p.id = e.project_id
 {monthClause}
 ORDER BY {(monthOnly ? "e.spent_at DESC" : "e.spent_at ASC")}
 LIMIT 200;";
+            cmd.Parameters.AddWithValue("$u", userId);
 
             var list    = new List<ExpenseDetailRow>();
             var culture = System.Globalization.CultureInfo.GetCultureInfo("es-CO");

@@ -69,7 +69,7 @@ WHERE user_id = $u AND status='active' AND deleted_at IS NULL;
         };
 
     private static async Task<(IReadOnlyList<string> Labels, IReadOnlyList<double> Values, string Min, string Max, string Best, string Avg)> LoadDailyTrendAsync(
-        SqliteConnection c, string table, string dateCol, int days, CancellationToken ct)
+        SqliteConnection c, long userId, string table, string dateCol, int days, CancellationToken ct)
     {
         var labels = new List<string>();
         var values = new List<double>();
@@ -90,9 +90,10 @@ WHERE user_id = $u AND status='active' AND deleted_at IS NULL;
             cmd.CommandText = $"""
 SELECT date({dateCol}) AS d, COALESCE(SUM(amount),0)
 FROM {table}
-WHERE date({dateCol}) >= $from
+WHERE user_id = $u AND date({dateCol}) >= $from
 GROUP BY date({dateCol});
 """;
+            cmd.Parameters.AddWithValue("$u", userId);
             cmd.Parameters.AddWithValue("$from", from);
             await using var r = await cmd.ExecuteReaderAsync(ct);
             while (await r.ReadAsync(ct))
@@ -297,6 +298,7 @@ GROUP BY ym;
 
     private static async Task<IReadOnlyList<ExpenseDetailRow>> QueryExpenseHistoryRowsAsync(
         SqliteConnection c,
+        long userId,
         ExpenseListPeriodRequest period,
         CancellationToken ct)
     {
@@ -320,11 +322,12 @@ SELECT e.id,
        COALESCE(e.is_recurring, 0)
 FROM expenses e
 LEFT JOIN projects p ON p.id = e.project_id
-WHERE COALESCE(e.payment_status,'') != 'template'
+WHERE e.user_id = $u AND COALESCE(e.payment_status,'') != 'template'
   {scope}
 ORDER BY e.spent_at DESC
 LIMIT 500;
 """;
+            cmd.Parameters.AddWithValue("$u", userId);
             if (ym != null)
                 cmd.Parameters.AddWithValue("@ym", ym);
 

@@ -9,14 +9,14 @@ namespace Galnovex.Infrastructure.Persistence;
 public sealed partial class SqliteModuleListStore : IModuleListStore
 {
     /// <summary>Gastos del periodo (mes actual por defecto), con pendientes y recurrentes aparte.</summary>
-    private async Task<ModuleListReadModel> LoadExpensesAsync(SqliteConnection c, ExpenseListPeriodRequest? period, CancellationToken ct)
+    private async Task<ModuleListReadModel> LoadExpensesAsync(SqliteConnection c, long userId, ExpenseListPeriodRequest? period, CancellationToken ct)
     {
         period ??= ExpenseListPeriodRequest.CurrentMonth();
-        var rows = await QueryExpenseHistoryRowsAsync(c, period, ct).ConfigureAwait(false);
-        var recurring = await GetExpenseDetailsAsync(c, monthOnly: false, ct).ConfigureAwait(false);
+        var rows = await QueryExpenseHistoryRowsAsync(c, userId, period, ct).ConfigureAwait(false);
+        var recurring = await GetExpenseDetailsAsync(c, userId, monthOnly: false, ct).ConfigureAwait(false);
         var total = rows.Sum(r => r.Amount);
         var paid = rows.Where(r => r.EstadoKey == "paid").Sum(r => r.Amount);
-        var trend = SliceTrend(await LoadDailyTrendAsync(c, "expenses", "spent_at", 30, ct).ConfigureAwait(false), 30);
+        var trend = SliceTrend(await LoadDailyTrendAsync(c, userId, "expenses", "spent_at", 30, ct).ConfigureAwait(false), 30);
         var byCategory = rows.GroupBy(r => r.CategoriaKey).OrderByDescending(g => g.Sum(r => r.Amount)).ToList();
         return new ModuleListReadModel
         {
