@@ -115,10 +115,11 @@ FROM habits WHERE user_id = $u ORDER BY sort_order ASC, name ASC LIMIT 300;
         catch
         {
             habitsQuery = 1;
+            rawHabits.Clear();
         }
         // This retry runs the same query without the planning column and sets PlanningRaw to null.
-        // Rows from a first attempt that failed partway are not cleared, so a habit read before
-        // the failure can appear twice.
+        // Rows from a first attempt that failed partway are cleared first, so no habit appears
+        // twice.
         if (habitsQuery == 1)
         {
             try
