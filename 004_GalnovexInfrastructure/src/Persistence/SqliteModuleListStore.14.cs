@@ -36,7 +36,8 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
         {
             // A null source id is read as 0, which matches no income_sources row. Such incomes
             // count in the all-time total but in no source's row.
-            cmd.CommandText = "SELECT COALESCE(income_source_id,0), amount, received_at\nFROM incomes;";
+            cmd.CommandText = "SELECT COALESCE(income_source_id,0), amount, received_at\nFROM incomes\nWHERE user_id = $u;";
+            cmd.Parameters.AddWithValue("$u", userId);
             await using var r = await cmd.ExecuteReaderAsync(ct);
             while (await r.ReadAsync(ct))
             {

@@ -69,7 +69,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             DisplayCurrency.Value = currency;
             var model = moduleKey switch
             {
-                "incomes" => await LoadIncomesAsync(connection, cancellationToken),
+                "incomes" => await LoadIncomesAsync(connection, sessionUserId, cancellationToken),
                 "income-sources" => await LoadIncomeSourcesAsync(connection, sessionUserId, cancellationToken),
                 "expenses" => await LoadExpensesAsync(connection, sessionUserId, null, cancellationToken),
                 "debts" => await LoadDebtsAsync(connection, sessionUserId, cancellationToken),
@@ -196,7 +196,7 @@ LIMIT 50;
         Actions = [new ModuleAction { Id = "refresh", Label = "Actualizar", IsPrimary = true }]
     };
 
-    private static async Task<ModuleListReadModel> LoadIncomesAsync(SqliteConnection c, CancellationToken ct)
+    private static async Task<ModuleListReadModel> LoadIncomesAsync(SqliteConnection c, long userId, CancellationToken ct)
     {
         await using var cmd = c.CreateCommand();
         // Tables not yet migrated to the canonical layout are read with the legacy column set and
@@ -206,6 +206,7 @@ LIMIT 50;
             ? """
 SELECT id, COALESCE(description, name, ''), amount, category, received_at, notes
 FROM incomes
+WHERE user_id = $u
 ORDER BY received_at DESC, id DESC
 LIMIT 80;
 """
@@ -214,12 +215,14 @@ SELECT i.id, i.name, COALESCE(i.amount, 0), COALESCE(source_cat.name, ''), i.rec
 FROM incomes i
 LEFT JOIN income_sources source ON source.id = i.source_id
 LEFT JOIN income_categories source_cat ON source_cat.id = source.category_id
-WHERE (i.deleted_at IS NULL OR i.deleted_at = '')
+WHERE i.user_id = $u
+  AND (i.deleted_at IS NULL OR i.deleted_at = '')
   AND i.removed_at IS NULL
   AND COALESCE(source.removed_at, '') = ''
 ORDER BY i.received_at DESC, i.id DESC
 LIMIT 80;
 """;
+        cmd.Parameters.AddWithValue("$u", userId);
         var rows = new List<ModuleRowCardVm>();
         decimal total = 0;
         await using var r = await cmd.ExecuteReaderAsync(ct);
@@ -245,7 +248,7 @@ LIMIT 80;
             Title = "Ingresos",
             Subtitle = $"Total {GalnovexMoneyFormatter.Format(total, DisplayCurrency.Value, compact: false)}",
             Rows = rows,
-            IncomeRows = await QueryIncomeRowsAsync(c, ct),
+            IncomeRows = await QueryIncomeRowsAsync(c, userId, ct),
             Actions = [new ModuleAction { Id = "new", Label = "Nuevo", IsPrimary = true }],
             FinancialHotReloadKind = "incomes",
             FinancialListScopeCacheKey = BuildIncomesFinancialListScopeKey()

@@ -10,7 +10,7 @@ namespace Galnovex.Infrastructure.Persistence;
 public sealed partial class SqliteModuleListStore : IModuleListStore
 {
     /// <summary>Incomes as the engine writes them (source, method, currency), newest first.</summary>
-    private static async Task<IReadOnlyList<IncomeDetailRow>> QueryIncomeRowsAsync(SqliteConnection c, CancellationToken ct)
+    private static async Task<IReadOnlyList<IncomeDetailRow>> QueryIncomeRowsAsync(SqliteConnection c, long userId, CancellationToken ct)
     {
         await using var cmd = c.CreateCommand();
         cmd.CommandText = """
@@ -20,10 +20,11 @@ SELECT i.id, COALESCE(s.name, i.source, ''), COALESCE(i.income_source_id, ''), C
 FROM incomes i
 LEFT JOIN income_sources s ON s.id = i.income_source_id
 LEFT JOIN payment_methods pm ON pm.id = i.payment_method_id
-WHERE COALESCE(i.deleted_at, '') = '' AND COALESCE(i.removed_at, '') = ''
+WHERE i.user_id = $u AND COALESCE(i.deleted_at, '') = '' AND COALESCE(i.removed_at, '') = ''
 ORDER BY i.received_at DESC, i.id DESC
 LIMIT 500;
 """;
+        cmd.Parameters.AddWithValue("$u", userId);
         var rows = new List<IncomeDetailRow>();
         await using var r = await cmd.ExecuteReaderAsync(ct).ConfigureAwait(false);
         while (await r.ReadAsync(ct).ConfigureAwait(false))
