@@ -73,7 +73,7 @@ public sealed partial class SqliteModuleListStore : Galnovex.Application.Abstrac
         var avgPrevYear = prevYearSameCutoff / monthsElapsedOrdinary;
 
         var incomeToday = await ScalarAsync(connection,
-            "SELECT COALESCE(SUM(amount),0) FROM incomes WHERE date(received_at) = date('now');", ct);
+            "SELECT COALESCE(SUM(amount),0) FROM incomes WHERE date(received_at) = date('now', 'localtime');", ct);
         // 'weekday 0' moves forward to the next Sunday, or stays put on a Sunday, and then six
         // days are subtracted. The window therefore starts on the Monday of the current week. No
         // upper bound is applied, so rows dated in the future are included.
