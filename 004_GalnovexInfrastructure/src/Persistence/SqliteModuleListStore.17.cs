@@ -126,7 +126,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             cmd.CommandText = """
                 SELECT id, COALESCE(description,''), COALESCE(amount,0), spent_at,
                        COALESCE(category,''), COALESCE(nature,'one_time'), notes
-                FROM expenses WHERE project_id = $id ORDER BY spent_at DESC LIMIT 100;
+                FROM expenses WHERE project_id = $id ORDER BY spent_at DESC;
                 """;
             cmd.Parameters.AddWithValue("$id", projectId);
             await using var r = await cmd.ExecuteReaderAsync(ct);
@@ -158,7 +158,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             cmd.CommandText = """
                 SELECT id, COALESCE(concept,''), COALESCE(type,'partial'), COALESCE(amount,0), paid_at, income_id,
                        payment_method, reference, notes
-                FROM project_payments WHERE project_id = $id ORDER BY paid_at DESC LIMIT 100;
+                FROM project_payments WHERE project_id = $id ORDER BY paid_at DESC;
                 """;
             cmd.Parameters.AddWithValue("$id", projectId);
             await using var r = await cmd.ExecuteReaderAsync(ct);
@@ -325,8 +325,8 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                 // The expense's own currency takes precedence, falling back to the project
                 // currency when it is null.
                 var rowCurrency = r.IsDBNull(6) ? currency : (r.GetValue(6)?.ToString() ?? currency);
-                // e.amount is not coalesced, so a null amount makes Convert.ToDecimal return 0.
-                var amt = Convert.ToDecimal(r.GetValue(5));
+                // e.amount is not coalesced, so a null amount is read here as 0.
+                var amt = r.IsDBNull(5) ? 0m : Convert.ToDecimal(r.GetValue(5));
                 supplierLinks.Add(new ProjectSupplierLinkRow
                 {
                     SupplierId = Convert.ToInt64(r.GetValue(0)),
