@@ -232,7 +232,7 @@ LIMIT 80;
             total += amount;
             var category = r.GetValue(3)?.ToString();
             // An unparsable received_at shows as today instead of failing the row.
-            var date = DateOnly.TryParse(r.GetValue(4)?.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : DateOnly.FromDateTime(DateTime.Today);
+            var date = TryParseDate(r.GetValue(4)?.ToString()) ?? DateOnly.FromDateTime(DateTime.Today);
             rows.Add(new ModuleRowCardVm
             {
                 Id = Convert.ToInt64(r.GetValue(0)),
