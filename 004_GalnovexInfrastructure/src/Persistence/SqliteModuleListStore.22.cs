@@ -25,7 +25,7 @@ public sealed class SqliteModuleListStore : IModuleListStore
     const string BudgetQuery = @"
 WITH spent_summary AS (
     SELECT b.id AS budget_id,
-           COALESCE((SELECT SUM(e.amount)
+           COALESCE((SELECT SUM(e.value)
                      FROM expenses e
                      JOIN recurring_expense_categories c ON c.id = e.category_id
                      WHERE c.name = b.category
@@ -33,7 +33,7 @@ WITH spent_summary AS (
                        AND date(e.date) <= COALESCE(date(b.period_end), date('now', 'localtime'))), 0.0) AS spent
     FROM budgets b
 )
-SELECT p.id,
+SELECT b.id,
        COALESCE(i.name, 'Sin categoría') AS category_name,
        b.period_start || ' a ' || COALESCE(date(b.period_end), 'rolling') AS period,
        'Presupuesto: ' || CASE WHEN s.spent > b.limit_amount THEN 'SOBREGIRADO' ELSE 'DENTRO' END AS sobre,
@@ -42,14 +42,14 @@ SELECT p.id,
 FROM budgets b
 LEFT JOIN spent_summary s ON s.budget_id = b.id
 LEFT JOIN recurring_expense_categories i ON i.name = b.category
-LEFT JOIN plans p ON p.period_start = b.period_start;";
+LEFT JOIN plans p ON p.id = (SELECT MIN(p2.id) FROM plans p2 WHERE p2.period_start = b.period_start);";
 
     const string MonthlySummaryQuery = @"
 SELECT m.id,
        m.year_month || ' - Proyección',
        m.plan_date,
        'Renta: ' || COALESCE(CAST(COALESCE(i.income, 0) AS TEXT), '0') || ' ' || COALESCE(m.currency, 'USD') || ' | Gasto: ' || COALESCE(CAST(COALESCE(e.expense, 0) AS TEXT), '0') || ' ' || COALESCE(m.currency, 'USD'),
-       'Disponible: ' || CAST(COALESCE(m.available, 0) AS TEXT) || ' ' || COALESCE(m.currency, 'USD'),
+       COALESCE(m.available, 0),
        CASE WHEN COALESCE(m.available, 0) >= 0 THEN 'positive' ELSE 'negative' END
 FROM monthly_plans m
 LEFT JOIN (
