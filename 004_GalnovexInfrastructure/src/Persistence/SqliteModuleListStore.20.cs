@@ -8,7 +8,7 @@ namespace Galnovex.Infrastructure.Persistence;
 
 public sealed partial class SqliteModuleListStore : IModuleListStore
 {
-    private static async Task<IReadOnlyList<CapitalUtilityRow>> QueryCapitalUtilitiesAsync(SqliteConnection c, decimal availableCapital, CancellationToken ct)
+    private static async Task<IReadOnlyList<CapitalUtilityRow>> QueryCapitalUtilitiesAsync(SqliteConnection c, long userId, decimal availableCapital, CancellationToken ct)
     {
         try
         {
@@ -20,7 +20,8 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             // Pending uses pending_amount when above 0.009, otherwise net minus distributed when
             // positive, otherwise 0. For example, net 1000, distributed 300 and no pending_amount
             // give 700. Adjustments are excluded, and at most the 300 oldest rows are read.
-            command.CommandText = "SELECT u.id,\n       COALESCE(u.origin_label, 'Utilidad'),\n       COALESCE(s.name, u.source_kind, 'Sin fuente'),\n       u.occurred_at,\n       COALESCE(u.net_utility, 0),\n       COALESCE(u.distributed_amount, 0),\n       COALESCE(\n           CASE WHEN COALESCE(u.pending_amount,0) > 0.009 THEN u.pending_amount\n                WHEN (u.net_utility - COALESCE(u.distributed_amount,0)) > 0\n                     THEN (u.net_utility - COALESCE(u.distributed_amount,0))\n                ELSE 0 END, 0),\n       COALESCE(u.status, 'pending'),\n       COALESCE(u.currency, 'COP'),\n       u.sourceable_id,\n       COALESCE(i.source, '')\nFROM capital_utilities u\nLEFT JOIN incomes i ON u.sourceable_type LIKE '%Income%' AND u.sourceable_id = i.id\nLEFT JOIN income_sources s ON s.id = i.income_source_id\nWHERE COALESCE(u.source_kind, '') != 'adjustment'\nORDER BY u.occurred_at ASC, u.id ASC\nLIMIT 300;";
+            command.CommandText = "SELECT u.id,\n       COALESCE(u.origin_label, 'Utilidad'),\n       COALESCE(s.name, u.source_kind, 'Sin fuente'),\n       u.occurred_at,\n       COALESCE(u.net_utility, 0),\n       COALESCE(u.distributed_amount, 0),\n       COALESCE(\n           CASE WHEN COALESCE(u.pending_amount,0) > 0.009 THEN u.pending_amount\n                WHEN (u.net_utility - COALESCE(u.distributed_amount,0)) > 0\n                     THEN (u.net_utility - COALESCE(u.distributed_amount,0))\n                ELSE 0 END, 0),\n       COALESCE(u.status, 'pending'),\n       COALESCE(u.currency, 'COP'),\n       u.sourceable_id,\n       COALESCE(i.source, '')\nFROM capital_utilities u\nLEFT JOIN incomes i ON u.sourceable_type LIKE '%Income%' AND u.sourceable_id = i.id\nLEFT JOIN income_sources s ON s.id = i.income_source_id\nWHERE u.user_id = $u AND COALESCE(u.source_kind, '') != 'adjustment'\nORDER BY u.occurred_at ASC, u.id ASC\nLIMIT 300;";
+            command.Parameters.AddWithValue("$u", userId);
             var rows = new List<(long Id, string Origin, string Source, string? Date, decimal Net, decimal Distributed, decimal PendR, string Status, string Currency, long? ProjectId)>();
             await using (var reader = await command.ExecuteReaderAsync(ct))
             {

@@ -27,7 +27,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
 
         // Each fund's balance is its distributed items minus debt-type movements, floored at 0 per
         // fund before summing, so one overdrawn fund cannot cancel out another fund's reserve.
-        // Only non-deleted funds count.
+        // Only this user's non-deleted funds count.
         var reservedTotal = await ScalarAsync(c, """
 SELECT COALESCE(SUM(s.bal),0) FROM (
   SELECT f.id,
@@ -39,13 +39,18 @@ SELECT COALESCE(SUM(s.bal),0) FROM (
                        WHERE i2.capital_fund_id = f.id
                          AND lower(COALESCE(m.movement_type,'')) LIKE '%debt%'),0)
          ) AS bal
-  FROM capital_funds f WHERE f.deleted_at IS NULL
+  FROM capital_funds f WHERE f.deleted_at IS NULL AND f.user_id = $u
   GROUP BY f.id
 ) s;
-""", ct);
-        // Unlike the reserved total, this sums every distribution item with no user, fund or
+""", ct, userId);
+        // Unlike the reserved total, this sums every distribution item of the user with no fund or
         // deletion filter and no debt deduction, so it is the gross historical amount distributed.
-        var distributedTotal = await ScalarAsync(c, "SELECT COALESCE(SUM(amount),0) FROM capital_distribution_items;", ct);
+        var distributedTotal = await ScalarAsync(c, """
+SELECT COALESCE(SUM(i.amount),0)
+FROM capital_distribution_items i
+INNER JOIN capital_distributions d ON d.id = i.capital_distribution_id
+WHERE d.user_id = $u;
+""", ct, userId);
         var assignedInFunds = await ScalarAsync(c, """
 SELECT COALESCE(SUM(i.amount), 0)
 FROM capital_distribution_items i

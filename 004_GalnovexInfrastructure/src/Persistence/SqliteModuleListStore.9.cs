@@ -22,9 +22,10 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             c,
             """
             SELECT COALESCE(SUM(net_utility),0) FROM capital_utilities
-            WHERE strftime('%Y-%m', occurred_at) = strftime('%Y-%m', 'now');
+            WHERE user_id = $u AND strftime('%Y-%m', occurred_at) = strftime('%Y-%m', 'now');
             """,
-            ct);
+            ct,
+            userId);
 
         // 'start of month' comes before '-1 month' so the step back cannot skip a short month.
         // Example: March 31 minus one month could land in March, but March 1 minus one month lands
@@ -33,9 +34,10 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             c,
             """
             SELECT COALESCE(SUM(net_utility),0) FROM capital_utilities
-            WHERE strftime('%Y-%m', occurred_at) = strftime('%Y-%m', date('now','start of month','-1 month'));
+            WHERE user_id = $u AND strftime('%Y-%m', occurred_at) = strftime('%Y-%m', date('now','start of month','-1 month'));
             """,
-            ct);
+            ct,
+            userId);
 
         // Rows whose updated_at is null fall back to occurred_at. Rows with zero or null
         // distributed_amount are excluded and add nothing to the sum either way.
@@ -43,18 +45,20 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             c,
             """
             SELECT COALESCE(SUM(distributed_amount),0) FROM capital_utilities
-            WHERE strftime('%Y-%m', COALESCE(updated_at, occurred_at)) = strftime('%Y-%m', 'now')
+            WHERE user_id = $u AND strftime('%Y-%m', COALESCE(updated_at, occurred_at)) = strftime('%Y-%m', 'now')
               AND COALESCE(distributed_amount,0) > 0;
             """,
-            ct);
+            ct,
+            userId);
 
         var capitalGenerated = await ScalarAsync(
             c,
             """
             SELECT COALESCE(SUM(current_value),0) FROM assets
-            WHERE COALESCE(is_archived,0) = 0 AND capital_fund_id IS NOT NULL;
+            WHERE user_id = $u AND COALESCE(is_archived,0) = 0 AND capital_fund_id IS NOT NULL;
             """,
-            ct);
+            ct,
+            userId);
 
         // Outflows add paid expenses and debt-payment movements for the current calendar month.
         // Each subquery is COALESCEd on its own, so an empty table counts as 0 instead of turning
@@ -64,30 +68,35 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             """
             SELECT COALESCE((
                 SELECT SUM(amount) FROM expenses
-                WHERE payment_status = 'paid'
+                WHERE user_id = $u AND payment_status = 'paid'
                   AND strftime('%Y-%m', spent_at) = strftime('%Y-%m', 'now')
             ),0) + COALESCE((
                 SELECT SUM(amount) FROM capital_movements
-                WHERE movement_type = 'debt_payment'
+                WHERE user_id = $u AND movement_type = 'debt_payment'
                   AND strftime('%Y-%m', occurred_at) = strftime('%Y-%m', 'now')
             ),0);
             """,
-            ct);
+            ct,
+            userId);
 
         var distinctDists = await ScalarAsync(
             c,
             """
-            SELECT COUNT(DISTINCT capital_distribution_id) FROM capital_distribution_items;
+            SELECT COUNT(DISTINCT capital_distribution_id) FROM capital_distribution_items
+            WHERE capital_distribution_id IN (SELECT id FROM capital_distributions WHERE user_id = $u);
             """,
-            ct);
+            ct,
+            userId);
 
         var distinctDistsMonth = await ScalarAsync(
             c,
             """
             SELECT COUNT(DISTINCT capital_distribution_id) FROM capital_distribution_items i
-            WHERE strftime('%Y-%m', i.created_at) = strftime('%Y-%m', 'now');
+            WHERE strftime('%Y-%m', i.created_at) = strftime('%Y-%m', 'now')
+              AND i.capital_distribution_id IN (SELECT id FROM capital_distributions WHERE user_id = $u);
             """,
-            ct);
+            ct,
+            userId);
 
         // NetWorth is floored at 0 and the result capped at 100 and rounded to one decimal, so a
         // negative net worth reads as 0%. Example: NetWorth 450,000 over AssignedCapital 1,200,000
@@ -106,11 +115,11 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
 
         // The CanAssign filters below read this list twice, so it must be materialised, not a lazy
         // query.
-        var utilities = await QueryCapitalUtilitiesAsync(c, snap.AvailableCapital, ct);
+        var utilities = await QueryCapitalUtilitiesAsync(c, userId, snap.AvailableCapital, ct);
         var pendingFirst = utilities.FirstOrDefault(u => u.CanAssign);
         var pendingCount = utilities.Count(u => u.CanAssign);
         var fundTemplates = await QueryCapitalFundTemplatesAsync(c, userId, ct);
-        var history = await QueryCapitalHistoryAsync(c, ct);
+        var history = await QueryCapitalHistoryAsync(c, userId, ct);
         var fundCards = await QueryCapitalFundCardsAsync(c, userId, ct);
 
         // Rows with the same label are grouped together. A non-empty stored fund_name wins over
@@ -124,11 +133,13 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                    COALESCE(SUM(i.amount),0) AS total
             FROM capital_distribution_items i
             LEFT JOIN capital_funds f ON f.id = i.capital_fund_id
+            WHERE i.capital_distribution_id IN (SELECT id FROM capital_distributions WHERE user_id = $u)
             GROUP BY label
             HAVING total > 0.009
             ORDER BY total DESC LIMIT 8;
             """,
-            ct)).ToList();
+            ct,
+            userId)).ToList();
 
         // This sum is computed but never read.
         var donutPercentSum = donut.Sum(d => d.Percent);

@@ -289,13 +289,14 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
     }
 
     /// <summary>Donut slices from a (label, total) query; percentages over the listed totals.</summary>
-    private static async Task<IReadOnlyList<DonutSlice>> QueryDonutAsync(SqliteConnection c, string sql, CancellationToken ct)
+    private static async Task<IReadOnlyList<DonutSlice>> QueryDonutAsync(SqliteConnection c, string sql, CancellationToken ct, long? userId = null)
     {
         var raw = new List<(string Label, decimal Total)>();
         try
         {
             await using var cmd = c.CreateCommand();
             cmd.CommandText = sql;
+            if (userId is { } u) cmd.Parameters.AddWithValue("$u", u);
             await using var r = await cmd.ExecuteReaderAsync(ct).ConfigureAwait(false);
             while (await r.ReadAsync(ct).ConfigureAwait(false))
                 raw.Add((r.IsDBNull(0) ? "—" : r.GetValue(0).ToString() ?? "—", r.IsDBNull(1) ? 0m : Convert.ToDecimal(r.GetValue(1))));
@@ -312,7 +313,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
     }
 
     /// <summary>Latest capital distribution items with their utility, fund and goal.</summary>
-    private static async Task<IReadOnlyList<CapitalHistoryRow>> QueryCapitalHistoryAsync(SqliteConnection c, CancellationToken ct)
+    private static async Task<IReadOnlyList<CapitalHistoryRow>> QueryCapitalHistoryAsync(SqliteConnection c, long userId, CancellationToken ct)
     {
         var rows = new List<CapitalHistoryRow>();
         await using var cmd = c.CreateCommand();
@@ -326,9 +327,11 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             INNER JOIN capital_distributions d ON d.id = i.capital_distribution_id
             LEFT JOIN capital_utilities u ON u.id = d.capital_utility_id
             LEFT JOIN capital_funds f ON f.id = i.capital_fund_id
+            WHERE d.user_id = $u
             ORDER BY COALESCE(d.distributed_at, i.created_at) DESC, i.id DESC
             LIMIT 100;
             """;
+        cmd.Parameters.AddWithValue("$u", userId);
         await using var r = await cmd.ExecuteReaderAsync(ct).ConfigureAwait(false);
         while (await r.ReadAsync(ct).ConfigureAwait(false))
         {
