@@ -84,6 +84,7 @@ VALUES ($u, $n, $color, $icon, $sort, datetime('now'), datetime('now'));
 
     private static async Task<ModuleListReadModel> LoadHabitsAsync(SqliteConnection c, CancellationToken ct)
     {
+        var userId = await SqliteCurrentUser.ResolveAsync(c, ct).ConfigureAwait(false);
         const string sql = """
 SELECT h.id,
        COALESCE(h.name,''),
@@ -92,15 +93,16 @@ SELECT h.id,
        COALESCE(h.category_id,0)
 FROM habits h
 LEFT JOIN habit_categories hc ON hc.id = h.category_id
-WHERE COALESCE(h.is_archived,0) = 0
+WHERE h.user_id = $u AND COALESCE(h.is_archived,0) = 0
 ORDER BY hc.sort_order, h.id DESC
 LIMIT 200;
 """;
-        var rows = await QueryRowsAsync(c, sql, ct);
+        var rows = await QueryRowsAsync(c, sql, ct, userId);
         var categoryRows = await QueryRowsAsync(
             c,
-            "SELECT id, COALESCE(name,''), COALESCE(color,'#6D5DF6'), COALESCE(icon,'sparkles') FROM habit_categories ORDER BY sort_order, id;",
-            ct);
+            "SELECT id, COALESCE(name,''), COALESCE(color,'#6D5DF6'), COALESCE(icon,'sparkles') FROM habit_categories WHERE user_id = $u ORDER BY sort_order, id;",
+            ct,
+            userId);
         var board = new HabitBoardBlock(
             Rows: rows,
             CategoryRows: categoryRows,
