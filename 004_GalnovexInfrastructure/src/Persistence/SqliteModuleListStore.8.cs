@@ -116,9 +116,9 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
 
         if (useFallback)
         {
-            // The fallback query has no user_id or deleted_at filter and a limit of 100. Its
-            // constant columns fill the six-column row shape that QueryRowsAsync expects.
-            IReadOnlyList<ModuleListRow> rows = await QueryRowsAsync(c, "    SELECT id, name, COALESCE(category,''), '', 0, ''\nFROM asset_types ORDER BY name ASC LIMIT 100;", ct);
+            // The fallback query keeps the user_id and deleted_at filters and has a limit of 100.
+            // Its constant columns fill the six-column row shape that QueryRowsAsync expects.
+            IReadOnlyList<ModuleListRow> rows = await QueryRowsAsync(c, "    SELECT id, name, COALESCE(category,''), '', 0, ''\nFROM asset_types WHERE user_id = $u AND deleted_at IS NULL ORDER BY name ASC LIMIT 100;", ct, userId);
             return ShellList("Tipos de Activos", "Catálogo de tipos de activo.", rows, new ModuleAction
             {
                 Id = "create",
