@@ -152,10 +152,12 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                        mood, category_id, tags_json, created_at, updated_at
                 FROM journal_entries
                 WHERE user_id = $u AND deleted_at IS NULL
-                ORDER BY entry_date DESC, COALESCE(updated_at, created_at) DESC, id DESC
+                ORDER BY CASE WHEN substr(entry_date, 1, 7) = $ym THEN 0 ELSE 1 END,
+                         entry_date DESC, COALESCE(updated_at, created_at) DESC, id DESC
                 LIMIT 100;
                 """;
             cmd.Parameters.AddWithValue("$u", userId);
+            cmd.Parameters.AddWithValue("$ym", ym);
             await using var rdr = await cmd.ExecuteReaderAsync(ct).ConfigureAwait(false);
             while (await rdr.ReadAsync(ct).ConfigureAwait(false))
             {
@@ -415,8 +417,8 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             cursor = cursor.AddDays(-1);
         }
 
-        // Only the last 100 entries loaded are counted, so the best month and the streak cannot
-        // reach further back than those rows.
+        // Only the 100 entries loaded (the viewed month's first, then the newest) are counted, so
+        // the best month and the streak cannot reach further back than those rows.
         var byMonth = rawEntries
             .Where(e => TryParseDate(e.EntryDateRaw, out _))
             .GroupBy(e => { TryParseDate(e.EntryDateRaw, out var d); return d.ToString("yyyy-MM", CultureInfo.InvariantCulture); })
