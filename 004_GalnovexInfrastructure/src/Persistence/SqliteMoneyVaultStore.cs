@@ -227,6 +227,22 @@ WHERE id = $id AND user_id = $u;
         var cur = await q.ExecuteScalarAsync(cancellationToken).ConfigureAwait(false) as string
                   ?? throw new InvalidOperationException("Bóveda no encontrada.");
         var next = string.Equals(cur, "archived", StringComparison.OrdinalIgnoreCase) ? "active" : "archived";
+        if (next == "active")
+        {
+            await using var p = c.CreateCommand();
+            p.CommandText = "SELECT automatic_percentage FROM money_vaults WHERE id = $id AND user_id = $u;";
+            p.Parameters.AddWithValue("$id", vaultId);
+            p.Parameters.AddWithValue("$u", userId);
+            var pctRaw = await p.ExecuteScalarAsync(cancellationToken).ConfigureAwait(false);
+            // Reactivating is judged as saving the vault as active: the same normalization and cap.
+            var reactivated = MoneyVaultWriteRules.Normalize(new MoneyVaultWriteData
+            {
+                AutomaticPercentage = pctRaw is null or DBNull ? null : Convert.ToDecimal(pctRaw),
+                FundAllocations = await SqliteVaultFundProjection.LoadWritesForVaultAsync(c, vaultId, cancellationToken)
+                    .ConfigureAwait(false),
+            }, await HasCapitalFundsAsync(userId, cancellationToken).ConfigureAwait(false));
+            await EnsureAutomaticCapAsync(c, userId, reactivated, vaultId, cancellationToken).ConfigureAwait(false);
+        }
 
         await using var u = c.CreateCommand();
         u.CommandText = """
