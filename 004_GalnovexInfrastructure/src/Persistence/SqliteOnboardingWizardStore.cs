@@ -172,13 +172,14 @@ public sealed class SqliteOnboardingWizardStore : IOnboardingWizardStore
         string currency,
         CancellationToken ct = default)
     {
+        var priorStep = await ReadWizardStepAsync(userId, ct).ConfigureAwait(false);
         await SaveProfileAsync(userId, name, email, company, countryCode, currency, ct).ConfigureAwait(false);
 
         await using var c = _factory.OpenReadWriteCreate();
         // The columns are added if missing before they are written. Otherwise the UPDATE below
         // would fail on an older database.
         await EnsureWizardUserColumnsAsync(c, ct).ConfigureAwait(false);
-        var step = await ReadWizardStepOnConnectionAsync(c, userId, ct).ConfigureAwait(false);
+        var step = Math.Max(priorStep, await ReadWizardStepOnConnectionAsync(c, userId, ct).ConfigureAwait(false));
         // Resuming never goes back before step 4. For example, a stored step of 2 resumes at 4,
         // and a stored step of 9 stays at 9.
         var resumeStep = Math.Clamp(step < 4 ? 4 : step, 1, 12);
