@@ -46,15 +46,16 @@ WHERE project_id IS NOT NULL
 GROUP BY project_id;", ct).ConfigureAwait(false);
 
         // Only utilities whose source type contains "Income" are joined to payments; a utility
-        // matching several payments of one project is counted once per matching payment.
+        // matching several payments of one project is counted once for that project.
         var distributed = await LoadSumByProjectAsync(c, tx,
-            @"SELECT pp.project_id, COALESCE(SUM(u.distributed_amount), 0)
+            @"SELECT x.project_id, COALESCE(SUM(x.distributed_amount), 0)
+FROM (SELECT DISTINCT u.id, pp.project_id, u.distributed_amount
 FROM capital_utilities u
 INNER JOIN project_payments pp
     ON pp.income_id = u.sourceable_id
    AND u.sourceable_type LIKE '%Income%'
-WHERE pp.project_id IS NOT NULL
-GROUP BY pp.project_id;", ct).ConfigureAwait(false);
+WHERE pp.project_id IS NOT NULL) x
+GROUP BY x.project_id;", ct).ConfigureAwait(false);
 
         var names = await LoadProjectNamesAsync(c, tx, ct).ConfigureAwait(false);
 
@@ -133,10 +134,14 @@ LIMIT 1;";
             // all, returns 0, unlike the unmatched case above.
             return map.GetValueOrDefault(projectId.Value);
         }
+        catch (OperationCanceledException)
+        {
+            throw;
+        }
         catch
         {
-            // Any failure, including a cancelled token, is reported as decimal.MaxValue, the same
-            // value as an unresolved project.
+            // Any other failure, such as a database without project_payments, is reported as
+            // decimal.MaxValue, the same value as an unresolved project.
             return decimal.MaxValue;
         }
     }
