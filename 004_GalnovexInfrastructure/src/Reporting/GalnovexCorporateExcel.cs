@@ -54,14 +54,14 @@ internal static class GalnovexCorporateExcel
         sheets.Append(new Sheet { Id = wbPart.GetIdOfPart(part), SheetId = sheetId++, Name = name });
     }
 
-    /// <summary>Freeze every row above <paramref name="headerRow"/> (1-based).</summary>
+    /// <summary>Freeze every row down to and including <paramref name="headerRow"/> (1-based).</summary>
     public static SheetViews FrozenPane(uint headerRow) => new(
         new SheetView
         {
             WorkbookViewId = 0,
             Pane = new Pane
             {
-                VerticalSplit = headerRow - 1,
+                VerticalSplit = headerRow,
                 TopLeftCell = $"A{headerRow + 1}",
                 ActivePane = PaneValues.BottomLeft,
                 State = PaneStateValues.Frozen
@@ -282,8 +282,8 @@ internal static class GalnovexCorporateExcel
             Format(5, 0, 0, 0, numberFormatId: FmtCurrency),
             Format(6, 0, 0, 0, numberFormatId: FmtDate),
             Format(7, 2, 0, 1, numberFormatId: FmtCurrency),
-            Format(8, 8, 2, 1),
-            Format(9, 9, 0, 0, numberFormatId: FmtCurrency),
+            Format(8, 2, 1, 1),
+            Format(9, 0, 0, 0, numberFormatId: FmtCurrency),
             Format(5, 0, 1, 0),
             Format(0, 0, 0, 0, numberFormatId: FmtPercent),
             Format(5, 5, 1, 1)
