@@ -188,6 +188,8 @@ public partial class App : Microsoft.Maui.Controls.Application
                 window.Page = MobileSessionHost.CreateWelcomeRoot();
                 return;
             }
+
+            await combined.ConfigureAwait(true);
         }
         catch
         {
