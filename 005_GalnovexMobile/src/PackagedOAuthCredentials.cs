@@ -20,8 +20,10 @@ internal static class PackagedOAuthCredentials
             }
 
             using var fileStream = FileSystem.OpenAppPackageFileAsync("galnovex-sync.json").GetAwaiter().GetResult();
-            using var destination = File.Create(destPath);
-            fileStream.CopyTo(destination);
+            using (var destination = File.Create(destPath))
+            {
+                fileStream.CopyTo(destination);
+            }
 
             // Returns null rather than a path when the copy ended up empty.
             return File.Exists(destPath) && new FileInfo(destPath).Length > 0
