@@ -10,7 +10,7 @@ public partial class MobileAccountPage : ContentPage
     static readonly Color InactiveBorder = Color.FromArgb("#6e7885");
     static readonly Color ActiveBackground = Color.FromArgb("#2f0f75");
     static readonly Color ActiveText = Color.FromArgb("#ffffff");
-    static readonly Color InactiveBackground = Color.FromArgb("Transparent");
+    static readonly Color InactiveBackground = Colors.Transparent;
     static readonly Color InactiveText = Color.FromArgb("#5f5f62");
 
     /// <summary>
