@@ -6,7 +6,7 @@ using Microsoft.Maui.Dispatching;
 namespace Galnovex.Mobile.Views;
 
 [QueryProperty(nameof(UtilityIdText), "utilityId")]
-public partial class MobileAssignCapitalPage : ContentPage
+public partial class MobileAssignCapitalPage : ContentPage, IQueryAttributable
 {
     /// <summary>
     /// One row of the capital-source table. Code and Name are fixed at creation, and the rest is
@@ -116,6 +116,12 @@ public partial class MobileAssignCapitalPage : ContentPage
         }
     }
 
+    void IQueryAttributable.ApplyQueryAttributes(IDictionary<string, object> query)
+    {
+        if (query.TryGetValue("utilityId", out var value))
+            UtilityIdText = value?.ToString();
+    }
+
     protected override async void OnAppearing()
     {
         base.OnAppearing();
@@ -177,7 +183,14 @@ public partial class MobileAssignCapitalPage : ContentPage
             if (investor is null)
                 await DisplayAlertAsync("让渡录入", $"未找到{GetInvestorLabel(selectItemModel.Type)}，请刷新页面后重试。", "确定");
             else
-                await ShowInvestorEditorAsync("修改让渡方", investor, selectItemModel.Type);
+            {
+                var edited = await ShowInvestorEditorAsync("修改让渡方", investor, selectItemModel.Type);
+                if (edited is not null)
+                {
+                    await _financingService.SaveCapitalIncreaseInvestorsAsync([.. existingInvestors.Where(item => !ReferenceEquals(item, investor)), edited]);
+                    await LoadInvestorListAsync((await LoadCurrentCapitalIncreaseAsync()).Id);
+                }
+            }
             return;
         }
 
@@ -283,6 +296,7 @@ public partial class MobileAssignCapitalPage : ContentPage
         {
             _isInitializing = false;
             ((MobileAssignCapitalPageViewModel)BindingContext).IsBusy = false;
+            RefreshEditingState();
         }
     }
 
@@ -349,6 +363,12 @@ public partial class MobileAssignCapitalPage : ContentPage
 
             if (capitalIncrease.HasTransferredCapital)
             {
+                AddAssignableCapitalOption("实收资本", shareCapital);
+                AddAssignableCapitalOption("本年利润", currentIncome);
+
+                if (retainedEarnings is not null)
+                    AddAssignableCapitalOption("未分配利润", retainedEarnings);
+
                 const decimal totalPercentage = 100m;
                 // Each sum is rounded once, after adding, not per investor.
                 var incommingRetainedEarnings = decimal.Round(existingSources.Sum(investor => investor.RetainedEarningsAmount), 2);
@@ -358,7 +378,7 @@ public partial class MobileAssignCapitalPage : ContentPage
                 var percentage = 0m;
                 var restPercentage = totalPercentage;
                 var amount = 0m;
-                var totalAmount = 0m;
+                var totalAmount = _assignableCapitalOptions.Sum(item => decimal.Round(item.AvailableAmount, 2));
                 for (var i = 0; i < _assignableCapitalOptions.Count; i++)
                 {
                     var availableAmount = decimal.Round(_assignableCapitalOptions[i].AvailableAmount, 2);
@@ -777,7 +797,7 @@ public partial class MobileAssignCapitalPage : ContentPage
             {
                 var existingInvestors = await _financingService.GetCapitalIncreaseInvestorsAsync();
                 var otherInvestors = existingInvestors.Where(item => item.CapitalIncreaseId != capitalIncrease.Id);
-                await _financingService.SaveCapitalIncreaseInvestorsAsync([.. otherInvestors, investor]);
+                await _financingService.SaveCapitalIncreaseInvestorsAsync([.. existingInvestors, investor]);
                 await LoadInvestorListAsync(capitalIncrease.Id);
 
                 switch (_contributionMode)
