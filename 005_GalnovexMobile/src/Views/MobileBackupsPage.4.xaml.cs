@@ -43,7 +43,7 @@ public partial class MobileBackupsPage : ContentPage
                     ["ConfirmButtonText"]      = "Restore",
                     ["ConfirmButtonColor"]     = "#2CA3D1",
                     ["ConfirmButtonTextColor"] = "#FFFFFF",
-                    ["BackupVersionName"]      = _backupVersionToRestore?.Title ?? "Unknown"
+                    ["BackupVersionName"]      = e.Parameter.GetType().GetProperty("Title")?.GetValue(e.Parameter)?.ToString() ?? "Unknown"
                 });
         }
         catch { }
