@@ -93,6 +93,9 @@ public partial class MobileCapitalPage : ContentView, IMobileTab
 
         FormTitleLabel.Text = _model.GetFormTitle();
         FormHintLabel.Text = _model.GetFormSubtitle();
+        NameEntry.Text = item.Name;
+        DescriptionEntry.Text = item.Description;
+        ColorEntry.Text = item.ColorHex;
         DeleteButton.IsEnabled = true;
         IsActiveSwitch.IsToggled = item.IsActive;
         HideFieldByFundCheckBox.IsChecked = item.HideFieldByFund;
