@@ -50,9 +50,9 @@ public partial class MobileGoalsListPage : ContentPage
 
             var tap = new TapGestureRecognizer();
             tap.Tapped += OnGoalTapped;
-            // "." binds the whole item as the tap parameter, so the handler sees whatever object
-            // the list item is.
-            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            // "Id" binds the goal's Guid as the tap parameter, so the handler receives the id it
+            // selects by.
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("Id"));
             card.GestureRecognizers.Add(tap);
 
             // The icon and chevron columns size to their content. The star column gives the
