@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Galnovex.Application.Interfaces;
 using Galnovex.Mobile.Controls;
-using Galnovex.Mobile.ViewMdoels;
+using Galnovex.Mobile.ViewModels;
 
 namespace Galnovex.Mobile.Views;
 
