@@ -45,7 +45,7 @@ public partial class MobileHomePage : ContentView, IMobileTab
             {
                 Title = TryGetName(c, "Title") ?? TryGetName(c, "Name") ?? "Collection",
                 Subtitle = $"{TryGetArtifactCount(c)} item(s)",
-                Kind = TryGetName(c, "Artifacts")?.FirstOrDefault()?.GetType().Name?.Replace("ViewModel", "")
+                Kind = (c.GetType().GetProperty("Artifacts")?.GetValue(c) as System.Collections.IEnumerable)?.Cast<object>().FirstOrDefault()?.GetType().Name.Replace("ViewModel", "")
             }).Take(6).ToArray();
         }
         catch { }
