@@ -308,11 +308,11 @@ public static class VoiceConversationEngine
             : "";
 
     private static bool IsAffirmative(string normalized) =>
-        normalized is "si" or "sí" or "ok" or "claro" or "listo" or "dale" or "vale"
+        !IsNegative(normalized) && (normalized is "si" or "sí" or "ok" or "claro" or "listo" or "dale" or "vale"
             or "guardar" or "guardalo" or "correcto" or "confirmo" or "de acuerdo" or "confirmar"
         || normalized.StartsWith("si ", StringComparison.Ordinal)
         || normalized.Contains(" guardar", StringComparison.Ordinal)
-        || normalized.Contains(" confirm", StringComparison.Ordinal);
+        || normalized.Contains(" confirm", StringComparison.Ordinal));
 
     private static bool IsNegative(string normalized) =>
         normalized is "no" or "cancelar" or "cancela"
