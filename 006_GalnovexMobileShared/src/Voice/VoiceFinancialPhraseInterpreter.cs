@@ -188,7 +188,7 @@ public static class VoiceFinancialPhraseInterpreter
             Amount = intent.Amount,
             Detail = detail,
             RawText = normalized,
-            NeedsAmountConfirmation = false
+            NeedsAmountConfirmation = intent.NeedsAmountConfirmation
         };
     }
 
