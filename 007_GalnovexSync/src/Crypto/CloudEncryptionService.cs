@@ -147,9 +147,10 @@ public sealed class CloudEncryptionService
         var key = DeriveKey(password, salt, header.Kdf);
         var digest = Sha256Hex(headerBytes);
         var counter = 0;
+        var temp = destination + ".building";
         try
         {
-            using var output = new FileStream(destination, FileMode.Create, FileAccess.Write, FileShare.None);
+            using var output = new FileStream(temp, FileMode.Create, FileAccess.Write, FileShare.None);
             using var aes = new AesGcm(key, TagSize);
             while (true)
             {
@@ -183,9 +184,9 @@ public sealed class CloudEncryptionService
         }
         catch
         {
-            if (File.Exists(destination))
+            if (File.Exists(temp))
             {
-                try { File.Delete(destination); }
+                try { File.Delete(temp); }
                 catch (IOException) { }
             }
             throw;
@@ -197,12 +198,15 @@ public sealed class CloudEncryptionService
 
         // Runs after all chunks authenticate; output that decrypts but does not match the source
         // checksum is deleted.
-        if (!string.Equals(ComputeSha256(destination), header.SourceSha256, StringComparison.OrdinalIgnoreCase))
+        if (!string.Equals(ComputeSha256(temp), header.SourceSha256, StringComparison.OrdinalIgnoreCase))
         {
-            try { File.Delete(destination); }
+            try { File.Delete(temp); }
             catch (IOException) { }
             throw new InvalidOperationException("La copia descifrada no pasó la validación SHA-256.");
         }
+        // File.Move without overwrite throws if the destination exists.
+        if (File.Exists(destination)) File.Delete(destination);
+        File.Move(temp, destination);
         return header;
     }
 
