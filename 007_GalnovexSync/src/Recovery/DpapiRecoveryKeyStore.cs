@@ -7,7 +7,7 @@ namespace Galnovex.Sync.Recovery;
 /// Local encrypted storage for the recovery key.
 ///
 /// - Windows: DPAPI current-user (machine-independent for same user profile).
-/// - Linux (e.g. Render): AES-GCM with a sealed device key under ~/.config/galnovex365/recovery.
+/// - Linux (e.g. Render): AES-GCM with an owner-only (0600) device key under ~/.config/galnovex365/recovery.
 ///   The key never leaves disk unencrypted.
 /// </summary>
 public sealed class DpapiRecoveryKeyStore
@@ -199,6 +199,13 @@ public sealed class DpapiRecoveryKeyStore
         // decrypting older blobs then fails.
         if (File.Exists(DeviceKeyPath))
         {
+            // Tightens a key written before owner-only permissions; a key this user cannot chmod
+            // (another owner, a read-only mount) is still read.
+            if (!OperatingSystem.IsWindows())
+            {
+                try { File.SetUnixFileMode(DeviceKeyPath, UnixFileMode.UserRead | UnixFileMode.UserWrite); }
+                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
+            }
             var existing = File.ReadAllBytes(DeviceKeyPath);
             if (existing.Length == 32)
                 return existing;
@@ -207,7 +214,24 @@ public sealed class DpapiRecoveryKeyStore
         // Any length other than 32 is replaced by a fresh random key; blobs sealed with the
         // previous key can no longer be decrypted.
         var key = RandomNumberGenerator.GetBytes(32);
-        File.WriteAllBytes(DeviceKeyPath, key);
+        if (OperatingSystem.IsWindows())
+        {
+            File.WriteAllBytes(DeviceKeyPath, key);
+            return key;
+        }
+
+        // Owner-only permissions apply on creation and are reset when the file already existed.
+        using (var stream = new FileStream(DeviceKeyPath, new FileStreamOptions
+               {
+                   Mode = FileMode.Create,
+                   Access = FileAccess.Write,
+                   UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite,
+               }))
+        {
+            File.SetUnixFileMode(stream.SafeFileHandle, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+            stream.Write(key);
+        }
+
         return key;
     }
 }
