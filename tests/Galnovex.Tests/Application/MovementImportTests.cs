@@ -145,6 +145,17 @@ public sealed class MovementImportTests
     }
 
     [Fact]
+    public void Normalizer_keeps_a_movement_whose_description_mentions_a_total()
+    {
+        IReadOnlyList<IReadOnlyList<string>> rows = [["Fecha", "Descripción", "Valor"], ["2024-03-07", "Pago total tarjeta", "-300000"], ["Total", "", "-300000"]];
+
+        var r = FinancialHistoryTableNormalizer.Normalize("x.csv", rows);
+
+        Assert.Equal([["2024-03-07", "Pago total tarjeta", "-300000"]], r.Table.Rows);
+        Assert.Equal(1, r.Prep.SkippedTotalRows);
+    }
+
+    [Fact]
     public void Normalizer_without_recognised_header_keeps_all_rows_as_data()
     {
         IReadOnlyList<IReadOnlyList<string>> rows = [["05/03", "Mercado", "100"], ["06/03", "Taxi", "20"]];

@@ -114,6 +114,7 @@ public sealed class VoiceDialogTests
     [Theory]
     [InlineData("no, corregir", VoiceConfirmationResult.Correction, VoiceConversationStep.AwaitDetail)]
     [InlineData("no", VoiceConfirmationResult.Negative, VoiceConversationStep.AwaitDetail)]
+    [InlineData("no quiero guardarlo", VoiceConfirmationResult.Negative, VoiceConversationStep.AwaitDetail)]
     [InlineData("listo", VoiceConfirmationResult.Affirmative, VoiceConversationStep.Confirm)]
     [InlineData("quizás", VoiceConfirmationResult.Unrecognized, VoiceConversationStep.Confirm)]
     public void Confirmation_replies_save_correct_or_go_back(string reply, VoiceConfirmationResult result, VoiceConversationStep step)
