@@ -130,6 +130,24 @@ public sealed class StoreTests
     }
 
     [Fact]
+    public async Task A_habit_checked_unchecked_and_checked_again_adds_its_goal_contribution_once()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        var engine = app.Engine;
+        var goal = await engine.RegisterGoalAsync(app.UserId, new GoalWriteData(
+            "Viaje", null, 5000m, 0m, "COP", null, "active", null, 0m, "#3366FF", "plane"));
+        var habit = await engine.RegisterHabitAsync(app.UserId, new HabitWriteData(
+            "Ahorrar", null, null, "piggy-bank", "#AA3366", 1m, "count", goal, 100m, HabitPlanningData.Defaults));
+
+        Assert.True(await engine.ToggleHabitTodayAsync(habit));
+        Assert.False(await engine.ToggleHabitTodayAsync(habit));
+        Assert.True(await engine.ToggleHabitTodayAsync(habit));
+
+        Assert.Equal(100m, Assert.Single((await app.ModuleAsync("goals")).GoalCards, g => g.Id == goal).CurrentAmount);
+        app.AssertNoFaults();
+    }
+
+    [Fact]
     public async Task Other_writes_show_up_in_their_module_lists()
     {
         await using var app = await FreshInstall.StartAsync();
