@@ -1,3 +1,4 @@
+using Galnovex.Application.Abstractions;
 using Galnovex.Application.ReadModels;
 using Galnovex.Application.UseCases;
 using Galnovex.Domain.Finance;
@@ -71,6 +72,56 @@ public sealed class StoreTests
         await Assert.ThrowsAsync<InvalidOperationException>(() =>
             engine.DistributeToFundsAsync(app.UserId, utility.Id, [new FundAllocation(savings, 100m, null)]));
         app.AssertNoFaults();
+    }
+
+    [Fact]
+    public async Task Another_accounts_money_stays_out_of_the_users_lists_and_dashboard()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        var engine = app.Engine;
+        // A second account on the phone puts its own income in a fund and leaves a bill pending.
+        var (ok, error, other) = await app.Get<RegisterUser>()
+            .ExecuteAsync("Beto Prueba", "beto@example.com", "secreta123", "secreta123");
+        Assert.True(ok, error);
+        var source = await engine.RegisterIncomeSourceAsync(other,
+            new IncomeSourceWriteData("Sueldo Beto", "", "#22AA66", "briefcase", true));
+        await engine.RegisterIncomeAsync(other, new IncomeWriteData(700m, "Nómina", Today, source, "COP", false));
+        var otherFund = await engine.RegisterCapitalFundAsync(other, new CapitalFundWriteData(
+            "Viajes", "", "wallet", "#3366FF", "active", "high", 100m, null, null, 0, "", true));
+        var otherUtility = (await app.ModuleAsync("capital")).FirstPendingUtilityId!.Value;
+        await app.Get<AssignCapital>().ExecuteAsync(otherUtility, [new FundAllocation(otherFund, 100m, null)], null, other);
+        await engine.RegisterExpenseAsync(other, new ExpenseWriteData(90m, "Luz de Beto", Today, "pending", true));
+
+        app.Get<IAuthSession>().Bind(app.UserId, "ana@example.com", "Ana Prueba", remember: true);
+        await app.IncomeAsync(1000m);
+        var savings = await app.FundAsync("Ahorro", 100m);
+        var utility = (await app.ModuleAsync("capital")).FirstPendingUtilityId!.Value;
+        await app.Get<AssignCapital>().ExecuteAsync(utility, [new FundAllocation(savings, 100m, null)], null, app.UserId);
+
+        // Ana's funds hold exactly her liquidity: no excess and no reset is asked.
+        var funds = await app.ModuleAsync("funds");
+        Assert.Equal(0m, funds.FundsExcessOverLiquidity);
+        Assert.False(funds.FundsNeedsReset);
+        var dashboard = await app.Get<ILegacyFinanceReadStore>().LoadDashboardAsync();
+        Assert.DoesNotContain(dashboard.UpcomingDues, d => d.Description == "Luz de Beto");
+        Assert.Equal("Ahorro", Assert.Single((await app.ModuleAsync("capital")).CapitalHistory).FundName);
+        Assert.Single((await app.ModuleAsync("incomes")).Rows);
+        Assert.Empty((await app.ModuleAsync("expenses")).RecurringRows);
+        app.AssertNoFaults();
+    }
+
+    [Fact]
+    public async Task An_older_month_of_the_journal_lists_its_entry_behind_a_hundred_newer_ones()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        var old = Today.AddMonths(-6);
+        await app.Engine.UpsertJournalEntryAsync(app.UserId, new JournalWriteData(old, "Mes viejo", "Plan", "good", []));
+        for (var day = 0; day < 100; day++)
+            await app.Engine.UpsertJournalEntryAsync(app.UserId, new JournalWriteData(Today.AddDays(-day), "Día", "Nota", "good", []));
+
+        var month = await app.Get<IModuleListStore>().LoadJournalModuleAsync(old.ToString("yyyy-MM"));
+
+        Assert.Equal("Mes viejo", Assert.Single(month.JournalEntries).Primary);
     }
 
     [Fact]
