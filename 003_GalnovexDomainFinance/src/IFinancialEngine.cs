@@ -23,7 +23,7 @@ public interface IFinancialEngine
         decimal reservedInVaults,
         decimal committedObligations);
 
-    // Receita / renda Task #13.
+    // Receita / renda.
 
     Task RegisterIncomeUtilityAsync(long incomeId, CancellationToken cancellationToken = default);
 
@@ -79,7 +79,7 @@ public interface IFinancialEngine
     Task<DistributableAmount> DistributableForAsync(long userId, long utilityId, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Task #17: aloca disponível positivo sem alterar obrigações, caixas ou ativos.
+    /// Aloca disponível positivo sem alterar obrigações, caixas ou ativos.
     /// </summary>
     Task<long> DistributeToFundsAsync(
         long userId,
@@ -88,7 +88,7 @@ public interface IFinancialEngine
         string? notes = null,
         CancellationToken cancellationToken = default);
 
-    // Saída / despesa Task #14.
+    // Saída / despesa.
 
     Task<long> RegisterExpenseAsync(long userId, ExpenseWriteData data, CancellationToken cancellationToken = default);
 
@@ -96,7 +96,7 @@ public interface IFinancialEngine
 
     Task DeleteExpenseAsync(long expenseId, CancellationToken cancellationToken = default);
 
-    // Dívida Task #14.
+    // Dívida.
 
     Task<long> RegisterDebtAsync(long userId, DebtWriteData data, CancellationToken cancellationToken = default);
 
@@ -117,7 +117,7 @@ public interface IFinancialEngine
     /// </summary>
     Task MarkExpensePaidAsync(long expenseId, DateTimeOffset? paidAt = default, CancellationToken cancellationToken = default);
 
-    /// <summary>Task #15: cofre como registro; movimentação não junta sua reserva ao disponível livre.</summary>
+    /// <summary>Cofre como registro; movimentação não junta sua reserva ao disponível livre.</summary>
     Task RecordVaultMovementAsync(
         long vaultId,
         VaultMovementKind kind,
@@ -135,12 +135,12 @@ public interface IFinancialEngine
     Task RebuildVaultReservesAsync(long userId, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Task #15: preenche renda já recebida com pendência aberta de cofre que sobreviveu
+    /// Preenche renda já recebida com pendência aberta de cofre que sobreviveu
     /// a uma falha parcial — repondo sua reserva de uma vez, sem duplicar nem recobrar depois.
     /// </summary>
     Task ReconcilePendingUtilitiesAsync(long userId, CancellationToken cancellationToken = default);
 
-    /// <summary>Task #16: recalcula saldos de cofre e preenche pendências ainda materialmente ausentes.</summary>
+    /// <summary>Recalcula saldos de cofre e preenche pendências ainda materialmente ausentes.</summary>
     Task RecalculateAsync(long userId, CancellationToken cancellationToken = default);
 
     /// <summary>Reservas, saldos e utilidades importadas/legadas.</summary>
@@ -149,7 +149,7 @@ public interface IFinancialEngine
     /// <summary>Recalcula funds_balance (liquidez sem reservas do cofre) e available_balance (poder isolado).</summary>
     Task RealignCapitalFundsAsync(long userId, CancellationToken cancellationToken = default);
 
-    // Ativo Task #15.
+    // Ativo.
 
     Task<long> RegisterAssetAsync(long userId, AssetWriteData data, CancellationToken cancellationToken = default);
 
@@ -168,7 +168,7 @@ public interface IFinancialEngine
 
     Task DeleteAssetAsync(long assetId, CancellationToken cancellationToken = default);
 
-    // Tipos de ativo (categorias): Task #15.
+    // Tipos de ativo (categorias).
 
     Task<long> RegisterAssetTypeAsync(long userId, AssetTypeWriteData data, CancellationToken cancellationToken = default);
 
@@ -178,7 +178,7 @@ public interface IFinancialEngine
 
     Task DeleteAssetTypeAsync(long assetTypeId, CancellationToken cancellationToken = default);
 
-    // Categorias do catálogo de despesas e suas subcategorias: Task #22.
+    // Categorias do catálogo de despesas e suas subcategorias.
 
     Task<long> RegisterExpenseCatalogCategoryAsync(long userId, ExpenseCatalogCategoryWriteData data, CancellationToken cancellationToken = default);
 
@@ -215,7 +215,7 @@ public interface IFinancialEngine
 
     Task MoveExpenseCatalogSubcategoryAsync(long subcategoryId, string direction, CancellationToken cancellationToken = default);
 
-    // Meta Task #19.
+    // Meta.
 
     Task<long> RegisterGoalAsync(long userId, GoalWriteData data, CancellationToken cancellationToken = default);
 
@@ -225,7 +225,7 @@ public interface IFinancialEngine
 
     Task DeleteGoalAsync(long goalId, CancellationToken cancellationToken = default);
 
-    // Hábito Task #17.
+    // Hábito.
 
     Task<long> RegisterHabitAsync(long userId, HabitWriteData data, CancellationToken cancellationToken = default);
 
@@ -248,7 +248,7 @@ public interface IFinancialEngine
 
     Task DeleteJournalEntryAsync(long journalEntryId, CancellationToken cancellationToken = default);
 
-    // Task #17: catálogo de tags/categorias de hábito do diário.
+    // Catálogo de tags/categorias de hábito do diário.
 
     Task<long> RegisterJournalTagAsync(long userId, string name, string? color = null, CancellationToken cancellationToken = default);
 

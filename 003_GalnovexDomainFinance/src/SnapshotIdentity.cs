@@ -1,7 +1,7 @@
 namespace Galnovex.Domain.Finance;
 
 /// <summary>
-/// Identidad central de liquidez (SPEC: Liquidez = Libre + Fondos + Comprometido + Reservado).
+/// Identidad central de liquidez (Liquidez = Libre + Fondos + Comprometido + Reservado).
 /// Se expone el Libre firmado junto a su versión acotada a 0, para detectar la
 /// sobreasignación de origen que se colapsa al floorear el componente negativo.
 /// </summary>

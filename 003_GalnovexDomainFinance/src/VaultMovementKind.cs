@@ -1,7 +1,7 @@
 namespace Galnovex.Domain.Finance;
 
 /// <summary>
-/// Task #15: as operações de cofre que movem dinheiro. Todas exigem contexto de vault.
+/// As operações de cofre que movem dinheiro. Todas exigem contexto de vault.
 /// </summary>
 public enum VaultMovementKind
 {

@@ -3,7 +3,7 @@ namespace Galnovex.Application.Abstractions;
 /// <summary>
 /// Puerto para leer hojas Excel (.xlsx) y producir filas de texto simétricas a las de
 /// un CSV cargado en memoria. Pensado para reconocimiento de cabeceras y mapeo de
-/// columnas al historial financiero (RF-11): el lector no decide qué significa cada
+/// columnas al historial financiero: el lector no decide qué significa cada
 /// celda, solo entrega el contenido tabular en orden de filas y columnas.
 /// </summary>
 public interface IXlsxTableReader
