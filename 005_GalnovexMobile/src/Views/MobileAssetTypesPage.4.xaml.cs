@@ -14,7 +14,7 @@ namespace Galnovex.Mobile.Views
         /// entry point is LoadDataTemplate, and the With and Bound helpers exist so the whole tree
         /// can be written as a single expression.
         /// </summary>
-        private sealed class Xaml
+        private sealed class AssetTypeCardTemplate
         {
             /// <summary>
             /// With sets a fixed, non-bound value and returns the same instance, so it can be

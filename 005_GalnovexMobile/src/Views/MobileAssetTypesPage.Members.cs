@@ -6,7 +6,7 @@ public partial class MobileAssetTypesPage
     private void UseCodeTemplates()
     {
         BindableLayout.SetItemTemplate(KpisHost, new DataTemplate(new MobileAssetTypeTile().LoadDataTemplate));
-        BindableLayout.SetItemTemplate(TypesHost, new DataTemplate(() => new Xaml().LoadDataTemplate(this)));
+        BindableLayout.SetItemTemplate(TypesHost, new DataTemplate(() => new AssetTypeCardTemplate().LoadDataTemplate(this)));
     }
 
     private void OnTypePressed(object? sender, TappedEventArgs e) => OnItemTapped(sender, e);

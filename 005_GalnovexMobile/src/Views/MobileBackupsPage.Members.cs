@@ -178,22 +178,22 @@ public partial class MobileBackupsPage
         public object[] parentValues = [];
     }
 
-    private sealed class eb : TemplateRef
+    private sealed class KpiTemplateRef : TemplateRef
     {
         public object LoadDataTemplate() => new DataTemplateBuilder().LoadDataTemplate();
     }
 
-    private sealed class ec : TemplateRef
+    private sealed class ProviderTemplateRef : TemplateRef
     {
         public object LoadDataTemplate() => root.CreateProviderTemplate().CreateContent();
     }
 
-    private sealed class ed : TemplateRef
+    private sealed class CloudVersionTemplateRef : TemplateRef
     {
         public object LoadDataTemplate() => root.CreateArchiveItemTemplate().CreateContent();
     }
 
-    private sealed class ee : TemplateRef
+    private sealed class ArchiveTemplateRef : TemplateRef
     {
         public object LoadDataTemplate() => root.CreateArchiveItemTemplate().CreateContent();
     }

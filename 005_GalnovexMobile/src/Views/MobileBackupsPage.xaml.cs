@@ -13,7 +13,7 @@ partial class MobileBackupsPage
 	/// <summary>
 	/// Builds the whole visual tree in code and registers each named element so FindByName and
 	/// StyleId work. Resource looks in page resources first and falls back to Microsoft.Maui.Controls.Application.Current,
-	/// so a missing key throws. The four item templates (eb, ec, ed, ee) get the chain of parent
+	/// so a missing key throws. The four item templates (KPI, provider, cloud version, archive) get the chain of parent
 	/// elements so their bindings can resolve page-level resources.
 	/// </summary>
 	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
@@ -168,7 +168,7 @@ partial class MobileBackupsPage
 		};
 		kpiLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Kpis"));
 		var kpiTemplate = new DataTemplate();
-		kpiTemplate.LoadTemplate = new eb
+		kpiTemplate.LoadTemplate = new KpiTemplateRef
 		{
 			root = this,
 			parentValues = new object[] { kpiTemplate, kpiLayout, contentStack, pageStack, scrollView, RefreshHost, this }
@@ -187,7 +187,7 @@ partial class MobileBackupsPage
 		var providerList = new VerticalStackLayout { Spacing = 8 };
 		providerList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Providers"));
 		var providerTemplate = new DataTemplate();
-		providerTemplate.LoadTemplate = new ec
+		providerTemplate.LoadTemplate = new ProviderTemplateRef
 		{
 			root = this,
 			parentValues = new object[] { providerTemplate, providerList, cloudStack, contentStack, pageStack, scrollView, RefreshHost, this }
@@ -321,7 +321,7 @@ partial class MobileBackupsPage
 		var cloudVersionsList = new VerticalStackLayout { Spacing = 8 };
 		cloudVersionsList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("CloudVersions"));
 		var cloudVersionTemplate = new DataTemplate();
-		cloudVersionTemplate.LoadTemplate = new ed
+		cloudVersionTemplate.LoadTemplate = new CloudVersionTemplateRef
 		{
 			root = this,
 			parentValues = new object[] { cloudVersionTemplate, cloudVersionsList, cloudVersionsStack, contentStack, pageStack, scrollView, RefreshHost, this }
@@ -359,7 +359,7 @@ partial class MobileBackupsPage
 		var archivesList = new VerticalStackLayout { Spacing = 8 };
 		archivesList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Archives"));
 		var archiveTemplate = new DataTemplate();
-		archiveTemplate.LoadTemplate = new ee
+		archiveTemplate.LoadTemplate = new ArchiveTemplateRef
 		{
 			root = this,
 			parentValues = new object[] { archiveTemplate, archivesList, localArchivesStack, contentStack, pageStack, scrollView, RefreshHost, this }

@@ -8,12 +8,12 @@ namespace Galnovex.Mobile.Views;
 /// </summary>
 public partial class MobileProjectsPage : ContentPage
 {
-    private sealed partial class my
+    private sealed partial class ProjectCardTemplate
     {
         /// <summary>
         /// Explicit empty constructor; it sets no state.
         /// </summary>
-        public my()
+        public ProjectCardTemplate()
         {
         }
     }

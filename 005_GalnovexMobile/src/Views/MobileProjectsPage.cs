@@ -8,7 +8,7 @@ namespace Galnovex.Mobile.Views;
 
 public partial class MobileProjectsPage : ContentPage
 {
-    private sealed partial class my
+    private sealed partial class ProjectCardTemplate
     {
         /// <summary>
         /// Builds the visual tree for one project card. Every binding path resolves against the

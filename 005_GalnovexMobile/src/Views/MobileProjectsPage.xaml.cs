@@ -14,7 +14,7 @@ public partial class MobileProjectsPage : ContentPage
     public MobileProjectsPage(MobileProjectsViewModel viewModel)
     {
         InitializeComponent();
-        BindableLayout.SetItemTemplate(ProjectsHost, new DataTemplate(new my { root = this }.LoadDataTemplate));
+        BindableLayout.SetItemTemplate(ProjectsHost, new DataTemplate(new ProjectCardTemplate { root = this }.LoadDataTemplate));
         MauiUiLocalizer.Bind(this, ApplyLocalizedStrings);
         _viewModel = viewModel;
         BindingContext = _viewModel;
