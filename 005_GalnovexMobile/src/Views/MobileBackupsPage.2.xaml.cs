@@ -10,7 +10,7 @@ namespace Galnovex.Mobile.Views;
 
 public partial class MobileBackupsPage : ContentPage
 {
-    private sealed partial class DataTemplateBuilder
+    private sealed partial class KpiCardTemplate
     {
         /// <summary>
         /// Builds one card whose bindings resolve against the list item's Icon, IconTint,

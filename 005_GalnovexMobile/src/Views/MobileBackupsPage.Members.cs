@@ -180,7 +180,7 @@ public partial class MobileBackupsPage
 
     private sealed class KpiTemplateRef : TemplateRef
     {
-        public object LoadDataTemplate() => new DataTemplateBuilder().LoadDataTemplate();
+        public object LoadDataTemplate() => new KpiCardTemplate().LoadDataTemplate();
     }
 
     private sealed class ProviderTemplateRef : TemplateRef

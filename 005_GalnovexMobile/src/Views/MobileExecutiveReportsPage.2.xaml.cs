@@ -7,7 +7,7 @@ using Microsoft.Maui.Layouts;
 namespace Galnovex.Mobile.Views;
 public partial class MobileExecutiveReportsPage : global::Microsoft.Maui.Controls.ContentPage
 {
-	private sealed partial class DataTemplateBuilder
+	private sealed partial class FinancialKpiTemplate
 	{
 		internal object LoadDataTemplate()
 		{

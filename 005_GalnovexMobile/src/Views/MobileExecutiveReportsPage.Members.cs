@@ -29,18 +29,18 @@ public partial class MobileExecutiveReportsPage
 
     private async void OnExportClicked(object? sender, TappedEventArgs e) => await _viewModel.ExportCommand.ExecuteAsync(null);
 
-    private object LoadFinancialKpiTemplate() => new DataTemplateBuilder { parentValues = [this] }.LoadDataTemplate();
+    private object LoadFinancialKpiTemplate() => new FinancialKpiTemplate { parentValues = [this] }.LoadDataTemplate();
 
-    private object LoadPatrimonialKpiTemplate() => new ExecutiveReportsTemplateFactory { parentValues = [this] }.LoadDataTemplate();
+    private object LoadPatrimonialKpiTemplate() => new PatrimonialKpiTemplate { parentValues = [this] }.LoadDataTemplate();
 
     private object LoadMovementTemplate() => CreateReportLineTemplate().CreateContent();
 
-    private sealed partial class DataTemplateBuilder
+    private sealed partial class FinancialKpiTemplate
     {
         internal object[] parentValues = [];
     }
 
-    private sealed partial class ExecutiveReportsTemplateFactory
+    private sealed partial class PatrimonialKpiTemplate
     {
         internal object[] parentValues = [];
     }

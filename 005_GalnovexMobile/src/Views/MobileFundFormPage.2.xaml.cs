@@ -7,11 +7,11 @@ namespace Galnovex.Mobile.Views;
 
 public partial class MobileFundFormPage : ContentPage
 {
-    private sealed class FundRowTemplate
+    private sealed class IconChoiceTemplate
     {
         private readonly VisualElement root;
 
-        internal FundRowTemplate(VisualElement root)
+        internal IconChoiceTemplate(VisualElement root)
         {
             this.root = root;
         }

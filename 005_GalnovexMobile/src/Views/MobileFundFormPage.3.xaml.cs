@@ -6,11 +6,11 @@ namespace Galnovex.Mobile.Views;
 [QueryProperty(nameof(FundIdText), "fundId")]
 public partial class MobileFundFormPage : ContentPage
 {
-    private sealed class FundCardTemplate
+    private sealed class ColorChoiceTemplate
     {
         private readonly MobileFundFormPage _page;
 
-        internal FundCardTemplate(MobileFundFormPage page)
+        internal ColorChoiceTemplate(MobileFundFormPage page)
         {
             _page = page;
         }

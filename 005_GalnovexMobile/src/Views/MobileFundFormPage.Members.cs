@@ -43,9 +43,9 @@ public partial class MobileFundFormPage
         await _viewModel.LoadAsync(_fundId);
     }
 
-    private object LoadIconChoiceTemplate() => new FundRowTemplate(this).LoadDataTemplate();
+    private object LoadIconChoiceTemplate() => new IconChoiceTemplate(this).LoadDataTemplate();
 
-    private object LoadColorChoiceTemplate() => new FundCardTemplate(this).LoadDataTemplate();
+    private object LoadColorChoiceTemplate() => new ColorChoiceTemplate(this).LoadDataTemplate();
 
     private async void OnSaveClicked(object? sender, EventArgs e) => await _viewModel.SaveCommand.ExecuteAsync(null);
 

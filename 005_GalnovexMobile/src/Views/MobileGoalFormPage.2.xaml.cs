@@ -10,11 +10,11 @@ namespace Galnovex.Mobile.Views
     {
         public string? GoalIdText { get; set; }
 
-        private sealed class DataTemplateFactory
+        private sealed class ColorSwatchTemplate
         {
             private readonly Element root;
 
-            internal DataTemplateFactory(Element root)
+            internal ColorSwatchTemplate(Element root)
             {
                 this.root = root;
             }

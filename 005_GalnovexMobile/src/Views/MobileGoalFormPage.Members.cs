@@ -34,12 +34,12 @@ public partial class MobileGoalFormPage
 
     private async void OnSaveClicked(object? sender, EventArgs e) => await _viewModel.SaveCommand.ExecuteAsync(null);
 
-    /// <summary>Colour swatch template (DataTemplateFactory in MobileGoalFormPage.2.xaml.cs).</summary>
+    /// <summary>Colour swatch template (ColorSwatchTemplate in MobileGoalFormPage.2.xaml.cs).</summary>
     private sealed class ColorChoiceTemplate
     {
         public MobileGoalFormPage root = null!;
 
-        public object LoadDataTemplate() => new DataTemplateFactory(root).LoadDataTemplate();
+        public object LoadDataTemplate() => new ColorSwatchTemplate(root).LoadDataTemplate();
     }
 
     /// <summary>Icon tile template (LoadIconOptionTemplate in MobileGoalFormPage.3.xaml.cs).</summary>

@@ -6,7 +6,7 @@ namespace Galnovex.Mobile.Views;
 
 public partial class MobileIncomeFormPage
 {
-    private sealed partial class RowTemplateBuilder
+    private sealed partial class DestinationTileTemplate
     {
         internal object LoadDataTemplate()
         {

@@ -2,7 +2,7 @@ namespace Galnovex.Mobile.Views;
 
 public partial class MobileIncomeFormPage : ContentPage
 {
-    private sealed partial class IncomeRowTemplate
+    private sealed partial class VaultAllocationRowTemplate
     {
         internal object LoadDataTemplate()
         {

@@ -81,9 +81,9 @@ public partial class MobileIncomeFormPage : ContentPage
 
     private static long? ParseId(string? text) => long.TryParse(text, out var id) ? id : null;
 
-    private object CreateDestinationTile() => new RowTemplateBuilder().LoadDataTemplate();
+    private object CreateDestinationTile() => new DestinationTileTemplate().LoadDataTemplate();
 
-    private object CreateVaultAllocationRow() => new IncomeRowTemplate().LoadDataTemplate();
+    private object CreateVaultAllocationRow() => new VaultAllocationRowTemplate().LoadDataTemplate();
 
     /// <summary>
     /// Every field listed here is assigned, then registered under its own name in the page name

@@ -10,7 +10,7 @@ namespace Galnovex.Mobile.Views;
 [QueryProperty(nameof(ItemIdText), "id")]
 public partial class MobileSetupCatalogFormPage : ContentPage
 {
-    private sealed partial class SetupCatalogItemTemplate
+    private sealed partial class IconChoiceTemplate
     {
         /// <summary>
         /// Builds one tile per item. The item must expose Icon, StrokeHex and Tint.

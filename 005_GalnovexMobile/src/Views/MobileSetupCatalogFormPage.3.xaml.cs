@@ -4,7 +4,7 @@ namespace Galnovex.Mobile.Views;
 
 public partial class MobileSetupCatalogFormPage : ContentPage
 {
-    private sealed partial class RowTemplate
+    private sealed partial class ColorChoiceTemplate
     {
         internal object LoadDataTemplate()
         {

@@ -34,7 +34,7 @@ public partial class MobileSetupCatalogFormPage
             await Shell.Current.GoToAsync("..");
     }
 
-    private static object LoadIconChoiceTemplate() => new SetupCatalogItemTemplate().LoadDataTemplate();
+    private static object LoadIconChoiceTemplate() => new IconChoiceTemplate().LoadDataTemplate();
 
-    private static object LoadColorChoiceTemplate() => new RowTemplate().LoadDataTemplate();
+    private static object LoadColorChoiceTemplate() => new ColorChoiceTemplate().LoadDataTemplate();
 }

@@ -31,12 +31,12 @@ public partial class MobileVaultFormPage
         await viewModel.LoadAsync(_vaultId);
     }
 
-    /// <summary>Icon tile template (VaultRowTemplate in MobileVaultFormPage.xaml.sg.cs).</summary>
+    /// <summary>Icon tile template (IconTileTemplate in MobileVaultFormPage.IconTileTemplate.cs).</summary>
     private sealed class IconChoiceTemplate
     {
         public MobileVaultFormPage root = null!;
 
-        public object LoadDataTemplate() => new VaultRowTemplate().LoadDataTemplate();
+        public object LoadDataTemplate() => new IconTileTemplate().LoadDataTemplate();
     }
 
     /// <summary>Fund allocation row template (FundRowDataTemplate in MobileVaultFormPage.3.xaml.cs).</summary>

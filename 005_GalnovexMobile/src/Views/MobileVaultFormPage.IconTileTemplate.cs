@@ -3,7 +3,7 @@ namespace Galnovex.Mobile.Views
 {
 public partial class MobileVaultFormPage:Microsoft.Maui.Controls.ContentPage
 {
-private sealed class VaultRowTemplate
+private sealed class IconTileTemplate
 {
 internal object LoadDataTemplate()
 {

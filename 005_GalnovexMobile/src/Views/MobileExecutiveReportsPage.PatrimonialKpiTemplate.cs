@@ -6,7 +6,7 @@ namespace Galnovex.Mobile.Views;
 
 public partial class MobileExecutiveReportsPage
 {
-    private sealed partial class ExecutiveReportsTemplateFactory
+    private sealed partial class PatrimonialKpiTemplate
     {
         internal object LoadDataTemplate()
         {
