@@ -34,7 +34,7 @@ public partial class MobileGoalFormPage
 
     private async void OnSaveClicked(object? sender, EventArgs e) => await _viewModel.SaveCommand.ExecuteAsync(null);
 
-    /// <summary>Colour swatch template (ColorSwatchTemplate in MobileGoalFormPage.2.xaml.cs).</summary>
+    /// <summary>Colour swatch template (ColorSwatchTemplate in MobileGoalFormPage.ColorChoiceTemplate.xaml.cs).</summary>
     private sealed class ColorChoiceTemplate
     {
         public MobileGoalFormPage root = null!;
@@ -42,7 +42,7 @@ public partial class MobileGoalFormPage
         public object LoadDataTemplate() => new ColorSwatchTemplate(root).LoadDataTemplate();
     }
 
-    /// <summary>Icon tile template (LoadIconOptionTemplate in MobileGoalFormPage.3.xaml.cs).</summary>
+    /// <summary>Icon tile template (LoadIconOptionTemplate in MobileGoalFormPage.IconChoiceTemplate.xaml.cs).</summary>
     private sealed class IconChoiceTemplate
     {
         public MobileGoalFormPage root = null!;

@@ -2,7 +2,7 @@ using Galnovex.Mobile.Controls;
 
 namespace Galnovex.Mobile.Views;
 
-/// <summary>The goals list's named elements (built by the C# view in MobileGoalsListPage.2.xaml.cs) and its goal card template.</summary>
+/// <summary>The goals list's named elements (built by the C# view in MobileGoalsListPage.View.xaml.cs) and its goal card template.</summary>
 public partial class MobileGoalsListPage
 {
     private RefreshView RefreshHost = null!;

@@ -30,7 +30,7 @@ public partial class MobileMoneyVaultsPage : ContentPage
     {
         InitializeComponent();
         MauiUiLocalizer.Bind(this, ApplyLocalizedStrings);
-        // The vault card (reserved amount, target, completion bar) is the template built in MobileMoneyVaultsPage.3.
+        // The vault card (reserved amount, target, completion bar) is the template built in MobileMoneyVaultsPage.VaultCardTemplate.xaml.cs.
         BindableLayout.SetItemTemplate(VaultsHost, new DataTemplate(LoadVaultItemTemplate));
         _moveVault = moveVault;
         _ledgerUserId = ledgerUserId;

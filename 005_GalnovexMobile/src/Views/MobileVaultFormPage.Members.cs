@@ -39,7 +39,7 @@ public partial class MobileVaultFormPage
         public object LoadDataTemplate() => new IconTileTemplate().LoadDataTemplate();
     }
 
-    /// <summary>Fund allocation row template (FundRowDataTemplate in MobileVaultFormPage.3.xaml.cs).</summary>
+    /// <summary>Fund allocation row template (FundRowDataTemplate in MobileVaultFormPage.FundAllocationRowTemplate.xaml.cs).</summary>
     private sealed class FundAllocationTemplate
     {
         public MobileVaultFormPage root = null!;

@@ -1,8 +1,0 @@
-using Microsoft.Maui.Controls;
-
-namespace Galnovex.Mobile.Views;
-
-[QueryProperty(nameof(ModuleKeyText), "key")]
-public partial class MobileAssetsPortfolioPage : ContentPage
-{
-}

@@ -1,5 +1,0 @@
-namespace Galnovex.Mobile.Views;
-
-public partial class MobileModuleBoardPage : ContentPage
-{
-}
