@@ -34,15 +34,15 @@ public partial class MobileGoalFormPage
 
     private async void OnSaveClicked(object? sender, EventArgs e) => await _viewModel.SaveCommand.ExecuteAsync(null);
 
-    /// <summary>Colour swatch template (DataTemplateFactory in MobileGoalFormPage.2.xaml.cs).</summary>
+    /// <summary>Colour swatch template (ColorSwatchTemplate in MobileGoalFormPage.ColorChoiceTemplate.xaml.cs).</summary>
     private sealed class ColorChoiceTemplate
     {
         public MobileGoalFormPage root = null!;
 
-        public object LoadDataTemplate() => new DataTemplateFactory(root).LoadDataTemplate();
+        public object LoadDataTemplate() => new ColorSwatchTemplate(root).LoadDataTemplate();
     }
 
-    /// <summary>Icon tile template (LoadIconOptionTemplate in MobileGoalFormPage.3.xaml.cs).</summary>
+    /// <summary>Icon tile template (LoadIconOptionTemplate in MobileGoalFormPage.IconChoiceTemplate.xaml.cs).</summary>
     private sealed class IconChoiceTemplate
     {
         public MobileGoalFormPage root = null!;
