@@ -1868,7 +1868,7 @@ public sealed class SqliteBackupsStore : IBackupsStore
         }
 
         var raw = directory.Trim().TrimEnd('\\', '/');
-        if (!IsUsableBackupDirectory(raw))
+        if (!TryPrepareBackupDirectory(raw))
         {
             return fallback;
         }
@@ -1885,7 +1885,7 @@ public sealed class SqliteBackupsStore : IBackupsStore
             StringComparison.OrdinalIgnoreCase);
     }
 
-    private static bool IsUsableBackupDirectory(string directory)
+    private static bool TryPrepareBackupDirectory(string directory)
     {
         if (string.IsNullOrWhiteSpace(directory)) return false;
 

@@ -183,7 +183,7 @@ public sealed class SqliteCloudSyncStore : ICloudSyncStore
         await EnsureExperienceColumnsAsync(c, ct).ConfigureAwait(false);
         // The UPDATE below only touches an existing row, so the row is created first. Otherwise
         // the first update for a user would change nothing.
-        await GetOrCreateSettingsRowAsync(c, resolved, ct).ConfigureAwait(false);
+        await EnsureSettingsRowAsync(c, resolved, ct).ConfigureAwait(false);
         // updated_at is always in the SET list, so the SQL is valid even when no other field is
         // given.
         var sets = new List<string> { "updated_at = $now" };
@@ -227,7 +227,7 @@ public sealed class SqliteCloudSyncStore : ICloudSyncStore
     }
 
     /// <summary>Ensures a settings row exists for the already-resolved user id (dirty/status updates).</summary>
-    private static async Task GetOrCreateSettingsRowAsync(SqliteConnection c, long userId, CancellationToken ct)
+    private static async Task EnsureSettingsRowAsync(SqliteConnection c, long userId, CancellationToken ct)
     {
         if (await ReadSettingsAsync(c, userId, ct).ConfigureAwait(false) is not null) return;
         await using var cmd = c.CreateCommand();

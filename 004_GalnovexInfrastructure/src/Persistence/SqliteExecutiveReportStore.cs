@@ -12,7 +12,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
 {
     private const long DefaultUserId = 1;
 
-    private static readonly CultureInfo Money = CultureInfo.GetCultureInfo("es-CO");
+    private static readonly CultureInfo EsCo = CultureInfo.GetCultureInfo("es-CO");
 
     private static readonly string[] PeriodKeys = ["today", "week", "month", "quarter", "semester", "year", "custom"];
 
@@ -122,7 +122,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
                     ToLabel = FormatDateLabel(window.To),
                     RangeLabel = $"{FormatDateLabel(window.From)} – {FormatDateLabel(window.To)}",
                     Compare = compare,
-                    GeneratedAt = DateTime.Now.ToString("d MMM yyyy, HH:mm", Money),
+                    GeneratedAt = DateTime.Now.ToString("d MMM yyyy, HH:mm", EsCo),
                     ExpenseTotalLabel = FormatCop(0m),
                     UserDisplayName = await UserNameAsync(c, cancellationToken),
                 };
@@ -240,7 +240,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
                 ToLabel = FormatDateLabel(window.To),
                 RangeLabel = $"{FormatDateLabel(window.From)} – {FormatDateLabel(window.To)}",
                 Compare = compare,
-                GeneratedAt = DateTime.Now.ToString("d MMM yyyy, HH:mm", Money),
+                GeneratedAt = DateTime.Now.ToString("d MMM yyyy, HH:mm", EsCo),
                 UserDisplayName = userName,
                 AppVersion = "2.0.0",
                 ReportTypeLabel = "Vista Ejecutiva",
@@ -275,7 +275,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
                 Movements = movements,
                 Trend = trend,
                 SavingsRate = savingsRateCurrent,
-                SavingsRateLabel = $"{savingsRateCurrent.ToString("0.#", Money)}%",
+                SavingsRateLabel = $"{savingsRateCurrent.ToString("0.#", EsCo)}%",
                 FinancialHealthLabel = ScoreLabel(score),
             };
         }
@@ -293,7 +293,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
                 ToLabel = FormatDateLabel(window.To),
                 RangeLabel = $"{FormatDateLabel(window.From)} – {FormatDateLabel(window.To)}",
                 Compare = compare,
-                GeneratedAt = DateTime.Now.ToString("d MMM yyyy, HH:mm", Money),
+                GeneratedAt = DateTime.Now.ToString("d MMM yyyy, HH:mm", EsCo),
                 ErrorMessage = ex.Message,
                 ExpenseTotalLabel = FormatCop(0m),
             };
@@ -417,7 +417,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
             ToLabel = FormatDateLabel(window.To),
             RangeLabel = $"{FormatDateLabel(window.From)} – {FormatDateLabel(window.To)}",
             Compare = compare,
-            GeneratedAt = DateTime.Now.ToString("d MMM yyyy, HH:mm", Money),
+            GeneratedAt = DateTime.Now.ToString("d MMM yyyy, HH:mm", EsCo),
             ExpenseTotalLabel = FormatCop(0m),
         };
 
@@ -1032,7 +1032,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
                     BalanceLabel = FormatCop(Convert.ToDecimal(r.GetValue(1))),
                     AssignedLabel = FormatCop(Convert.ToDecimal(r.GetValue(2))),
                     AvailableLabel = FormatCop(Convert.ToDecimal(r.GetValue(3))),
-                    RentabilityLabel = rent.ToString("0.#", Money) + "%",
+                    RentabilityLabel = rent.ToString("0.#", EsCo) + "%",
                 });
             }
         }
@@ -1080,7 +1080,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
                         Amount = amount,
                         Currency = "COP",
                         Extra = "Único",
-                        DateLabel = when == DateTime.MinValue ? "—" : when.ToString("dd/MM/yyyy", Money),
+                        DateLabel = when == DateTime.MinValue ? "—" : when.ToString("dd/MM/yyyy", EsCo),
                         TypeLabel = "Ingreso",
                         Category = "Ingreso",
                         Description = r.IsDBNull(1) ? "Ingreso" : r.GetString(1),
@@ -1117,7 +1117,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
                     Amount = amount,
                     Currency = "COP",
                     Extra = "Único",
-                    DateLabel = when == DateTime.MinValue ? "—" : when.ToString("dd/MM/yyyy", Money),
+                    DateLabel = when == DateTime.MinValue ? "—" : when.ToString("dd/MM/yyyy", EsCo),
                     TypeLabel = "Gasto",
                     Category = "Gasto",
                     Description = r2.IsDBNull(1) ? "Gasto" : r2.GetString(1),
@@ -1181,7 +1181,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
 
             points.Add(new ExecutiveTrendPoint
             {
-                Label = cursor.ToString("MMM yy", Money),
+                Label = cursor.ToString("MMM yy", EsCo),
                 Income = income,
                 Expenses = expenses,
                 Flow = income - expenses,
@@ -1212,7 +1212,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
             {
                 Tone = fixedExp.Percentage >= 70 ? "warn" : "info",
                 Title = "Gastos fijos / necesarios",
-                Body = $"Tus gastos necesarios representan el {fixedExp.Percentage.ToString("0.#", Money)}% de la asignación del período.",
+                Body = $"Tus gastos necesarios representan el {fixedExp.Percentage.ToString("0.#", EsCo)}% de la asignación del período.",
             });
         }
 
@@ -1226,8 +1226,8 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
                 Tone = delta >= 0 ? "good" : "warn",
                 Title = "Flujo de caja",
                 Body = delta >= 0
-                    ? $"El flujo de caja aumentó un {delta.ToString("0.#", Money)}% vs el período anterior."
-                    : $"El flujo de caja cayó un {Math.Abs(delta).ToString("0.#", Money)}% vs el período anterior.",
+                    ? $"El flujo de caja aumentó un {delta.ToString("0.#", EsCo)}% vs el período anterior."
+                    : $"El flujo de caja cayó un {Math.Abs(delta).ToString("0.#", EsCo)}% vs el período anterior.",
             });
         }
 
@@ -1239,7 +1239,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
             {
                 Tone = "warn",
                 Title = "Ahorro bajo",
-                Body = $"La tasa de ahorro del período es {savingsRate.ToString("0.#", Money)}%. Idealmente apunta a ≥ 15%.",
+                Body = $"La tasa de ahorro del período es {savingsRate.ToString("0.#", EsCo)}%. Idealmente apunta a ≥ 15%.",
             });
         }
         else if (savingsRate >= 20)
@@ -1248,7 +1248,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
             {
                 Tone = "good",
                 Title = "Ahorro saludable",
-                Body = $"Estás ahorrando el {savingsRate.ToString("0.#", Money)}% de tus ingresos en este período.",
+                Body = $"Estás ahorrando el {savingsRate.ToString("0.#", EsCo)}% de tus ingresos en este período.",
             });
         }
 
@@ -1278,7 +1278,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
             {
                 Tone = "info",
                 Title = "Concentración de gasto",
-                Body = $"{top.Label} concentra el {top.Percentage.ToString("0.#", Money)}%. Recortar 20% liberaría cerca de {FormatCop(trim)}.",
+                Body = $"{top.Label} concentra el {top.Percentage.ToString("0.#", EsCo)}%. Recortar 20% liberaría cerca de {FormatCop(trim)}.",
             });
         }
 
@@ -1306,7 +1306,7 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
             {
                 Tone = "info",
                 Title = "Fuente principal de ingreso",
-                Body = $"{top2.Label} aporta el {top2.Percentage.ToString("0.#", Money)}% de los ingresos del período ({top2.AmountLabel}).",
+                Body = $"{top2.Label} aporta el {top2.Percentage.ToString("0.#", EsCo)}% de los ingresos del período ({top2.AmountLabel}).",
             });
         }
 
@@ -1323,8 +1323,8 @@ public sealed class SqliteExecutiveReportStore : IExecutiveReportStore
     }
 
     private static string FormatCop(decimal amount) =>
-        amount.ToString("C0", Money).Replace("¤", "$", StringComparison.Ordinal) + " COP";
+        amount.ToString("C0", EsCo).Replace("¤", "$", StringComparison.Ordinal) + " COP";
 
     private static string FormatDateLabel(DateOnly d) =>
-        d.ToDateTime(TimeOnly.MinValue).ToString("d MMM yyyy", Money);
+        d.ToDateTime(TimeOnly.MinValue).ToString("d MMM yyyy", EsCo);
 }

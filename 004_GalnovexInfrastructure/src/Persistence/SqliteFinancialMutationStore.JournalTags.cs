@@ -7,7 +7,7 @@ namespace Galnovex.Infrastructure.Persistence;
     public sealed partial class SqliteFinancialMutationStore : IFinancialMutationStore
     {
         /// <summary>Crea la etiqueta si no existe (único por usuario, sin distinguir mayúsculas). Devuelve su Id.</summary>
-        public async Task<long> EnsureTagAsync(string name, string? color, CancellationToken cancellationToken = default)
+        public async Task<long> EnsureJournalTagAsync(string name, string? color, CancellationToken cancellationToken = default)
         {
             // Must run inside the engine write gate before any connection is opened.
             EngineWriteGate.EnsureInside();

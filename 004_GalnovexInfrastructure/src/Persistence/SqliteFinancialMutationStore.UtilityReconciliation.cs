@@ -125,7 +125,7 @@ WHERE id = $id;";
     /// Devuelve el id de la categoría de hábitos por nombre, creándola
     /// (get-or-create, idempotente) cuando no existe.
     /// </summary>
-    public async Task<long> EnsureCategoryAsync(string name, CancellationToken cancellationToken = default)
+    public async Task<long> EnsureHabitCategoryAsync(string name, CancellationToken cancellationToken = default)
     {
         Galnovex.Domain.Finance.EngineWriteGate.EnsureInside();
 

@@ -163,7 +163,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             insights.Add($"Este mes has asignado el {monthAssignPercent:0.#}% de las utilidades generadas.");
 
         if (snap.PendingUtility > 0)
-            insights.Add($"Aún tienes {Cop(snap.PendingUtility)} disponible para distribuir entre fondos.");
+            insights.Add($"Aún tienes {FormatKpiMoney(snap.PendingUtility)} disponible para distribuir entre fondos.");
         else if (snap.AssignedCapital > 0)
             insights.Add("Todo tu capital está distribuido entre fondos. Mantén el ritmo para construir riqueza sostenible.");
 
@@ -176,7 +176,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
         }
 
         if (outflowsMonth > 0)
-            insights.Add($"Han salido {Cop(outflowsMonth)} del sistema (gastos + pagos de deuda).");
+            insights.Add($"Han salido {FormatKpiMoney(outflowsMonth)} del sistema (gastos + pagos de deuda).");
 
         // Compared against 0.009 rather than 0 because the percentage is rounded to one decimal,
         // so any value that rounds to zero counts as nothing built yet. The message is skipped
@@ -192,29 +192,29 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
         // The 0.009 threshold treats leftover fractions of a cent as fully distributed. The
         // insights list above uses a plain > 0, so the two can disagree on tiny residues.
         var dayInsight = snap.PendingUtility > 0.009m
-            ? $"Tienes {Cop(snap.PendingUtility)} pendiente por asignar. Distribúyelo hoy para convertir utilidad en patrimonio."
+            ? $"Tienes {FormatKpiMoney(snap.PendingUtility)} pendiente por asignar. Distribúyelo hoy para convertir utilidad en patrimonio."
             : "Todo tu capital está distribuido entre fondos. Mantén el ritmo para construir riqueza sostenible.";
-        // The month name follows the Money culture, not the thread culture, so it matches the
+        // The month name follows the EsCo culture, not the thread culture, so it matches the
         // currency text.
-        var monthSummary = DateTime.Today.ToString("MMMM yyyy", Money).ToUpperInvariant();
+        var monthSummary = DateTime.Today.ToString("MMMM yyyy", EsCo).ToUpperInvariant();
         var model = new ModuleListReadModel
         {
             Title = "Gestión de Utilidades",
             Subtitle = "Convierte cada utilidad en patrimonio mediante una distribución inteligente del capital.",
             Eyebrow = "Centro de Asignación de Capital",
             Kpi1Label = "Capital disponible",
-            Kpi1 = Cop(snap.AvailableCapital),
+            Kpi1 = FormatKpiMoney(snap.AvailableCapital),
             Kpi1Hint = "Utilidad neta sin asignar",
             Kpi1DeltaSign = Sign(utilityGainPercent),
             Kpi1Delta = utilityGainPercent,
             Kpi2Label = "Capital asignado a fondos",
-            Kpi2 = Cop(snap.UtilityAssignedToFunds > 0 ? snap.UtilityAssignedToFunds : snap.AssignedCapital),
-            Kpi2Hint = $"Saldo vigente · Histórico {Cop(snap.AssignedCapital)}",
+            Kpi2 = FormatKpiMoney(snap.UtilityAssignedToFunds > 0 ? snap.UtilityAssignedToFunds : snap.AssignedCapital),
+            Kpi2Hint = $"Saldo vigente · Histórico {FormatKpiMoney(snap.AssignedCapital)}",
             Kpi3Label = "Generado este mes",
-            Kpi3 = Cop(monthGenerated),
+            Kpi3 = FormatKpiMoney(monthGenerated),
             Kpi3Hint = "Utilidad neta del período",
             Kpi4Label = "Asignado histórico",
-            Kpi4 = Cop(snap.AssignedCapital),
+            Kpi4 = FormatKpiMoney(snap.AssignedCapital),
             Kpi4Hint = "Capital distribuido a fondos",
             Kpi5Label = "Asignaciones del período",
             Kpi5 = $"{distinctDistsMonth:0}",
@@ -250,7 +250,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             IsEngineConsistent = snap.IsConsistent,
             ShowUtilityWarning = snap.UtilityWarning,
             UtilityWarningDetail = snap.UtilityWarning
-                ? $"Utilidad registrada: {Cop(snap.RegisteredUtility)} · Gastos y pagos reales: {Cop(snap.ConsumedUtility)} · Capital asignado a fondos: {Cop(snap.UtilityAssignedToFunds)} · Disponible para asignar hoy: {Cop(snap.PendingUtility)}."
+                ? $"Utilidad registrada: {FormatKpiMoney(snap.RegisteredUtility)} · Gastos y pagos reales: {FormatKpiMoney(snap.ConsumedUtility)} · Capital asignado a fondos: {FormatKpiMoney(snap.UtilityAssignedToFunds)} · Disponible para asignar hoy: {FormatKpiMoney(snap.PendingUtility)}."
                 : "",
             AvailableCapitalAmount = snap.AvailableCapital,
             PendingUtilityAmount = snap.PendingUtility,
@@ -258,16 +258,16 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             FirstPendingUtilityId = pendingFirst?.Id,
             PendingUtilityCount = pendingCount,
             MonthSummaryLabel = monthSummary,
-            MonthGeneratedLabel = Cop(monthGenerated),
-            MonthDistributedLabel = Cop(monthDistributed),
-            MonthPendingLabel = Cop(snap.PendingUtility),
+            MonthGeneratedLabel = FormatKpiMoney(monthGenerated),
+            MonthDistributedLabel = FormatKpiMoney(monthDistributed),
+            MonthPendingLabel = FormatKpiMoney(snap.PendingUtility),
             MonthAllocationsLabel = $"{distinctDistsMonth:0}",
             MonthEfficiencyLabel = $"{monthAssignPercent:0.#}%".Replace(".", ",", StringComparison.Ordinal),
             DayInsight = dayInsight,
             Quicks =
             [
-                ("Generado este mes", Cop(monthGenerated), ""),
-                ("Asignado histórico", Cop(snap.AssignedCapital), ""),
+                ("Generado este mes", FormatKpiMoney(monthGenerated), ""),
+                ("Asignado histórico", FormatKpiMoney(snap.AssignedCapital), ""),
                 ("Asignaciones del período", $"{distinctDistsMonth:0} (este mes)", ""),
             ],
             Intelligence =

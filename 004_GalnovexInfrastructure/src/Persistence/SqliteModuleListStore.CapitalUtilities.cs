@@ -91,8 +91,8 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                 if (agg <= 0.009m) continue;
                 result.Add(new CapitalUtilityRow {
                     Id = add.Item1, Origin = add.Item2, BusinessUnit = add.Item3, ProjectLabel = add.Item3,
-                    DateLabel = TryParseDate(add.Item4)?.ToString("d MMM", Money) ?? "—",
-                    DateYear = TryParseDate(add.Item4)?.ToString("yyyy", Money) ?? "",
+                    DateLabel = TryParseDate(add.Item4)?.ToString("d MMM", EsCo) ?? "—",
+                    DateYear = TryParseDate(add.Item4)?.ToString("yyyy", EsCo) ?? "",
                     NetUtility = add.Item5, RawPending = add.Item6, Pending = agg,
                     NetLabel = FormatMoney(add.Item5, add.Item7), PendingLabel = FormatMoney(agg, add.Item7),
                     StatusKey = "pending", StatusLabel = "Pendiente por asignar", CanAssign = true

@@ -252,7 +252,7 @@ FROM decisions ORDER BY id DESC LIMIT 100;
         return ShellList("Decisiones", "Registro de decisiones.", rows, new ModuleAction { Id = "create", Label = "Nueva decisión", IsPrimary = true });
     }
 
-    private static async Task<ModuleListReadModel> LoadCategoriesAsync(SqliteConnection c, CancellationToken ct)
+    private static async Task<ModuleListReadModel> LoadExpenseCategoriesAsync(SqliteConnection c, CancellationToken ct)
     {
         var userId = await SqliteCurrentUser.ResolveAsync(c, ct).ConfigureAwait(false);
         var cards = new List<ExpenseCategoryCardRow>();
@@ -465,10 +465,10 @@ WHERE user_id = $u AND payment_status = 'paid'
             Title = "Diagnóstico",
             Subtitle = "Integridad financiera — datos vivos desde SQLite (página DiagnosisPage usa LoadDiagnosisBoard).",
             Kpi1Label = "Ingresos (mes)",
-            Kpi1 = Cop(incomeAmt),
+            Kpi1 = FormatKpiMoney(incomeAmt),
             Kpi1Hint = $"{incomes:0} registros",
             Kpi2Label = "Gastos pagados (mes)",
-            Kpi2 = Cop(spent),
+            Kpi2 = FormatKpiMoney(spent),
             Kpi2Hint = $"{expenses:0} registros",
             Kpi3Label = "Deudas / bóvedas",
             Kpi3 = $"{debts:0} / {vaults:0}",
@@ -476,7 +476,7 @@ WHERE user_id = $u AND payment_status = 'paid'
             {
                 "Recalcular repara proyecciones sin inventar liquidez.",
                 "Rebuild balances alinea bóvedas con liquidez canónica.",
-                "Flujo mes: " + Cop(incomeAmt - spent) + ".",
+                "Flujo mes: " + FormatKpiMoney(incomeAmt - spent) + ".",
             },
             Actions = new[]
             {
@@ -511,17 +511,17 @@ WHERE user_id = $u AND status = 'pending';
             Title = "Consejos / Analista IA",
             Subtitle = "Resumen SQLite — abre Analista IA para el motor CEO completo.",
             Kpi1Label = "Flujo del mes",
-            Kpi1 = Cop(net),
+            Kpi1 = FormatKpiMoney(net),
             Kpi2Label = "Utilidad pendiente",
-            Kpi2 = Cop(pending),
+            Kpi2 = FormatKpiMoney(pending),
             Kpi3Label = "Pasivos",
-            Kpi3 = Cop(liab),
+            Kpi3 = FormatKpiMoney(liab),
             Insights = new[]
             {
                 income <= 0.009m && expense <= 0.009m
                     ? "Aún no hay movimientos este mes — registra ingresos/gastos para recomendaciones."
-                    : $"Ingresos {Cop(income)} · Gastos {Cop(expense)} este mes.",
-                pending > 0.009m ? "Asigna " + Cop(pending) + " de utilidad pendiente." : "Sin utilidad pendiente de asignar.",
+                    : $"Ingresos {FormatKpiMoney(income)} · Gastos {FormatKpiMoney(expense)} este mes.",
+                pending > 0.009m ? "Asigna " + FormatKpiMoney(pending) + " de utilidad pendiente." : "Sin utilidad pendiente de asignar.",
             },
             Actions = new[] { new ModuleAction { Id = "analyze", Label = "Abrir Analista IA", IsPrimary = true } },
         };
@@ -551,14 +551,14 @@ WHERE user_id = $u AND COALESCE(is_archived,0)=0;
             Title = "Reportes",
             Subtitle = "Totales anuales desde SQLite — UI completa: Vista Ejecutiva.",
             Kpi1Label = "Ingresos YTD",
-            Kpi1 = Cop(yearIncome),
+            Kpi1 = FormatKpiMoney(yearIncome),
             Kpi2Label = "Gastos YTD",
-            Kpi2 = Cop(yearExpense),
+            Kpi2 = FormatKpiMoney(yearExpense),
             Kpi3Label = "Activos",
-            Kpi3 = Cop(assets),
+            Kpi3 = FormatKpiMoney(assets),
             Insights = new[]
             {
-                "Resultado YTD: " + Cop(yearIncome - yearExpense) + ".",
+                "Resultado YTD: " + FormatKpiMoney(yearIncome - yearExpense) + ".",
                 "Export PDF/Excel vive en ReportsExecutivePage + LoadExecutiveReport.",
             },
             Actions = new[] { new ModuleAction { Id = "generate", Label = "Abrir reportes", IsPrimary = true } },

@@ -82,7 +82,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                 "projects-open" => await LoadOpenProjectsForNewRecordsAsync(connection, cancellationToken),
                 "income-sources-open" => await LoadOpenIncomeSourcesForNewRecordsAsync(connection, cancellationToken),
                 "habits" => await LoadHabitsModuleAsync(connection, cancellationToken),
-                "categories" => await LoadCategoriesAsync(connection, cancellationToken),
+                "categories" => await LoadExpenseCategoriesAsync(connection, cancellationToken),
                 "diagnosis" => await LoadDiagnosisAsync(connection, sessionUserId, cancellationToken),
                 "ceo" => await LoadCeoSummaryAsync(connection, sessionUserId, cancellationToken),
                 "reports" => await LoadReportsSummaryAsync(connection, sessionUserId, cancellationToken),
@@ -160,7 +160,7 @@ LIMIT 50;
                     Amount = amount,
                     AmountLabel = FormatMoney(amount, currency),
                     PaidAt = paidAt,
-                    PaidAtLabel = paidAt.ToString("d MMM yyyy", Money),
+                    PaidAtLabel = paidAt.ToString("d MMM yyyy", EsCo),
                     Description = r.GetValue(3)?.ToString() ?? "",
                     IsPartial = partial
                 });
@@ -180,10 +180,10 @@ LIMIT 50;
         if (string.IsNullOrWhiteSpace(raw)) return null;
         var trimmed = raw.AsSpan().Trim();
         // ISO-style values such as "2024-03-05 14:30:00" are read from their first 10 characters
-        // with the invariant culture. Otherwise the whole string is parsed in the Money culture.
+        // with the invariant culture. Otherwise the whole string is parsed in the EsCo culture.
         if (trimmed.Length >= 10 && DateOnly.TryParse(trimmed[..10], CultureInfo.InvariantCulture, DateTimeStyles.None, out var hotDate))
             return hotDate;
-        return DateOnly.TryParse(raw, Money, DateTimeStyles.None, out var date) ? date : null;
+        return DateOnly.TryParse(raw, EsCo, DateTimeStyles.None, out var date) ? date : null;
     }
 
     private static string FormatMoney(decimal amount, string currency) =>
@@ -237,7 +237,7 @@ LIMIT 80;
             {
                 Id = Convert.ToInt64(r.GetValue(0)),
                 Title = r.GetValue(1)?.ToString() ?? "Ingreso",
-                MetaLine = string.Join(" · ", new[] { category, date.ToString("d MMM yyyy", Money) }.Where(s => !string.IsNullOrWhiteSpace(s))),
+                MetaLine = string.Join(" · ", new[] { category, date.ToString("d MMM yyyy", EsCo) }.Where(s => !string.IsNullOrWhiteSpace(s))),
                 AmountLabel = GalnovexMoneyFormatter.Format(amount, DisplayCurrency.Value, compact: false),
                 DetailBody = r.GetValue(5)?.ToString(),
                 IsPositive = true
@@ -295,7 +295,7 @@ ORDER BY name COLLATE NOCASE;
         if (diff.TotalMinutes < 60) return "hace unos minutos";
         if (diff.TotalHours < 24) return $"hace {(int)diff.TotalHours} h";
         if (diff.TotalDays < 30) return $"hace {(int)diff.TotalDays} d";
-        return when.ToString("dd MMM yyyy", Money);
+        return when.ToString("dd MMM yyyy", EsCo);
     }
 
     /// <summary>

@@ -81,8 +81,8 @@ WHERE user_id = $u AND sourceable_type LIKE '%Income%';
         var needsReset = fundsExcess > 0.009m || capMismatch > 1.0m;
         var resetMessage = needsReset
             ? fundsExcess > 0.009m
-                ? $"Tus fondos tienen {Cop(reservedTotal)} asignados, pero tu liquidez real (ingresos − gastos pagados) es {Cop(grossLiquidity)}. " +
-                  $"Hay un exceso de {Cop(fundsExcess)} por datos anteriores o desalineados."
+                ? $"Tus fondos tienen {FormatKpiMoney(reservedTotal)} asignados, pero tu liquidez real (ingresos − gastos pagados) es {FormatKpiMoney(grossLiquidity)}. " +
+                  $"Hay un exceso de {FormatKpiMoney(fundsExcess)} por datos anteriores o desalineados."
                 : "Los movimientos en fondos no coinciden con las utilidades de ingreso. Restablece para reconciliar el historial."
             : "";
 
@@ -110,7 +110,7 @@ WHERE user_id = $u AND sourceable_type LIKE '%Income%';
         // This tests the already converted reserved total. Only the sign matters here, so the
         // conversion does not change the outcome.
         var kpi5Hint = reservedTotal > 0
-            ? "Histórico asignado · disponible " + Cop(availableCapital)
+            ? "Histórico asignado · disponible " + FormatKpiMoney(availableCapital)
             : "Histórico asignado";
 
         return new ModuleListReadModel
@@ -120,7 +120,7 @@ WHERE user_id = $u AND sourceable_type LIKE '%Income%';
             Eyebrow = "Portfolio de capital personal",
             QuickToday = displayCurrency,
             Kpi1Label = "Capital total",
-            Kpi1 = Cop(reservedTotal),
+            Kpi1 = FormatKpiMoney(reservedTotal),
             Kpi1Hint = "Saldo consolidado en fondos",
             Kpi2Label = "Fondos activos",
             Kpi2 = activeCount.ToString("0"),
@@ -132,7 +132,7 @@ WHERE user_id = $u AND sourceable_type LIKE '%Income%';
             Kpi4 = rentability,
             Kpi4Hint = "Avance promedio hacia las metas",
             Kpi5Label = "Capital distribuido",
-            Kpi5 = Cop(distributedTotal),
+            Kpi5 = FormatKpiMoney(distributedTotal),
             Kpi5Hint = kpi5Hint,
             AvailableCapitalAmount = availableCapital,
             GrossLiquidityAmount = grossLiquidity,
@@ -326,7 +326,7 @@ ORDER BY valued_at ASC;
             var mLabel = cursor.ToString("MMM", System.Globalization.CultureInfo.GetCultureInfo("es-CO"));
             // Month abbreviations from es-CO are lowercase, so the first letter is capitalised.
             mLabel = char.ToUpperInvariant(mLabel[0]) + mLabel[1..];
-            months.Add((mLabel, Math.Round(total, 2), Cop(total)));
+            months.Add((mLabel, Math.Round(total, 2), FormatKpiMoney(total)));
             cursor = cursor.AddMonths(1);
         }
 

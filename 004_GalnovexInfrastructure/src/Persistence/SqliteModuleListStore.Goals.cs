@@ -127,7 +127,7 @@ LIMIT 200;
         // its status key is still active.
         var completedGoals      = activeGoals.Count(g => g.IsCompleted);
         // Amounts are summed with no regard to each goal's currency, and the sum is then shown
-        // through Cop.
+        // through FormatKpiMoney.
         var totalTargetAmount   = activeGoals.Sum(g => g.TargetAmount);
         var totalCurrentAmount  = activeGoals.Sum(g => g.CurrentAmount); // aggregate saved across goals
 
@@ -141,9 +141,9 @@ LIMIT 200;
             Kpi2Label = "Objetivos completados",
             Kpi2      = completedGoals.ToString("0"),
             Kpi3Label = "Meta económica total",
-            Kpi3      = Cop(totalTargetAmount),
+            Kpi3      = FormatKpiMoney(totalTargetAmount),
             Kpi4Label = "Capital registrado",
-            Kpi4      = Cop(totalCurrentAmount),
+            Kpi4      = FormatKpiMoney(totalCurrentAmount),
             GoalCards     = goalRows,
             GoalFundOptions = funds,
             Actions   = new[]

@@ -13,7 +13,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
     private static readonly AsyncLocal<string?> DisplayCurrency = new();
 
     /// <summary>Culture for dates and month names shown in Spanish.</summary>
-    private static readonly CultureInfo Money = CultureInfo.GetCultureInfo("es-CO"), EsCo = Money;
+    private static readonly CultureInfo EsCo = CultureInfo.GetCultureInfo("es-CO");
 
     /// <summary>Journal moods in display order: code, label, emoji and colour.</summary>
     private static readonly (string Mood, string Label, string Emoji, string Color)[] JournalMoodCatalog =
@@ -340,13 +340,13 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             rows.Add(new CapitalHistoryRow
             {
                 Id = r.GetInt64(0),
-                DateLabel = TryParseDate(r.IsDBNull(1) ? null : r.GetValue(1).ToString())?.ToString("d MMM yyyy", Money) ?? "—",
+                DateLabel = TryParseDate(r.IsDBNull(1) ? null : r.GetValue(1).ToString())?.ToString("d MMM yyyy", EsCo) ?? "—",
                 Origin = CleanUtilityOrigin(r.IsDBNull(2) ? null : r.GetString(2), null),
                 Source = r.GetString(3),
                 FundName = r.GetString(4),
                 GoalName = r.GetString(5),
                 PercentLabel = $"{pct:0.#}%".Replace(".", ",", StringComparison.Ordinal),
-                AmountLabel = Cop(Convert.ToDecimal(r.GetValue(7))),
+                AmountLabel = FormatKpiMoney(Convert.ToDecimal(r.GetValue(7))),
                 Notes = string.IsNullOrWhiteSpace(notes) ? "—" : notes
             });
         }
@@ -426,13 +426,13 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                 Color = r.GetString(3),
                 PriorityLabel = CapitalPriorityLabel(r.IsDBNull(4) ? null : r.GetString(4)),
                 Purpose = string.IsNullOrWhiteSpace(m.PurposeName) ? "Sin finalidad" : m.PurposeName,
-                BalanceLabel = Cop(balance),
-                AssignedLabel = Cop(m.Assigned),
-                InvestedCapitalLabel = Cop(m.InvestedCapital),
-                AvailableRemainingLabel = Cop(balance),
-                CapitalTotalLabel = Cop(balance + m.InvestedCapital),
+                BalanceLabel = FormatKpiMoney(balance),
+                AssignedLabel = FormatKpiMoney(m.Assigned),
+                InvestedCapitalLabel = FormatKpiMoney(m.InvestedCapital),
+                AvailableRemainingLabel = FormatKpiMoney(balance),
+                CapitalTotalLabel = FormatKpiMoney(balance + m.InvestedCapital),
                 HasMeta = m.MetaTarget > 0,
-                MetaLabel = m.MetaTarget > 0 ? Cop(m.MetaTarget) : "—",
+                MetaLabel = m.MetaTarget > 0 ? FormatKpiMoney(m.MetaTarget) : "—",
                 Progress = progress,
                 ProgressLabel = $"{progress:0.#}%".Replace(".", ",", StringComparison.Ordinal),
                 StatusLabel = archived ? "Archivado" : status == "active" ? "Activo" : "Inactivo",

@@ -108,7 +108,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
         // five months back.
         var months = Enumerable.Range(0, 6).Select(i => monthStart.AddMonths(i - 5)).ToList();
         var top4 = result.Where(x => x.Total > 0).OrderByDescending(x => x.Total).Take(4).ToList();
-        var trendLabels = months.Select(m => m.ToString("MMM", Money)).ToList();
+        var trendLabels = months.Select(m => m.ToString("MMM", EsCo)).ToList();
         var trendValues = new List<double>();
         // When no source has income, trendValues stays empty while trendLabels still holds six
         // entries.
@@ -127,10 +127,10 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
             Subtitle = "El centro donde nacen todos los ingresos de tu patrimonio.",
             Eyebrow = "Finanzas",
             Kpi1Label = "Total generado",
-            Kpi1 = Cop(totalAllTime),
+            Kpi1 = FormatKpiMoney(totalAllTime),
             Kpi1Hint = "Ingresos históricos",
             Kpi2Label = "Este mes",
-            Kpi2 = Cop(totalMonth),
+            Kpi2 = FormatKpiMoney(totalMonth),
             Kpi2Hint = totalDelta is not null ? $"{(totalDelta >= 0 ? "▲" : "▼")} {Math.Abs(totalDelta.Value):0.0}% vs mes anterior" : "Ingresado durante el mes",
             Kpi2Delta = totalDelta,
             Kpi2DeltaSign = Sign(totalDelta),

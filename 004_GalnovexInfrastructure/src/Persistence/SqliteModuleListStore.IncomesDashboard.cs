@@ -228,28 +228,28 @@ public sealed partial class SqliteModuleListStore : Galnovex.Application.Abstrac
             Subtitle = "Administra todas tus fuentes de ingresos y analiza cómo crecen tus finanzas.",
             Eyebrow = "Módulo",
             Kpi1Label = "Ingresos del mes",
-            Kpi1 = Cop(incomeMonth),
+            Kpi1 = FormatKpiMoney(incomeMonth),
             Kpi1Hint = DeltaLabel(deltaMonth) ?? "",
             Kpi1DeltaSign = Sign(deltaMonth),
             Kpi1Delta = deltaMonth,
             Kpi1Spark = spark,
 
             Kpi2Label = "Ingresos recurrentes",
-            Kpi2 = Cop(recurringMonth),
+            Kpi2 = FormatKpiMoney(recurringMonth),
             Kpi2Hint = DeltaLabel(deltaRec) ?? "",
             Kpi2DeltaSign = Sign(deltaRec),
             Kpi2Delta = deltaRec,
             Kpi2Spark = sparkRecurring,
 
             Kpi3Label = "Ingresos no recurrentes",
-            Kpi3 = Cop(nonRecurringMonth),
+            Kpi3 = FormatKpiMoney(nonRecurringMonth),
             Kpi3Hint = DeltaLabel(deltaNonRec) ?? "",
             Kpi3DeltaSign = Sign(deltaNonRec),
             Kpi3Delta = deltaNonRec,
             Kpi3Spark = sparkNon,
 
             Kpi4Label = "Promedio mensual",
-            Kpi4 = Cop(avgMonthlyThisYear),
+            Kpi4 = FormatKpiMoney(avgMonthlyThisYear),
             Kpi4Hint = DeltaLabel(deltaAvgYoY) is { } avgLabel
                 ? avgLabel + $" vs promedio {DateTime.Today.Year - 1}"
                 : $"vs promedio {DateTime.Today.Year - 1}",
@@ -258,7 +258,7 @@ public sealed partial class SqliteModuleListStore : Galnovex.Application.Abstrac
             Kpi4Spark = spark,
 
             Kpi5Label = "Ingresos del año",
-            Kpi5 = Cop(incomeYear),
+            Kpi5 = FormatKpiMoney(incomeYear),
             Kpi5Hint = DeltaLabel(deltaYearVsSeries) is { } yearLabel
                 ? yearLabel + $" vs mismo periodo {DateTime.Today.Year - 1}"
                 : $"vs mismo periodo {DateTime.Today.Year - 1}",
@@ -271,10 +271,10 @@ public sealed partial class SqliteModuleListStore : Galnovex.Application.Abstrac
             Donut = donut,
             IncomeRows = incomeRowsOrdered,
             FilterSources = filterSources,
-            QuickToday = Cop(incomeToday),
-            QuickWeek = Cop(incomeWeek),
-            QuickMonth = Cop(incomeMonth),
-            QuickYear = Cop(incomeYear),
+            QuickToday = FormatKpiMoney(incomeToday),
+            QuickWeek = FormatKpiMoney(incomeWeek),
+            QuickMonth = FormatKpiMoney(incomeMonth),
+            QuickYear = FormatKpiMoney(incomeYear),
 
             TrendLabels = tl30,
             TrendValues = tv30,

@@ -41,7 +41,7 @@ LIMIT 500;
                 Descripcion = r.GetString(5),
                 Amount = Convert.ToDecimal(r.GetValue(6), CultureInfo.InvariantCulture),
                 Moneda = r.GetString(7),
-                Fecha = date?.ToString("d MMM yyyy", Money) ?? "—",
+                Fecha = date?.ToString("d MMM yyyy", EsCo) ?? "—",
                 DueDate = date,
                 IsRecurring = Convert.ToInt64(r.GetValue(9)) == 1,
                 Metodo = r.GetString(10) is { Length: > 0 } method ? method : "—",

@@ -278,13 +278,13 @@ LIMIT 300;";
             Kpi1 = active.Count.ToString("0", CultureInfo.InvariantCulture),
             Kpi1Hint = "En ejecución",
             Kpi2Label = "Valor contratado",
-            Kpi2 = Cop(totalCotizado),
-            Kpi2Hint = $"Pipeline {Cop(pipelineActive)}",
+            Kpi2 = FormatKpiMoney(totalCotizado),
+            Kpi2Hint = $"Pipeline {FormatKpiMoney(pipelineActive)}",
             Kpi3Label = "Costos",
-            Kpi3 = Cop(totalCosts),
+            Kpi3 = FormatKpiMoney(totalCosts),
             Kpi3Hint = "Gastos vinculados",
             Kpi4Label = "Utilidad",
-            Kpi4 = Cop(totalUtility),
+            Kpi4 = FormatKpiMoney(totalUtility),
             Kpi4Hint = "Acumulada",
             Kpi5Label = "Rentabilidad",
             Kpi5 = FormatPercent1(globalMargin),
@@ -383,10 +383,10 @@ LIMIT 300;";
     };
 
     /// <summary>
-    /// Formats with the shared Money format provider, so the decimal separator follows it; 15.04
+    /// Formats with the shared EsCo format provider, so the decimal separator follows it; 15.04
     /// gives "15.0%" under an invariant-style provider.
     /// </summary>
-    private static string FormatPercent1(double value) => value.ToString("0.0", Money) + "%";
+    private static string FormatPercent1(double value) => value.ToString("0.0", EsCo) + "%";
 
     private static bool TryParseProjectDate(string? raw, out DateOnly date)
     {

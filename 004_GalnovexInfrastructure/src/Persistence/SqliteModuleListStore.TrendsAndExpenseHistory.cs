@@ -126,7 +126,7 @@ GROUP BY date({dateCol});
                 if (amt >= max)
                 {
                     max = amt;
-                    best = d.ToString("d MMM yyyy", es) + " · " + Cop(amt);
+                    best = d.ToString("d MMM yyyy", es) + " · " + FormatKpiMoney(amt);
                 }
             }
         }
@@ -137,7 +137,7 @@ GROUP BY date({dateCol});
         // The average divides by active days, not by the whole span. Amounts 100 and 300 over a
         // 7-day window give 200, not about 57.
         var avgDaily = activeDays > 0 ? sum / activeDays : 0;
-        return (labels, values, Cop(min == decimal.MaxValue ? 0 : min), Cop(max), best, Cop(avgDaily));
+        return (labels, values, FormatKpiMoney(min == decimal.MaxValue ? 0 : min), FormatKpiMoney(max), best, FormatKpiMoney(avgDaily));
     }
 
     private static (IReadOnlyList<string> Labels, IReadOnlyList<double> Values, string Min, string Max, string Best, string Avg) SliceTrend(
@@ -164,11 +164,11 @@ GROUP BY date({dateCol});
             activeDays++;
             sum += amt;
             if (amt < min) min = amt;
-            if (amt >= max) { max = amt; best = labels[i] + " · " + Cop(amt); }
+            if (amt >= max) { max = amt; best = labels[i] + " · " + FormatKpiMoney(amt); }
         }
         if (activeDays == 0) min = 0;
         var avgDaily = activeDays > 0 ? sum / activeDays : 0;
-        return (labels, values, Cop(min == decimal.MaxValue ? 0 : min), Cop(max), best, Cop(avgDaily));
+        return (labels, values, FormatKpiMoney(min == decimal.MaxValue ? 0 : min), FormatKpiMoney(max), best, FormatKpiMoney(avgDaily));
     }
 
     private static IReadOnlyList<double> SliceSpark(IReadOnlyList<double> values, int days)
@@ -442,7 +442,7 @@ LIMIT 500;
     /// <summary>
     /// Despite its name, this formats in the user's display currency and only falls back to COP.
     /// </summary>
-    private static string Cop(decimal v) => GalnovexMoneyFormatter.FormatKpi(v, DisplayCurrency.Value ?? "COP");
+    private static string FormatKpiMoney(decimal v) => GalnovexMoneyFormatter.FormatKpi(v, DisplayCurrency.Value ?? "COP");
 
     /// <summary>Moneda preferida del usuario (<c>currency_settings.base_currency</c>, fallback COP).</summary>
     private static async Task<string> ReadBaseCurrencyAsync(SqliteConnection c, long userId, CancellationToken ct)

@@ -23,7 +23,7 @@ public partial class MobileGoalFormPage : ContentPage
             return label;
         }
 
-        static Binding HasValue(string path) =>
+        static Binding HasValueBinding(string path) =>
             new Binding(path, converter: (IValueConverter)Resource("StringHasValue"));
 
         Root = this;
@@ -53,12 +53,12 @@ public partial class MobileGoalFormPage : ContentPage
 
         var errorLabel = new Label { TextColor = (Color)Resource("Danger") };
         errorLabel.SetBinding(Label.TextProperty, new Binding("ErrorMessage"));
-        errorLabel.SetBinding(IsVisibleProperty, HasValue("ErrorMessage"));
+        errorLabel.SetBinding(IsVisibleProperty, HasValueBinding("ErrorMessage"));
         content.Children.Add(errorLabel);
 
         var successLabel = new Label { TextColor = (Color)Resource("Success") };
         successLabel.SetBinding(Label.TextProperty, new Binding("SuccessMessage"));
-        successLabel.SetBinding(IsVisibleProperty, HasValue("SuccessMessage"));
+        successLabel.SetBinding(IsVisibleProperty, HasValueBinding("SuccessMessage"));
         content.Children.Add(successLabel);
 
         var form = new VerticalStackLayout { Spacing = 10 };
@@ -161,7 +161,7 @@ public partial class MobileGoalFormPage : ContentPage
             TextColor = (Color)Resource("Gray500")
         };
         fundSummaryLabel.SetBinding(Label.TextProperty, new Binding("FundSummaryLabel"));
-        fundSummaryLabel.SetBinding(IsVisibleProperty, HasValue("FundSummaryLabel"));
+        fundSummaryLabel.SetBinding(IsVisibleProperty, HasValueBinding("FundSummaryLabel"));
         form.Children.Add(fundSummaryLabel);
 
         ColorField = FieldLabel("sparkles", "Color");
