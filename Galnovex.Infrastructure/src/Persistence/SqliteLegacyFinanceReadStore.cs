@@ -562,8 +562,10 @@ LIMIT 8;
 
     private static async Task<string> ReadUserNameAsync(SqliteConnection connection, CancellationToken ct)
     {
+        var userId = await SqliteCurrentUser.ResolveReadOnlyAsync(connection, ct).ConfigureAwait(false);
         await using var cmd = connection.CreateCommand();
-        cmd.CommandText = "SELECT name FROM users ORDER BY id ASC LIMIT 1;";
+        cmd.CommandText = "SELECT name FROM users WHERE id = $u;";
+        cmd.Parameters.AddWithValue("$u", userId);
         var result = await cmd.ExecuteScalarAsync(ct);
         return result?.ToString() ?? "Usuario";
     }
