@@ -78,7 +78,7 @@ public sealed partial class SqliteModuleListStore : IModuleListStore
                 "capital" or "assignments" => await LoadCapitalAsync(connection, sessionUserId, cancellationToken),
                 "asset-items" or "assets" => await LoadAssetsAsync(connection, moduleId.Equals("asset-items", StringComparison.OrdinalIgnoreCase) ? "assets" : "portfolio", sessionUserId, cancellationToken),
                 "goals" => await LoadGoalsAsync(connection, cancellationToken),
-                "projects" => await LoadProjectsTracedAsync(connection, cancellationToken),
+                "projects" => await LoadProjectsModuleAsync(connection, cancellationToken),
                 "projects-open" => await LoadOpenProjectsForNewRecordsAsync(connection, cancellationToken),
                 "income-sources-open" => await LoadOpenIncomeSourcesForNewRecordsAsync(connection, cancellationToken),
                 "habits" => await LoadHabitsModuleAsync(connection, cancellationToken),

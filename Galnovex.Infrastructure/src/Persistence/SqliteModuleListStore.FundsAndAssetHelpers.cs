@@ -419,7 +419,7 @@ ORDER BY valued_at ASC;
         return dt.ToString("dd MMM yyyy", System.Globalization.CultureInfo.GetCultureInfo("es-CO"));
     }
 
-    private async Task<ModuleListReadModel> LoadProjectsTracedAsync(SqliteConnection c, CancellationToken ct)
+    private async Task<ModuleListReadModel> LoadProjectsModuleAsync(SqliteConnection c, CancellationToken ct)
     {
         return await LoadProjectsAsync(c, ct).ConfigureAwait(false);
     }
