@@ -25,8 +25,9 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
             throw new InvalidOperationException("El contenido no puede superar 20000 caracteres.");
         }
 
-        // Attachment sizes are checked before anything is written, so an oversized file leaves the
-        // entry, its tags, link and attachments untouched.
+        // Attachment sizes (at most 10 * 1024 * 1024 = 10485760 bytes each) are checked before
+        // anything is written, so an oversized file leaves the entry, its tags, link and
+        // attachments untouched.
         foreach (var srcPath in data.PendingAttachmentPaths ?? []) {
             if (!string.IsNullOrWhiteSpace(srcPath) && File.Exists(srcPath)
                 && new FileInfo(srcPath).Length > 10 * 1024 * 1024) {
@@ -145,12 +146,6 @@ public sealed partial class SqliteFinancialMutationStore : IFinancialMutationSto
                 }
 
                 var fi = new FileInfo(srcPath);
-                // The limit is 10 * 1024 * 1024 = 10485760 bytes. All sizes were already checked
-                // before the entry was saved; this repeats the check per file inside the loop.
-                if (fi.Length > 10 * 1024 * 1024) {
-                    throw new InvalidOperationException("Cada adjunto debe pesar máximo 10 MB.");
-                }
-
                 var originalName = fi.Name;
                 var storedName = $"{Guid.NewGuid():N}{fi.Extension}";
                 var destPath = Path.Combine(destRoot, storedName);
