@@ -96,12 +96,12 @@ public sealed class SqliteLegacyFinanceReadStore : ILegacyFinanceReadStore
             // These reads are optional. On failure they yield an empty list or a fallback value
             // and the rest of the dashboard still loads.
             var projects = await SafeReadAsync(() => ReadProjectsAsync(connection, cancellationToken));
-            var habits = await SafeReadAsync(() => ReadHabitsAsync(connection, cancellationToken));
+            var habits = await SafeReadAsync(() => ReadHabitsAsync(connection, userId, cancellationToken));
             // Upcoming dues reuse the goals already read rather than querying goals again.
-            var upcoming = await SafeReadAsync(() => ReadUpcomingDuesAsync(connection, goals, cancellationToken));
+            var upcoming = await SafeReadAsync(() => ReadUpcomingDuesAsync(connection, userId, goals, cancellationToken));
             var setup = await SafeReadSetupAsync(connection, cancellationToken);
             var backup = await SafeReadBackupSyncAsync(connection, cancellationToken);
-            var user = await SafeScalarAsync(() => ReadUserNameAsync(connection, cancellationToken), "Usuario");
+            var user = await SafeScalarAsync(() => ReadUserNameAsync(connection, userId, cancellationToken), "Usuario");
             // The latest snapshot's currency wins. The snapshot query already turns a null
             // currency into USD, so settings are only consulted when there is no snapshot row at
             // all.
@@ -534,9 +534,9 @@ LIMIT 5;
 
     private static async Task<IReadOnlyList<HabitRow>> ReadHabitsAsync(
         SqliteConnection connection,
+        long userId,
         CancellationToken ct)
     {
-        var userId = await SqliteCurrentUser.ResolveReadOnlyAsync(connection, ct).ConfigureAwait(false);
         await using var cmd = connection.CreateCommand();
         cmd.CommandText = """
 SELECT name, COALESCE(CAST(target_value AS TEXT) || ' ' || COALESCE(unit, ''), '')
@@ -560,9 +560,8 @@ LIMIT 8;
         return list;
     }
 
-    private static async Task<string> ReadUserNameAsync(SqliteConnection connection, CancellationToken ct)
+    private static async Task<string> ReadUserNameAsync(SqliteConnection connection, long userId, CancellationToken ct)
     {
-        var userId = await SqliteCurrentUser.ResolveReadOnlyAsync(connection, ct).ConfigureAwait(false);
         await using var cmd = connection.CreateCommand();
         cmd.CommandText = "SELECT name FROM users WHERE id = $u;";
         cmd.Parameters.AddWithValue("$u", userId);
@@ -765,11 +764,11 @@ LIMIT 40;
 
     private static async Task<IReadOnlyList<UpcomingDueRow>> ReadUpcomingDuesAsync(
         SqliteConnection connection,
+        long userId,
         IReadOnlyList<GoalRow> goals,
         CancellationToken ct)
     {
         var items = new List<(string Key, UpcomingDueRow Row)>();
-        var userId = await SqliteCurrentUser.ResolveReadOnlyAsync(connection, ct).ConfigureAwait(false);
 
         try
         {
