@@ -52,8 +52,18 @@ public sealed class LicenceReminderUpdateTests
         Assert.Null(habit.ErrorMessage);
 
         var before = DateTime.Now;
-        app.Run(() => app.Get<IMobileReminderCoordinator>().ScheduleAllAsync());
-        var pending = LocalNotificationCenter.Current.Pending;
+        // The app schedules reminders by itself a few seconds after start, and a call made while that
+        // run is busy returns at once: ask again until a run has seen the debt.
+        IReadOnlyList<NotificationRequest> pending;
+        var tries = 0;
+        do
+        {
+            if (tries++ > 0)
+                Thread.Sleep(250);
+            app.Run(() => app.Get<IMobileReminderCoordinator>().ScheduleAllAsync());
+            pending = LocalNotificationCenter.Current.Pending;
+        }
+        while (tries < 40 && !pending.Any(n => n.NotificationId is > 931000 and <= 931050));
 
         // Three days before is already past: the rule moves it to today at 07:30, or two minutes on once that has gone.
         var due = Assert.Single(pending, n => n.NotificationId is > 931000 and <= 931050);
