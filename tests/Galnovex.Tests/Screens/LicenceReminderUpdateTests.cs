@@ -63,10 +63,10 @@ public sealed class LicenceReminderUpdateTests
             app.Run(() => app.Get<IMobileReminderCoordinator>().ScheduleAllAsync());
             pending = LocalNotificationCenter.Current.Pending;
         }
-        while (tries < 40 && !pending.Any(n => n.NotificationId is > 931000 and <= 931050));
+        while (tries < 40 && !pending.Any(IsDueReminder));
 
         // Three days before is already past: the rule moves it to today at 07:30, or two minutes on once that has gone.
-        var due = Assert.Single(pending, n => n.NotificationId is > 931000 and <= 931050);
+        var due = Assert.Single(pending, IsDueReminder);
         Assert.Equal("Banco Uno · vence en 2 días", due.Description);
         var at = due.Schedule.NotifyTime!.Value;
         Assert.True(at == DateTime.Today.AddHours(7.5) || (at > before && at <= DateTime.Now.AddMinutes(2)), at.ToString("O"));
@@ -75,6 +75,8 @@ public sealed class LicenceReminderUpdateTests
         Assert.NotEmpty(habitReminders);
         Assert.All(habitReminders, n => Assert.Equal(new TimeSpan(21, 30, 0), n.Schedule.NotifyTime!.Value.TimeOfDay));
         Assert.Contains(habitReminders, n => n.Schedule.NotifyTime!.Value.DayOfWeek == DayOfWeek.Monday);
+
+        static bool IsDueReminder(NotificationRequest n) => n.NotificationId is > 931000 and <= 931050;
     }
 
     [Fact]
