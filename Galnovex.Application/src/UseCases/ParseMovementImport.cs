@@ -20,12 +20,12 @@ public sealed class ParseMovementImport
     private readonly IFinancialEngine _engine;
 
     /// <summary>
-    /// Amount pattern: optional sign and currency token, then either grouped thousands with a
-    /// required 1–2 digit decimal tail ("1.234.567,89") or plain digits with optional decimals
-    /// ("1500"). The lookbehind stops a match from starting right after a letter.
+    /// Amount pattern: optional sign and currency token, then either grouped thousands with an
+    /// optional 1–2 digit decimal tail ("1.234.567,89", "1.500") or plain digits with optional
+    /// decimals ("1500"). The lookbehind stops a match from starting right after a letter.
     /// </summary>
     private static readonly Regex MoneyRx = new(
-        @"(?<![A-Za-z])(?<sign>[+-])?\s*(?:\$|USD|COP|EUR)?\s*(?<num>\d{1,3}(?:[.,]\d{3})*(?:[.,]\d{1,2})|\d+(?:[.,]\d{1,2})?)",
+        @"(?<![A-Za-z])(?<sign>[+-])?\s*(?:\$|USD|COP|EUR)?\s*(?<num>\d{1,3}(?:[.,]\d{3})+(?:[.,]\d{1,2})?|\d+(?:[.,]\d{1,2})?)",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     /// <summary>
@@ -509,12 +509,13 @@ public sealed class ParseMovementImport
             else
                 num = num.Replace(",", "", StringComparison.Ordinal);
         }
-        else if (num.Contains(','))
+        else if (num.Contains(',') || num.Contains('.'))
         {
-            var parts = num.Split(',');
-            // A lone comma with at most two digits after it is decimal ("12,5" → 12.5); otherwise
-            // it groups thousands ("1,500" → 1500).
-            num = parts[^1].Length <= 2 ? num.Replace(",", ".", StringComparison.Ordinal) : num.Replace(",", "", StringComparison.Ordinal);
+            var sep = num.Contains(',') ? "," : ".";
+            var parts = num.Split(sep);
+            // A lone separator kind with at most two digits after it is decimal ("12,5" → 12.5);
+            // otherwise it groups thousands ("1,500" or "1.500.000" → 1500, 1500000).
+            num = parts[^1].Length <= 2 ? num.Replace(sep, ".", StringComparison.Ordinal) : num.Replace(sep, "", StringComparison.Ordinal);
         }
 
         if (!decimal.TryParse(num, NumberStyles.Number, CultureInfo.InvariantCulture, out var value))

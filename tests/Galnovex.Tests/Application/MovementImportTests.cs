@@ -74,6 +74,8 @@ public sealed class MovementImportTests
     [InlineData("1.234.567,89", 1234567.89, "COP", MovementImportKind.Unknown)]
     [InlineData("1,234.56", 1234.56, "COP", MovementImportKind.Unknown)]
     [InlineData("12,5", 12.5, "COP", MovementImportKind.Unknown)]
+    [InlineData("1.500.000", 1500000, "COP", MovementImportKind.Unknown)]
+    [InlineData("1,500", 1500, "COP", MovementImportKind.Unknown)]
     [InlineData("USD 20.75", 20.75, "USD", MovementImportKind.Unknown)]
     [InlineData("-45000", 45000, "COP", MovementImportKind.Expense)]
     public async Task Csv_amounts_handle_separators_currency_and_sign(string amount, double expected, string currency, MovementImportKind kind)
