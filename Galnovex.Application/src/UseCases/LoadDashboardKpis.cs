@@ -76,8 +76,8 @@ public sealed class LoadDashboardKpis
 
         // Converts one amount from a source currency (the ledger currency unless given) into the
         // display currency. When the service returns null, the original amount passes through
-        // unchanged, so a failed rate leaves that figure in its source currency while labels
-        // elsewhere say target.
+        // unchanged and the model is returned unconverted, in the ledger currency, below.
+        var missingRate = false;
         async Task<decimal> Conv(decimal amount, string from = LedgerCurrency)
         {
             if (string.Equals(from, target, StringComparison.OrdinalIgnoreCase))
@@ -86,6 +86,7 @@ public sealed class LoadDashboardKpis
             // own, one awaited call after another, so a dashboard with many rows makes that many
             // sequential service calls.
             var r = await _currency.ConvertAsync(1, amount, from, target, ct).ConfigureAwait(false);
+            missingRate |= r is null;
             return r?.Amount ?? amount;
         }
 
@@ -241,6 +242,10 @@ public sealed class LoadDashboardKpis
         decimal? engineGross = model.EngineGrossLiquidity is null
             ? null
             : await Conv(model.EngineGrossLiquidity.Value).ConfigureAwait(false);
+
+        if (missingRate)
+            return Clone(model, model.Snapshot, model.Period, model.Status, model.SavingsRate,
+                model.EngineAvailableCapital, model.EngineGrossLiquidity, model.EngineIdentityOk, baseCurrency: LedgerCurrency);
 
         // Savings rate, net worth, debts and total assets are recomputed from converted figures so
         // the status compares amounts in a single currency.

@@ -38,6 +38,18 @@ public sealed class StoreTests
     }
 
     [Fact]
+    public async Task Dashboard_without_a_rate_for_the_base_currency_stays_in_the_ledger_currency()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        await app.Get<SaveCurrencySettings>().ExecuteAsync(app.UserId, "EUR", "automatic", false, 7);
+        await app.IncomeAsync(1000m);
+
+        var dashboard = await app.Get<LoadDashboardKpis>().ExecuteAsync();
+
+        Assert.Equal(("COP", 1000m), (dashboard.BaseCurrency, dashboard.Period.MonthIncome));
+    }
+
+    [Fact]
     public async Task Income_utility_and_distribution_reach_the_funds_in_the_snapshot()
     {
         await using var app = await FreshInstall.StartAsync();
