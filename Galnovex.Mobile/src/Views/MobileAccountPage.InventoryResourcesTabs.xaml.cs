@@ -49,7 +49,7 @@ public partial class MobileAccountPage : ContentPage
         }
     }
 
-    private sealed class AccountBlockTemplate
+    private sealed partial class AccountBlockTemplate
     {
         public AccountBlockTemplate()
         {
