@@ -1431,13 +1431,13 @@ public sealed class SqliteBackupsStore : IBackupsStore
         // the freshly built archive is ready to replace it.
         File.Copy(mainPath, historical, false);
 
-        // A historical copy that fails inspection is deleted and the whole backup is aborted
-        // before the new snapshot is staged, so the main archive is left untouched.
+        // A historical copy that fails inspection is deleted and not kept as a version; the backup
+        // goes on, so the damaged main archive is replaced by the new snapshot.
         var inspection = BackupArchiveInspector.Inspect(historical, AppVersion);
         if (!inspection.Valid)
         {
             try { File.Delete(historical); } catch (IOException) { }
-            throw new InvalidOperationException("La versión anterior no pasó la validación de integridad: " + inspection.Message);
+            return;
         }
 
         var checksum = ComputeSha256(historical);

@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using Galnovex.Application.Abstractions;
+using Galnovex.Application.ReadModels;
 using Galnovex.Domain.Finance;
 using Microsoft.Data.Sqlite;
 
@@ -46,6 +47,22 @@ public sealed class BackupRoundTripTests
         Assert.True(report.Success, report.Message);
         Assert.Equal(["income|2024-03-01|Antes del respaldo|1000|COP"], host.Movements(user));
         Assert.True(File.Exists(report.SafetyBackupPath));
+    }
+
+    [Fact]
+    public async Task Backup_with_version_history_replaces_a_damaged_main_archive()
+    {
+        using var host = new InfraHost();
+        var (user, source) = await host.SignUpAsync();
+        await AddIncomeAsync(host, user, source, "En el respaldo");
+        var store = host.Get<IBackupsStore>();
+        var archive = (await store.CreateLocalBackupAsync(user))!.Path;
+        await store.SaveLocalSettingsAsync(new BackupsLocalSettings { Directory = Path.GetDirectoryName(archive)!, VersionHistoryEnabled = true });
+        File.WriteAllText(archive, "no es un zip");
+
+        var fresh = await store.CreateLocalBackupAsync(user);
+
+        Assert.True((await store.InspectArchiveByIdAsync(fresh!.Id)).Valid);
     }
 
     [Fact]
