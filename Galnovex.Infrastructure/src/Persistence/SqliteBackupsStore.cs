@@ -69,7 +69,8 @@ public sealed class SqliteBackupsStore : IBackupsStore
                           ?? await ReadConnectionAsync(c, "google", userId, cancellationToken).ConfigureAwait(false)
                           ?? await ReadConnectionAsync(c, "onedrive", userId, cancellationToken).ConfigureAwait(false)
                           ?? await ReadConnectionAsync(c, "microsoft", userId, cancellationToken).ConfigureAwait(false)
-                          ?? await ReadConnectionAsync(c, "folder", userId, cancellationToken).ConfigureAwait(false);
+                          ?? await ReadConnectionAsync(c, "folder", userId, cancellationToken).ConfigureAwait(false)
+                          ?? await ReadConnectionAsync(c, "custom_folder", userId, cancellationToken).ConfigureAwait(false);
 
             var gd = await ReadConnectionAsync(c, "google_drive", userId, cancellationToken).ConfigureAwait(false)
                      ?? await ReadConnectionAsync(c, "google", userId, cancellationToken).ConfigureAwait(false);
@@ -113,7 +114,7 @@ public sealed class SqliteBackupsStore : IBackupsStore
                 Title = providerName,
                 Lead = current is null
                     ? "Selecciona Google Drive, OneDrive o conserva los respaldos locales."
-                    : string.Equals(current.DisplayName, "Carpeta local", StringComparison.OrdinalIgnoreCase)
+                    : string.Equals(providerName, "Almacenamiento local", StringComparison.OrdinalIgnoreCase)
                         ? "Respaldos protegidos en una carpeta elegida en este equipo."
                         : "Respaldos sincronizados en la nube protegida con tu recuperación.",
                 ProviderName = providerName,

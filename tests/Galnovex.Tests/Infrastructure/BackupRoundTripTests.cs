@@ -66,6 +66,20 @@ public sealed class BackupRoundTripTests
     }
 
     [Fact]
+    public async Task Connecting_a_local_folder_makes_it_the_active_provider()
+    {
+        using var host = new InfraHost();
+        var (user, _) = await host.SignUpAsync();
+        var store = host.Get<IBackupsStore>();
+        await store.ConnectLocalFolderAsync(Directory.CreateDirectory(Path.Combine(host.Root, "carpeta")).FullName, user);
+
+        var hero = (await store.LoadAsync(user)).HeroStatus;
+
+        Assert.Equal(("Almacenamiento local", true), (hero.Title, hero.HasActiveProvider));
+        Assert.Contains("carpeta", hero.Lead);
+    }
+
+    [Fact]
     public async Task Restore_refuses_a_newer_archive_and_upgrades_an_older_schema()
     {
         using var host = new InfraHost();
