@@ -69,7 +69,8 @@ public sealed class SqliteBackupsStore : IBackupsStore
                           ?? await ReadConnectionAsync(c, "google", userId, cancellationToken).ConfigureAwait(false)
                           ?? await ReadConnectionAsync(c, "onedrive", userId, cancellationToken).ConfigureAwait(false)
                           ?? await ReadConnectionAsync(c, "microsoft", userId, cancellationToken).ConfigureAwait(false)
-                          ?? await ReadConnectionAsync(c, "folder", userId, cancellationToken).ConfigureAwait(false);
+                          ?? await ReadConnectionAsync(c, "folder", userId, cancellationToken).ConfigureAwait(false)
+                          ?? await ReadConnectionAsync(c, "custom_folder", userId, cancellationToken).ConfigureAwait(false);
 
             var gd = await ReadConnectionAsync(c, "google_drive", userId, cancellationToken).ConfigureAwait(false)
                      ?? await ReadConnectionAsync(c, "google", userId, cancellationToken).ConfigureAwait(false);
@@ -113,7 +114,7 @@ public sealed class SqliteBackupsStore : IBackupsStore
                 Title = providerName,
                 Lead = current is null
                     ? "Selecciona Google Drive, OneDrive o conserva los respaldos locales."
-                    : string.Equals(current.DisplayName, "Carpeta local", StringComparison.OrdinalIgnoreCase)
+                    : string.Equals(providerName, "Almacenamiento local", StringComparison.OrdinalIgnoreCase)
                         ? "Respaldos protegidos en una carpeta elegida en este equipo."
                         : "Respaldos sincronizados en la nube protegida con tu recuperación.",
                 ProviderName = providerName,
@@ -1431,13 +1432,13 @@ public sealed class SqliteBackupsStore : IBackupsStore
         // the freshly built archive is ready to replace it.
         File.Copy(mainPath, historical, false);
 
-        // A historical copy that fails inspection is deleted and the whole backup is aborted
-        // before the new snapshot is staged, so the main archive is left untouched.
+        // A historical copy that fails inspection is deleted and not kept as a version; the backup
+        // goes on, so the damaged main archive is replaced by the new snapshot.
         var inspection = BackupArchiveInspector.Inspect(historical, AppVersion);
         if (!inspection.Valid)
         {
             try { File.Delete(historical); } catch (IOException) { }
-            throw new InvalidOperationException("La versión anterior no pasó la validación de integridad: " + inspection.Message);
+            return;
         }
 
         var checksum = ComputeSha256(historical);
