@@ -17,6 +17,11 @@ public partial class MobileFinancialPurposesPage : ContentPage
     {
         InitializeComponent();
         BindingContext = _viewModel = viewModel;
+        RefreshHost.Command = new Command(async () =>
+        {
+            await _viewModel.LoadCommand.ExecuteAsync(null);
+            RefreshHost.IsRefreshing = false;
+        });
     }
 
     protected override async void OnAppearing()

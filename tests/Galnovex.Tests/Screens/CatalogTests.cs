@@ -1,6 +1,8 @@
 using Galnovex.Application.Localization.UiStrings;
+using Galnovex.Mobile.Navigation;
 using Galnovex.Mobile.Shared.ViewModels;
 using Galnovex.Tests.Host;
+using static Galnovex.Tests.Screens.CapitalTests;
 
 namespace Galnovex.Tests.Screens;
 
@@ -30,6 +32,25 @@ public sealed class CatalogTests
 
         var purposes = Board(app, "financial-purposes");
         Assert.Equal(("Finalidades financieras", "1", "Activo"), (purposes.Title, purposes.PurposeActiveCount, purposes.Items[0].Badge));
+    }
+
+    [Fact]
+    public void Pulling_the_purposes_page_reloads_it_and_stops_the_spinner()
+    {
+        using var app = new ScreenHost();
+        app.Run(() => { app.Get<MobileSessionHost>().ShowMain(); return Task.CompletedTask; });
+        app.Idle();
+        app.Run(() => Shell.Current.GoToAsync("mobile-financial-purposes"));
+        app.Idle();
+        var form = Form(app, "financial-purposes");
+        form.Name = "Libertad financiera";
+        app.Run(() => form.SaveCommand.ExecuteAsync(null));
+
+        var refresh = app.App.Ui.Invoke(() => (RefreshView)((ContentPage)Shell.Current.CurrentPage).Content);
+        app.App.Ui.Invoke(() => refresh.IsRefreshing = true);
+        app.Idle();
+        Assert.False(app.App.Ui.Invoke(() => refresh.IsRefreshing));
+        Assert.Contains("Libertad financiera", Screen(app));
     }
 
     [Fact]
