@@ -133,6 +133,7 @@ public partial class MobileCapitalPage : ContentView, IMobileTab
     {
         if (e.Parameter is MobileCapitalDetailModel item)
         {
+            _model.SelectedItem = item;
             PopulateForm(item);
         }
     }
