@@ -48,7 +48,8 @@ public partial class MobileAssignCapitalPage : ContentPage, IQueryAttributable
     private bool _isRefreshingAssignableCapital;
     private bool _isBalanceUpdated;
     /// <summary>
-    /// The mode starts as InKind until one is chosen on this page.
+    /// The mode starts as InKind until the loaded draft or record sets it or one is chosen on this
+    /// page.
     /// </summary>
     private CapitalIncreaseContributionMode _contributionMode = CapitalIncreaseContributionMode.InKind;
 
@@ -280,6 +281,9 @@ public partial class MobileAssignCapitalPage : ContentPage, IQueryAttributable
             SetFieldValue(form, "RecordYear", payload.RecordYear);
             SetFieldValue(form, "RecordMonth", payload.RecordMonth);
             SetFieldValue(form, "ContributionMode", payload.ContributionMode);
+            _contributionMode = payload.ContributionMode;
+            ApplyContributionModeConstraints();
+            RefreshContributionModeSelectionUi();
             SetFieldValue(form, "AccountingOfficerIds", payload.AccountingOfficerIds);
 
             await ApplyMergedFieldLayoutAsync();
