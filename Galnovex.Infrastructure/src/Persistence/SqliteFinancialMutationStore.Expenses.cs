@@ -280,16 +280,20 @@ WHERE id = $id;
         {
             long userId;
             string paymentStatus;
+            long? projectId;
+            decimal amount;
             await using (var q = c.CreateCommand())
             {
                 q.Transaction = tx;
-                q.CommandText = "SELECT user_id, payment_status FROM expenses WHERE id = $id;";
+                q.CommandText = "SELECT user_id, payment_status, project_id, COALESCE(amount, 0) FROM expenses WHERE id = $id;";
                 q.Parameters.AddWithValue("$id", expenseId);
                 await using var r = await q.ExecuteReaderAsync(cancellationToken);
                 if (!await r.ReadAsync(cancellationToken))
                     throw new InvalidOperationException($"Gasto {expenseId} no encontrado.");
                 userId = Convert.ToInt64(r.GetValue(0));
                 paymentStatus = Convert.ToString(r.GetValue(1)) ?? "";
+                projectId = r.IsDBNull(2) ? null : Convert.ToInt64(r.GetValue(2));
+                amount = Convert.ToDecimal(r.GetValue(3));
             }
             await using (var q = c.CreateCommand())
             {
@@ -311,10 +315,13 @@ WHERE id = $id;
                     throw new InvalidOperationException($"Gasto {expenseId} no encontrado.");
             }
             // Stored status is compared ignoring case, since older rows may not be lowercased the
-            // way new writes are. Only a paid expense had fed the financial state, so only its
-            // removal triggers a resync.
+            // way new writes are. Only a paid expense had fed the financial state and its project's
+            // expense total, so only its removal takes it off that total and triggers a resync.
             if (string.Equals(paymentStatus, "paid", StringComparison.OrdinalIgnoreCase))
             {
+                if (projectId is > 0)
+                    await ApplyProjectExpenseDeltaAsync(c, projectId.Value, -amount, cancellationToken)
+                        .ConfigureAwait(false);
                 await SyncFinancialStateCoreAsync(
                     c, tx, userId,
                     $"Sincronización tras eliminar gasto #{expenseId}",

@@ -199,6 +199,25 @@ public sealed class StoreTests
     }
 
     [Fact]
+    public async Task Deleting_a_paid_project_expense_takes_it_off_the_project_total()
+    {
+        await using var app = await FreshInstall.StartAsync();
+        await app.IncomeAsync(1000m);
+        var project = await app.Engine.RegisterProjectAsync(app.UserId, new ProjectWriteData(
+            "Tienda web", "ACME", "Ana", 2000m, "COP", Today, null, "in_progress", "high", 10, ""));
+        var expense = await app.Engine.RegisterExpenseAsync(app.UserId,
+            new ExpenseWriteData(300m, "Hosting", Today, "paid", true, ProjectId: project));
+        Assert.Equal(300m, Assert.Single((await app.ModuleAsync("projects")).ProjectCards).ExpensesAmount);
+
+        await app.Engine.DeleteExpenseAsync(expense);
+
+        var card = Assert.Single((await app.ModuleAsync("projects")).ProjectCards);
+        Assert.Equal(0m, card.ExpensesAmount);
+        Assert.Equal(2000m, card.UtilityAmount);
+        app.AssertNoFaults();
+    }
+
+    [Fact]
     public async Task Other_writes_show_up_in_their_module_lists()
     {
         await using var app = await FreshInstall.StartAsync();
