@@ -84,10 +84,11 @@ internal static class VoiceSpanishAmountParser
         RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
     /// <summary>
-    /// A bare "m" suffix counts as thousands, so "50m" reads as 50000.
+    /// A bare "m" suffix counts as thousands, so "50m" reads as 50000. One or two decimals after a
+    /// comma or point are kept, so "2,5 millones" and "2.5 millones" read as 2500000.
     /// </summary>
     private static readonly Regex DigitPlainOrMilRegex = new(
-        @"\b(?<amount>\d+)\s*(?<mult>mil|millones|millon|m)?\b",
+        @"\b(?<amount>\d+(?:[.,]\d{1,2})?)\s*(?<mult>mil|millones|millon|m)?\b",
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     private static readonly Regex WordMilRegex = new(
@@ -159,7 +160,7 @@ internal static class VoiceSpanishAmountParser
 
         foreach (Match match in DigitPlainOrMilRegex.Matches(normalized))
         {
-            if (!TryParseDigitToken(match.Groups["amount"].Value, out var parsed))
+            if (!TryParseDigitToken(match.Groups["amount"].Value.Replace('.', ','), out var parsed))
             {
                 continue;
             }

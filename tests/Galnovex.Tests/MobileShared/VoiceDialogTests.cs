@@ -54,6 +54,7 @@ public sealed class VoiceDialogTests
     [InlineData("doscientos", 200, true)]
     [InlineData("500", 500, true)]
     [InlineData("12 meal", 12_000, true)]
+    [InlineData("2.5 millones", 2_500_000, false)]
     public void Spoken_amounts_parse_and_doubtful_ones_are_flagged(string text, decimal amount, bool doubtful)
     {
         Assert.Equal(amount, VoiceSpanishAmountParser.TryParse(text, out var low));
@@ -64,6 +65,7 @@ public sealed class VoiceDialogTests
     [InlineData("250,50", 250.50)]
     [InlineData("-5", -5)]
     [InlineData("50 mil", 50_000)]
+    [InlineData("2,5 millones", 2_500_000)]
     public void Typed_amounts_keep_decimals_and_sign_and_word_amounts_still_parse(string text, decimal amount)
     {
         Assert.True(Galnovex.Mobile.Shared.Formatting.MobileMoneyFormatter.TryParseAmount(text, out var got));
