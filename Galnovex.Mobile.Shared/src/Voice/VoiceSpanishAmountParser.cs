@@ -5,7 +5,7 @@ namespace Galnovex.Mobile.Shared.Voice;
 
 /// <summary>
 /// Finds a money amount in recognized text. Parsers run from most to least explicit: separated
-/// digits, plain digits with an optional multiplier, number words before "mil", number words before
+/// digits, plain digits with an optional multiplier, number words around "mil", number words before
 /// "millon", then a short phrase made only of number words.
 /// </summary>
 internal static class VoiceSpanishAmountParser
@@ -91,8 +91,13 @@ internal static class VoiceSpanishAmountParser
         @"\b(?<amount>\d+(?:[.,]\d{1,2})?)\s*(?<mult>mil|millones|millon|m)?\b",
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
+    /// <summary>
+    /// Number words before "mil", with any words for millions before them and any number words
+    /// after, so "un millon doscientos mil" gives 1200000 and "dos mil quinientos" gives 2500. "un"
+    /// and "una" are not taken after "mil", so "veinte mil un almuerzo" stays 20000.
+    /// </summary>
     private static readonly Regex WordMilRegex = new(
-        @"\b(?<head>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos|y|\s)+)\s+mil(?:es)?(?:\s+pesos)?\b",
+        @"\b(?:(?<millions>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos|y|\s)+)\s+mill(?:on|ones)\s+)?(?<head>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos|y|\s)+)\s+mil(?:es)?(?<tail>(?:\s+(?:y\s+)?(?:uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos)\b)*)(?:\s+pesos)?\b",
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     /// <summary>
@@ -213,7 +218,7 @@ internal static class VoiceSpanishAmountParser
                 headValue = 1;
             }
 
-            amount = headValue * 1000m;
+            amount = ParseBlock(wordMil.Groups["millions"].Value) * 1_000_000m + headValue * 1000m + ParseBlock(wordMil.Groups["tail"].Value);
             start = wordMil.Index;
             length = wordMil.Length;
             return true;

@@ -54,6 +54,8 @@ public sealed class VoiceDialogTests
     [InlineData("doscientos", 200, true)]
     [InlineData("500", 500, true)]
     [InlineData("12 meal", 12_000, true)]
+    [InlineData("dos mil quinientos", 2_500, false)]
+    [InlineData("un millon doscientos mil", 1_200_000, false)]
     [InlineData("2.5 millones", 2_500_000, false)]
     public void Spoken_amounts_parse_and_doubtful_ones_are_flagged(string text, decimal amount, bool doubtful)
     {
