@@ -91,8 +91,8 @@ internal static class VoiceTextMatcher
             n = "nuevo ingreso" + n[10..];
         }
 
-        // Order matters: longer phrases such as "ten thousand" must be replaced before the bare
-        // "thousand", or they would become "ten mil".
+        // Order matters: longer phrases such as "ten thousand" or "twelve thousand" must be
+        // replaced before the bare "thousand", or they would become "ten mil".
         return n
             .Replace("no ingreso", "nuevo ingreso", StringComparison.Ordinal)
             .Replace("know ingreso", "nuevo ingreso", StringComparison.Ordinal)
@@ -105,7 +105,6 @@ internal static class VoiceTextMatcher
             .Replace(" debt ", " deuda ", StringComparison.Ordinal)
             .Replace("ten thousand", "diez mil", StringComparison.Ordinal)
             .Replace("five thousand", "cinco mil", StringComparison.Ordinal)
-            .Replace("thousand", "mil", StringComparison.Ordinal)
             .Replace("ds mean", "diez mil", StringComparison.Ordinal)
             .Replace("dis mean", "diez mil", StringComparison.Ordinal)
             .Replace("this mean", "diez mil", StringComparison.Ordinal)
@@ -119,6 +118,7 @@ internal static class VoiceTextMatcher
             .Replace("twelve thousand", "doce mil", StringComparison.Ordinal)
             .Replace("fifteen thousand", "quince mil", StringComparison.Ordinal)
             .Replace("twenty thousand", "veinte mil", StringComparison.Ordinal)
+            .Replace("thousand", "mil", StringComparison.Ordinal)
             .Replace("one hundred", "cien", StringComparison.Ordinal)
             .Replace("two hundred", "doscientos", StringComparison.Ordinal)
             .Replace("three hundred", "trescientos", StringComparison.Ordinal);

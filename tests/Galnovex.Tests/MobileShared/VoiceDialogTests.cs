@@ -133,6 +133,7 @@ public sealed class VoiceDialogTests
     {
         var intent = VoiceFinancialIntentParser.Parse("in greso de sien mil por ventas");
         Assert.Equal((VoiceFinancialIntentKind.Income, 100_000m), (intent.Kind, intent.Amount));
+        Assert.Equal(12_000m, VoiceFinancialIntentParser.Parse("new expense twelve thousand").Amount);
         Assert.Equal("debo 1.500 a Ana", VoiceSttTranscriptCorrector.Apply(" devo  1.5 mil a Ana "));
         Assert.Equal("Ana", VoiceSttTranscriptCorrector.Apply("a Ana", new VoiceConversationState { Step = VoiceConversationStep.AwaitDetail }));
         Assert.Equal("a Ana", VoiceSttTranscriptCorrector.Apply("a Ana", new VoiceConversationState()));
