@@ -101,12 +101,12 @@ internal static class VoiceSpanishAmountParser
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     /// <summary>
-    /// The word list here is shorter than for "mil", so a head such as "quince millones" is not
-    /// matched by this pattern.
+    /// The word list is the one for "mil", so "quince millones" and "sesenta y cinco millones" read
+    /// in full.
     /// The singular "millon" counts too ("un millón" is a recognition hint).
     /// </summary>
     private static readonly Regex WordMillonRegex = new(
-        @"\b(?<head>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|veinte|treinta|cuarenta|cincuenta|cien|ciento|doscientos|y|\s)+)\s+mill(?:on|ones)(?:\s+de)?(?:\s+pesos)?\b",
+        @"\b(?<head>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos|y|\s)+)\s+mill(?:on|ones)(?:\s+de)?(?:\s+pesos)?\b",
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     public static decimal? TryParse(string normalizedText)

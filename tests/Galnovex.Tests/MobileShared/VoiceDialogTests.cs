@@ -57,6 +57,7 @@ public sealed class VoiceDialogTests
     [InlineData("dos mil quinientos", 2_500, false)]
     [InlineData("un millon doscientos mil", 1_200_000, false)]
     [InlineData("2.5 millones", 2_500_000, false)]
+    [InlineData("sesenta y cinco millones", 65_000_000, false)]
     public void Spoken_amounts_parse_and_doubtful_ones_are_flagged(string text, decimal amount, bool doubtful)
     {
         Assert.Equal(amount, VoiceSpanishAmountParser.TryParse(text, out var low));
