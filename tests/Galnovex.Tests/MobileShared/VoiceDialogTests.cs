@@ -54,6 +54,10 @@ public sealed class VoiceDialogTests
     [InlineData("doscientos", 200, true)]
     [InlineData("500", 500, true)]
     [InlineData("12 meal", 12_000, true)]
+    [InlineData("dos mil quinientos", 2_500, false)]
+    [InlineData("un millon doscientos mil", 1_200_000, false)]
+    [InlineData("2.5 millones", 2_500_000, false)]
+    [InlineData("sesenta y cinco millones", 65_000_000, false)]
     public void Spoken_amounts_parse_and_doubtful_ones_are_flagged(string text, decimal amount, bool doubtful)
     {
         Assert.Equal(amount, VoiceSpanishAmountParser.TryParse(text, out var low));
@@ -64,6 +68,7 @@ public sealed class VoiceDialogTests
     [InlineData("250,50", 250.50)]
     [InlineData("-5", -5)]
     [InlineData("50 mil", 50_000)]
+    [InlineData("2,5 millones", 2_500_000)]
     public void Typed_amounts_keep_decimals_and_sign_and_word_amounts_still_parse(string text, decimal amount)
     {
         Assert.True(Galnovex.Mobile.Shared.Formatting.MobileMoneyFormatter.TryParseAmount(text, out var got));
@@ -129,6 +134,7 @@ public sealed class VoiceDialogTests
     {
         var intent = VoiceFinancialIntentParser.Parse("in greso de sien mil por ventas");
         Assert.Equal((VoiceFinancialIntentKind.Income, 100_000m), (intent.Kind, intent.Amount));
+        Assert.Equal(12_000m, VoiceFinancialIntentParser.Parse("new expense twelve thousand").Amount);
         Assert.Equal("debo 1.500 a Ana", VoiceSttTranscriptCorrector.Apply(" devo  1.5 mil a Ana "));
         Assert.Equal("Ana", VoiceSttTranscriptCorrector.Apply("a Ana", new VoiceConversationState { Step = VoiceConversationStep.AwaitDetail }));
         Assert.Equal("a Ana", VoiceSttTranscriptCorrector.Apply("a Ana", new VoiceConversationState()));
