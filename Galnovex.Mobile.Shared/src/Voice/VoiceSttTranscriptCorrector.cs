@@ -29,8 +29,7 @@ public static class VoiceSttTranscriptCorrector
     ];
 
     /// <summary>
-    /// "2,5 millones" or "1.5 mil": the amount parser would split the decimal at its separator and
-    /// read "5 millones", so the whole figure is written out ("2.500.000").
+    /// "2,5 millones" or "1.5 mil": the whole figure is written out ("2.500.000").
     /// </summary>
     private static readonly Regex DecimalBeforeMultiplier = new(@"\b(\d+)[.,](\d{1,2})\s*(millones|mill[oó]n|mil)\b", Options);
 
