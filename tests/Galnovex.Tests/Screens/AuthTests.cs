@@ -91,6 +91,7 @@ public sealed class AuthTests
     {
         using var s = new ScreenHost();
         var key = s.Run(() => s.Get<RecoveryKeyService>().RegenerateAsync(s.UserId)).Formatted;
+        Assert.Throws<InvalidOperationException>(() => s.Run(() => s.Get<IRecoveryKeyOwnershipProof>().ProveAsync(s.UserId, "una frase cualquiera")));
         Act(s, "tap", "Iniciar sesión");
         Act(s, "tap", "¿Olvidaste tu contraseña?");
         Act(s, "type", "\"Correo electrónico\"", "ana@example.com");
