@@ -91,13 +91,16 @@ internal static class VoiceSpanishAmountParser
         @"\b(?<amount>\d+(?:[.,]\d{1,2})?)\s*(?<mult>mil|millones|millon|m)?\b",
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
+    /// <summary>Number words from "uno" to "novecientos", as the word patterns below take them.</summary>
+    private const string NumberWords = @"uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos";
+
     /// <summary>
     /// Number words before "mil", with any words for millions before them and any number words
     /// after, so "un millon doscientos mil" gives 1200000 and "dos mil quinientos" gives 2500. "un"
     /// and "una" are not taken after "mil", so "veinte mil un almuerzo" stays 20000.
     /// </summary>
     private static readonly Regex WordMilRegex = new(
-        @"\b(?:(?<millions>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos|y|\s)+)\s+mill(?:on|ones)\s+)?(?<head>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos|y|\s)+)\s+mil(?:es)?(?<tail>(?:\s+(?:y\s+)?(?:uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos)\b)*)(?:\s+pesos)?\b",
+        $@"\b(?:(?<millions>(?:un|una|{NumberWords}|y|\s)+)\s+mill(?:on|ones)\s+)?(?<head>(?:un|una|{NumberWords}|y|\s)+)\s+mil(?:es)?(?<tail>(?:\s+(?:y\s+)?(?:{NumberWords})\b)*)(?:\s+pesos)?\b",
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     /// <summary>
@@ -106,7 +109,7 @@ internal static class VoiceSpanishAmountParser
     /// The singular "millon" counts too ("un millón" is a recognition hint).
     /// </summary>
     private static readonly Regex WordMillonRegex = new(
-        @"\b(?<head>(?:un|una|uno|dos|tres|cuatro|cinco|seis|siete|ocho|nueve|diez|once|doce|trece|catorce|quince|dieciseis|diecisiete|dieciocho|diecinueve|veinte|veinti\w*|treinta|cuarenta|cincuenta|sesenta|setenta|ochenta|noventa|cien|ciento|doscientos|trescientos|cuatrocientos|quinientos|seiscientos|setecientos|ochocientos|novecientos|y|\s)+)\s+mill(?:on|ones)(?:\s+de)?(?:\s+pesos)?\b",
+        $@"\b(?<head>(?:un|una|{NumberWords}|y|\s)+)\s+mill(?:on|ones)(?:\s+de)?(?:\s+pesos)?\b",
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     public static decimal? TryParse(string normalizedText)
