@@ -76,11 +76,12 @@ public sealed class LoadDashboardKpis
 
         // Converts one amount from a source currency (the ledger currency unless given) into the
         // display currency. When the service returns null, the original amount passes through
-        // unchanged and the model is returned unconverted, in the ledger currency, below.
+        // unchanged and the model is returned unconverted, in the ledger currency, below; the
+        // figures after it are then not sent to the service.
         var missingRate = false;
         async Task<decimal> Conv(decimal amount, string from = LedgerCurrency)
         {
-            if (string.Equals(from, target, StringComparison.OrdinalIgnoreCase))
+            if (missingRate || string.Equals(from, target, StringComparison.OrdinalIgnoreCase))
                 return amount;
             // The first argument is passed as 1 on every call; each figure is converted on its
             // own, one awaited call after another, so a dashboard with many rows makes that many
